@@ -271,7 +271,7 @@ public class AnalyticsHelper : MonoBehaviour
         FirebaseHelper.LogEvent("CharacterSelect_" + _unlockType, null);
     }
 
-    public static void LogException(string message, System.Exception ex)
+    public static void LogException(string message, System.Exception ex = null)
     {
         // The message is cut to 99 characters. When an exception is given, the message is replaced
         // by ex.Message, which is not cut.

@@ -124,7 +124,7 @@ public class MapChild : MonoBehaviour
     {
     }
 
-    public void Run(bool active, bool animate)
+    public void Run(bool active, bool animate = false)
     {
         
         gameObject.SetActive(active);

@@ -2,7 +2,6 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading;
-using AmaSdk;
 using UnityEngine;
 using UnityEngine.UI;
 
@@ -226,7 +225,7 @@ public class MapRegenaration : MonoBehaviour
                         {
                             if (stream != null)
                             {
-                                if (track.midiType == MidiType.Free)
+                                if (track.midiType == (int)MidiHelper.MidiType.Default)
                                 {
                                     MidiHelper.GetNotesDefault((notes) =>
                                     {
@@ -450,7 +449,7 @@ public class MapRegenaration : MonoBehaviour
             map.gameObject.SetActive(!(i >= 10));
             map.star.SetActive(false);
             map.playerState.isStar = false;
-            if (map.playerState.mapType >= MapType.NORMAL && i >= fromIndex && fromIndex <= 0)
+            if (map.playerState.mapType > MapType.NORMAL && i >= fromIndex && fromIndex <= 0)
             {
                 if (i < 10)
                 {
@@ -536,7 +535,7 @@ public class MapRegenaration : MonoBehaviour
         for (; i < allMaps.Count; i++)
         {
             var map = allMaps[i];
-            if (map.playerState.mapType >= MapType.NORMAL && i >= fromIndex)
+            if (map.playerState.mapType > MapType.NORMAL && i >= fromIndex)
             {
                 playerActionQueue.Enqueue(map.playerState);
             }
@@ -636,7 +635,7 @@ public class MapRegenaration : MonoBehaviour
         var nextCode = i < count - 1 ? mapCodes[0][i + 1] : new PlayerState();
         float distance = (currentCode.atTime - preTime) * (speed * 60f);
         var velocity = PlayerState.GetVelocity((int)preType);
-        if (currentCode.mapType >= MapType.NORMAL)
+        if (currentCode.mapType > MapType.NORMAL)
         {
             currPosGen += velocity * distance;
             var child = currentMap.childPrefab.Spawn();
@@ -824,7 +823,7 @@ public class MapRegenaration : MonoBehaviour
             {
                 var nextPointSec = i >= allMaps.Count - 2 ? 99999f : allMaps[i + 1].playerState.atTime;
                 var mapChild = allMaps[i].playerState;
-                if (mapChild.atTime >= minPos * midiDuration && mapChild.mapType >= MapType.NORMAL && !mapChild.isJump)
+                if (mapChild.atTime >= minPos * midiDuration && mapChild.mapType > MapType.NORMAL && !mapChild.isJump)
                 {
                     if ((nextPointSec - mapChild.atTime >= scalePerAction || mapChild.atTime >= maxPos * midiDuration))
                     {

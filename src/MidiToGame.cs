@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using Ixnebex;
 using UnityEngine;
 
 
@@ -653,7 +652,7 @@ public class MidiToGame
             List<double> item2 = notes.Where((double x) => x > (float)chunk * 0.05f * totalTime && x < (float)(chunk + 1) * 0.05f * totalTime).ToList();
             nextChunks.Add(item2);
         }
-        List<List<double>> noteChains = GameLevelHelper.GetNoteChains(notes, defaultSpeed);
+        List<List<double>> noteChains = MidiUtils.GetNoteChains(notes, defaultSpeed);
         List<double> endChains = new List<double>();
         float maxSmallRespect = 3f / (MidiToGame.defaultSpeed * 60f);
         int countSmall = 0;

@@ -265,7 +265,7 @@ public class MidiUtils
     /// A chain breaks at any gap wider than 2*msPerNote. Chains shorter than 2 are dropped. A
     /// single-step list returns no chains.
     /// </summary>
-    private static List<List<double>> GetNoteChains(List<double> stepNotesList, float msPerNote)
+    public static List<List<double>> GetNoteChains(List<double> stepNotesList, float msPerNote)
     {
         var noteChain = new List<double>() { stepNotesList[0] };
         var noteChains = new List<List<double>>();

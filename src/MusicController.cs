@@ -1,11 +1,9 @@
 using DG.Tweening;
-using RhythmTool;
 using System;
 using System.Collections;
 using UnityEngine;
 using UnityEngine.Events;
 using UnityEngine.UI;
-using static GameManager;
 
 public class MusicController : MonoBehaviour
 {

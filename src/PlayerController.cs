@@ -1,5 +1,4 @@
 using DG.Tweening;
-using PathologicalGames;
 using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
@@ -96,7 +95,7 @@ public class PlayerController : MonoBehaviour
         lastAction = new PlayerState();
         currTrails = new List<PlayerTrail>();
         tapOffsetList = new List<float>();
-        PerfectToast.Show("", 0);
+        ToastPerfect.Show("", 0);
     }
     private void OnEnable()
     {
@@ -428,7 +427,7 @@ public class PlayerController : MonoBehaviour
         process = Mathf.Clamp((elapsedTime * 100) / totalTime, 0, 100);
         AnalyticsHelper.LevelProgression(AnalyticsHelper.LevelProcess.level_start);
         AnalyticsHelper.LogTrack("Start", savePointAtStar, Mathf.FloorToInt(process), 0);
-        PerfectToast.Show("", 0);
+        ToastPerfect.Show("", 0);
 
         GameUIManager.curStage.totalPlay++;
         GameUIManager.UserData.totalStart++;
@@ -507,7 +506,7 @@ public class PlayerController : MonoBehaviour
 
         CheckPerfect();
         UIToast.ShowLoading("", 5);
-        PerfectToast.Show("", 0);
+        ToastPerfect.Show("", 0);
 
         character.Die(isCompleted, timeDelayDie, () => {
             GameUIManager.instance.gamePlayCanvas.transform.DOShakePosition(1.5f, 1.5f, 10, 90);
@@ -670,7 +669,7 @@ public class PlayerController : MonoBehaviour
         waitForPause = false;
         isPause = true;
         MusicController.Pause(true);
-        PerfectToast.Show("", 0);
+        ToastPerfect.Show("", 0);
         character.Idle();
     }
 
@@ -1059,11 +1058,11 @@ public class PlayerController : MonoBehaviour
         {
             if (currentPerfectRank > 1)
             {
-                PerfectToast.Show(LocalizationHelper.Key("perfectMes").ToUpper() + "x" + currentPerfectRank, 1.5f);
+                ToastPerfect.Show(LocalizationHelper.Key("perfectMes").ToUpper() + "x" + currentPerfectRank, 1.5f);
             }
             else
             {
-                PerfectToast.Show(LocalizationHelper.Key("perfectMes").ToUpper(), 1.5f);
+                ToastPerfect.Show(LocalizationHelper.Key("perfectMes").ToUpper(), 1.5f);
             }
         }
 
@@ -1086,7 +1085,7 @@ public class PlayerController : MonoBehaviour
                     string s = LocalizationHelper.Key("perfectMesList_" + rankString).ToUpper();
                     if (currentRank != i)
                     {
-                        PerfectToast.Show(s, 1.5f);
+                        ToastPerfect.Show(s, 1.5f);
                     }
 
                     currentRank = i;

@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using DG.Tweening;
 using UnityEngine;
 using UnityEngine.Events;
-using UnityEngine.Extensions;
 using UnityEngine.UI;
 
 /// <summary>
@@ -31,6 +30,14 @@ public class ToastPerfect : MonoBehaviour {
 	}
 
 	private static List<ToastPerfect> allToast = new List<ToastPerfect>();
+
+    /// <summary>
+    /// Show with the toast prefab, instance.
+    /// </summary>
+    public static void Show(string value, float autoHide = 0f)
+    {
+        Show(instance, value, autoHide);
+    }
 
     /// <summary>
     /// An empty value is ignored. The first visible toast takes the new text, and if it is still

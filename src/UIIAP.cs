@@ -1,11 +1,15 @@
 using DG.Tweening;
 using System;
 using UnityEngine;
+using UnityEngine.UI;
 
 public class UIIAP : MonoBehaviour {
 
     [SerializeField]
     UIAnimation anim;
+
+    [SerializeField]
+    Text message;
 
     public static UIIAP instance;
 
@@ -17,9 +21,15 @@ public class UIIAP : MonoBehaviour {
     }
 
 
-    public static void Show()
+    public void Show()
     {
         if(instance) instance.anim.Show();
+    }
+
+    public void Show(string text)
+    {
+        message.text = text;
+        Show();
     }
 
     public static void Hide(Action action)

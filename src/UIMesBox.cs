@@ -101,6 +101,20 @@ public class UIMesBox : MonoBehaviour
         anim.Show();
     }
 
+    public void Show(string _title, string _mes, string _note, bool showCloseButton, TweenCallback onOk, TweenCallback onCancel = null)
+    {
+        Show(_title, _mes, _note ?? "", "Ok", onOk, "Cancel", onCancel, showCloseButton);
+    }
+
+    /// <summary>
+    /// The unlock prompt with the caller's own message.
+    /// </summary>
+    public void Unlock(string message, bool isVideo)
+    {
+        Unlock("", isVideo, 0);
+        messages.text = message;
+    }
+
     private void OnRightButtonClick(string content, TweenCallback action, bool active = true)
     {
         if ((bool)rightButton)

@@ -1,0 +1,8 @@
+public enum GameStatus
+{
+    MENU,
+    LOADING,
+    PLAYING,
+    PAUSE,
+    GAMEOVER
+}

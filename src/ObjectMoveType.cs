@@ -1,0 +1,5 @@
+public enum ObjectMoveType
+{
+    STAR,
+    CIRCLE
+}
