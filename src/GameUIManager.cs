@@ -62,6 +62,22 @@ public class GameUIManager : MonoBehaviour
         LifeCountdownHelper.instance.StartUpdate();
     }
 
+    /// <summary>
+    /// Leaving the game stops the lives countdown and saves; coming back counts the time away.
+    /// </summary>
+    void OnApplicationPause(bool pause)
+    {
+        if (pause)
+        {
+            LifeCountdownHelper.instance.StopUpdate();
+            SaveUserData(false, false);
+        }
+        else
+        {
+            LifeCountdownHelper.instance.StartUpdate();
+        }
+    }
+
     static void LoadUserData()
     {
         string json = PlayerPrefs.GetString(userDataKey, "");
@@ -78,7 +94,6 @@ public class GameUIManager : MonoBehaviour
 
     public static void SaveUserData(bool toCloud, bool reloadList)
     {
-        UserData.updateTime = DateTime.Now.ToString();
         PlayerPrefs.SetString(userDataKey, JsonUtility.ToJson(UserData));
         PlayerPrefs.Save();
         if (toCloud && GooglePlayGamesHelper.instance != null)

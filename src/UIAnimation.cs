@@ -3,7 +3,8 @@ using DG.Tweening;
 using UnityEngine;
 
 /// <summary>
-/// Shows and hides a panel with a short scale animation; state tells where it is.
+/// Shows and hides a panel with a short scale animation; state tells where it is. A hidden panel
+/// is inactive, or at scale 0.
 /// </summary>
 public class UIAnimation : MonoBehaviour
 {
@@ -17,9 +18,12 @@ public class UIAnimation : MonoBehaviour
     public State state = State.IsHide;
     public float time = 0.25f;
 
+    /// <summary>
+    /// A panel built at scale 0 starts hidden.
+    /// </summary>
     void Awake()
     {
-        state = State.IsShow;
+        state = transform.localScale.x > 0 ? State.IsShow : State.IsHide;
     }
 
     public void Show(Action onDone = null)

@@ -112,18 +112,42 @@ namespace UnityEditor.Events
             unityEvent.AddPersistent(call);
         }
 
+        /// <summary>A handler with no argument on an event that has one (a toggle's or slider's change).</summary>
+        public static void AddVoidPersistentListener(UnityEventBase unityEvent, UnityAction call)
+        {
+            unityEvent.AddPersistent(call);
+        }
+
+        /// <summary>A handler that takes a number fixed in the scene.</summary>
+        public static void AddIntPersistentListener(UnityEventBase unityEvent, UnityAction<int> call, int argument)
+        {
+            unityEvent.AddPersistent(new ArgumentCall<int>(call, argument).Action);
+        }
+
+        /// <summary>A handler that takes a bool fixed in the scene, such as GameObject.SetActive.</summary>
+        public static void AddBoolPersistentListener(UnityEventBase unityEvent, UnityAction<bool> call, bool argument)
+        {
+            unityEvent.AddPersistent(new ArgumentCall<bool>(call, argument).Action);
+        }
+
+        /// <summary>A handler that takes a string fixed in the scene.</summary>
+        public static void AddStringPersistentListener(UnityEventBase unityEvent, UnityAction<string> call, string argument)
+        {
+            unityEvent.AddPersistent(new ArgumentCall<string>(call, argument).Action);
+        }
+
         /// <summary>A handler that takes one object argument fixed in the scene, such as the toggle itself.</summary>
         public static void AddObjectPersistentListener<T>(UnityEventBase unityEvent, UnityAction<T> call, T argument) where T : Object
         {
-            unityEvent.AddPersistent(new ObjectCall<T>(call, argument).Action);
+            unityEvent.AddPersistent(new ArgumentCall<T>(call, argument).Action);
         }
 
-        sealed class ObjectCall<T> where T : Object
+        sealed class ArgumentCall<T>
         {
             readonly UnityAction<T> call;
             readonly T argument;
 
-            public ObjectCall(UnityAction<T> call, T argument)
+            public ArgumentCall(UnityAction<T> call, T argument)
             {
                 this.call = call;
                 this.argument = argument;

@@ -3,6 +3,7 @@
 // Nothing is drawn; controls fire their events when their value changes, and the host "clicks"
 // them through Button.Press and Toggle.Press.
 using System;
+using System.Collections.Generic;
 using UnityEngine.Events;
 
 namespace UnityEngine.UI
@@ -88,8 +89,21 @@ namespace UnityEngine.UI
         }
 
         bool on;
+        ToggleGroup toggleGroup;
 
         public ToggleEvent onValueChanged { get; set; } = new ToggleEvent();
+
+        /// <summary>In a group, at most one toggle is on.</summary>
+        public ToggleGroup group
+        {
+            get => toggleGroup;
+            set
+            {
+                toggleGroup?.toggles.Remove(this);
+                toggleGroup = value;
+                toggleGroup?.toggles.Add(this);
+            }
+        }
 
         /// <summary>Setting a different value fires onValueChanged with it.</summary>
         public bool isOn
@@ -102,6 +116,16 @@ namespace UnityEngine.UI
                     return;
                 }
                 on = value;
+                if (value && toggleGroup != null)
+                {
+                    foreach (var other in toggleGroup.toggles.ToArray())
+                    {
+                        if (other != this)
+                        {
+                            other.isOn = false;
+                        }
+                    }
+                }
                 onValueChanged.Invoke(value);
             }
         }
@@ -116,9 +140,19 @@ namespace UnityEngine.UI
             {
                 return false;
             }
+            if (on && toggleGroup != null && !toggleGroup.allowSwitchOff)
+            {
+                return true;
+            }
             isOn = !isOn;
             return true;
         }
+    }
+
+    public class ToggleGroup : MonoBehaviour
+    {
+        public bool allowSwitchOff;
+        internal List<Toggle> toggles = new List<Toggle>();
     }
 
     public class Slider : Selectable

@@ -1,0 +1,306 @@
+using System.Collections.Generic;
+using UnityEditor.Events;
+using UnityEngine;
+using UnityEngine.SceneManagement;
+using UnityEngine.UI;
+
+/// <summary>
+/// The scenes as the host would load them: the splash (build index 0) and the main scene (1)
+/// with its managers, the game world, the menus and popups, wired to their handlers.
+/// </summary>
+static class MainScene
+{
+    public static void Register()
+    {
+        SceneManager.RegisterScene(0, "Splash", BuildSplash);
+        SceneManager.RegisterScene(1, "Main", Build);
+    }
+
+    static void BuildSplash()
+    {
+        var canvas = Ui.Panel("Splash", null);
+        var splash = canvas.gameObject.AddComponent<UISplash>();
+        var bar = Ui.Slider("Loading", canvas, 0, 100, 0);
+        Set(splash, "loadingBar", bar);
+        Set(splash, "imageMask", Ui.Image("Mask", canvas));
+        Set(splash, "loadingStatus", Ui.Label("Status", canvas));
+    }
+
+    /// <summary>Sets a serialized private field, as the inspector does.</summary>
+    static void Set(object target, string field, object value)
+    {
+        target.GetType().GetField(field, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Public).SetValue(target, value);
+    }
+
+    static void Build()
+    {
+        var managers = new GameObject("Managers").transform;
+        Ui.Add<LocalizationHelper>("Localization", managers);
+        var gameHelper = Ui.Add<GameHelper>("GameHelper", managers);
+        Ui.Add<AnalyticsHelper>("Analytics", managers);
+        Ui.Add<ColorHelper>("Colors", managers);
+        Ui.Add<EggsEventHelper>("Eggs", managers);
+        Ui.Add<MidiHelper>("Midi", managers);
+        var uiManager = Ui.Add<UIManager>("UIManager", managers);
+        uiManager.sfxSource = uiManager.gameObject.AddComponent<AudioSource>();
+        var music = Ui.Node("Music", managers);
+        music.AddComponent<RhythmTool>();
+        music.AddComponent<RhythmEventProvider>();
+        var musicController = music.AddComponent<MusicController>();
+
+        // The world: camera, background, the player and the map.
+        var camera = Ui.Add<Camera>("Main Camera", null);
+        camera.transform.position = new Vector3(0, 0, -10);
+        var cameraFollow = camera.gameObject.AddComponent<CameraFollow>();
+        cameraFollow.zoomSizes = new float[] { 5, 4, 6, 7 };
+        var game = new GameObject("Game").transform;
+        var player = Ui.Add<PlayerController>("Player", game);
+        player.timeDelayDie = 1f;
+        var light = Ui.Add<DynamicLight2D.DynamicLight>("Light", game);
+        player.dynLight = light;
+        player.dynLightTransform = light.transform;
+        cameraFollow.target = player;
+
+        var colors = Ui.Add<BGColorHelper>("Background", null);
+        var background = colors.gameObject.AddComponent<SpriteRenderer>();
+        Set(colors, "targetCamera", camera);
+        Set(colors, "targetSprite", background);
+        Set(colors, "particleColor", Ui.Particles("Color particles", colors.transform));
+        colors.defaultParticleOnBeat = Ui.Particles("Beat particles", colors.transform);
+
+        var map = Ui.Add<MapRegenaration>("Map", null);
+        map.player = player;
+        map.mapPrefabs = new[] { MapPrefab("Map_01", new Color(0.1f, 0.1f, 0.3f), new Color(1f, 0.8f, 0.3f)), MapPrefab("Map_02", new Color(0.3f, 0.1f, 0.1f), new Color(0.3f, 0.9f, 1f)) };
+        map.starEfxPrefab = Prefabs.Circle("StarEfx");
+        map.objMoveEfxPrefab = Prefabs.MoveEfx();
+        map.completedEfx = Ui.Particles("Completed", map.transform);
+        map.defaultCheckpointColor = Color.gray;
+        map.doneCheckpointColor = Color.yellow;
+
+        // The UI.
+        var canvas = Ui.Panel("Canvas", null);
+        var manager = canvas.gameObject.AddComponent<GameUIManager>();
+        manager.musicController = musicController;
+        manager.toastPerfectPrefab = Prefabs.Toast();
+        manager.touchPanel = Ui.Add<TouchPanelEventScript>("TouchPanel", canvas, false).gameObject;
+        manager.gamePlayCanvas = Ui.Panel("GamePlay", canvas).gameObject;
+        Ui.Panel("Toasts", manager.gamePlayCanvas.transform);
+
+        var stages = Ui.Popup("Stages", canvas, true);
+        manager.stagesCanvas = stages;
+        var stageList = stages.gameObject.AddComponent<StageListView>();
+        stageList.stageViewPrefab = Prefabs.StageView();
+        stageList.uiListView = stages.gameObject.AddComponent<UIListView>();
+        stageList.uiListView.content = Ui.Panel("Content", stages.transform);
+        stageList.statusStage = new[] { Ui.Blank("locked"), Ui.Blank("open") };
+        stageList.rankStage = new[] { Ui.Blank("rank 0"), Ui.Blank("rank 1"), Ui.Blank("rank 2"), Ui.Blank("rank 3") };
+
+        var top = Ui.Popup("Menu", canvas, true);
+        manager.menuTop = top;
+        var lives = Ui.Add<LifeCountdownHelper>("Lives", top.transform);
+        lives.lifeText = Ui.Label("Text", lives.transform);
+
+        var inGame = Ui.Popup("InGame", canvas);
+        manager.menuInGame = inGame;
+        Ui.Button("Pause", inGame.transform, manager.GamePause, "||");
+        Ui.Toggle("AutoPlay", inGame.transform, false, player.CheckAutoPlay, "Auto play");
+        var progress = Ui.Add<ProcessSliderHelper>("Progress", inGame.transform);
+        progress.slider = Ui.Slider("Slider", progress.transform, 0, 1, 0);
+        progress.sliderHandle = Ui.Panel("Handle", progress.slider.transform);
+        map.checkPointSlider = progress;
+        map.checkPoints = new List<Image> { Ui.Image("Star 1", progress.transform), Ui.Image("Star 2", progress.transform), Ui.Image("Star 3", progress.transform) };
+
+        var pause = Ui.Popup("PauseMenu", canvas);
+        manager.menuPause = pause;
+        Ui.Button("Resume", pause.transform, manager.GameResume, "Resume");
+        Ui.Button("Home", pause.transform, manager.BackToMenu, "Home");
+
+        var loading = Ui.Panel("LoadStage", canvas, false);
+        manager.loadStageCanvas = loading;
+        var loadGame = loading.gameObject.AddComponent<UILoadGame>();
+        loadGame.fill = Ui.Image("Fill", loading);
+        loadGame.status = Ui.Label("Status", loading);
+
+        manager.popupGameOver = GameOver(canvas);
+        manager.popupMesBox = MessageBox(canvas);
+        manager.popupIAP = Shop(canvas);
+
+        var toast = Ui.Add<UIToast>("Toast", canvas);
+        toast.message = Ui.Label("Message", toast.transform);
+        toast.loadingIcon = Ui.Panel("Loading", toast.transform).gameObject;
+
+        Characters(top.transform);
+        Maps(top.transform);
+        Ui.Button("Shop", top.transform, manager.popupIAP.Show, "Shop");
+        Log(canvas, gameHelper);
+        Settings(top.transform, musicController, player, map);
+    }
+
+    static MapPrefab MapPrefab(string name, Color background, Color light)
+    {
+        return new MapPrefab
+        {
+            name = name,
+            path = name,
+            childPrefab = Prefabs.Map(),
+            cornerPrefab = Prefabs.Corner(),
+            jumpPrefab = Prefabs.JumpBorder(),
+            trashObjPrefabs = new[] { Prefabs.Trash(name + " trash 1"), Prefabs.Trash(name + " trash 2") },
+            bgColors = new[] { background, background * 0.8f },
+            lightColors = new[] { light, light * 0.8f },
+            normalEfxPrefab = Prefabs.Circle(name + " efx"),
+            perfectEfxPrefab = Prefabs.Circle(name + " perfect efx"),
+        };
+    }
+
+    static UIGameOver GameOver(Transform canvas)
+    {
+        var popup = Ui.Popup("GameOver", canvas);
+        var gameOver = popup.gameObject.AddComponent<UIGameOver>();
+        gameOver.scoreText = Ui.Label("Score", popup.transform);
+        gameOver.processText = Ui.Label("Progress", popup.transform);
+        gameOver.perfectText = Ui.Label("Perfect", popup.transform);
+        gameOver.eggText = Ui.Label("Egg", popup.transform);
+        var rank = Ui.Add<RankAnimation>("Rank", popup.transform);
+        rank.anim = rank.gameObject.AddComponent<Animator>();
+        rank.star_0 = Ui.Label("No star", rank.transform, "-").gameObject;
+        rank.star_1 = Ui.Label("Star 1", rank.transform, "*").gameObject;
+        rank.star_2 = Ui.Label("Star 2", rank.transform, "*").gameObject;
+        rank.star_3 = Ui.Label("Star 3", rank.transform, "*").gameObject;
+        gameOver.rankAnimation = rank;
+        Ui.Button("Replay", popup.transform, gameOver.Replay, "Replay");
+        Ui.Button("Home", popup.transform, gameOver.Home, "Home");
+        gameOver.continueButton = Ui.Button("Continue", popup.transform, gameOver.Continue, "Continue").gameObject;
+
+        var unlocked = Ui.Add<ItemUnlockedHelper>("Unlocked", popup.transform, false);
+        Set(unlocked, "icon", Ui.Image("Icon", unlocked.transform));
+        Set(unlocked, "title", Ui.Label("Title", unlocked.transform));
+        Set(unlocked, "description", Ui.Label("Description", unlocked.transform));
+        var ok = Ui.Button("Ok", unlocked.transform, null, "Ok");
+        UnityEventTools.AddBoolPersistentListener(ok.onClick, unlocked.gameObject.SetActive, false);
+        Set(unlocked, "button", ok);
+        gameOver.itemUnlocked = unlocked;
+        return gameOver;
+    }
+
+    static UIMesBox MessageBox(Transform canvas)
+    {
+        var popup = Ui.Popup("MessageBox", canvas);
+        var box = popup.gameObject.AddComponent<UIMesBox>();
+        Set(box, "title", Ui.Label("Title", popup.transform));
+        Set(box, "titleSize", 40);
+        Set(box, "messages", Ui.Label("Message", popup.transform));
+        Set(box, "note", Ui.Label("Note", popup.transform));
+        var right = Ui.Button("Ok", popup.transform);
+        Set(box, "rightButton", right);
+        Set(box, "rightButtonContent", Ui.Label("Text", right.transform));
+        var left = Ui.Button("Cancel", popup.transform);
+        Set(box, "leftButton", left);
+        Set(box, "leftButtonContent", Ui.Label("Text", left.transform));
+        Set(box, "closeButton", Ui.Button("Close", popup.transform, null, "X"));
+        Set(box, "watchAdsToUnlockButton", Ui.Button("WatchVideo", popup.transform, null, null, "WatchVideo"));
+        return box;
+    }
+
+    static UIIAP Shop(Transform canvas)
+    {
+        var popup = Ui.Popup("Shop", canvas);
+        var shop = popup.gameObject.AddComponent<UIIAP>();
+        Set(shop, "anim", popup);
+        Set(shop, "message", Ui.Label("Message", popup.transform));
+        return shop;
+    }
+
+    static void Characters(Transform canvas)
+    {
+        var panel = Ui.Panel("Characters", canvas);
+        var list = panel.gameObject.AddComponent<CharacterListView>();
+        Set(list, "notice", Ui.Label("New", canvas, "!").gameObject);
+        var info = Ui.Panel("Info", panel);
+        Set(list, "infoGroup", info.gameObject);
+        Set(list, "infoStatus", Ui.Label("Status", info));
+        Set(list, "infoVideo", Ui.Label("Video", info));
+        var group = panel.gameObject.AddComponent<ToggleGroup>();
+        list.characterViewList = new List<CharacterView>
+        {
+            CharacterView(panel, group, "random", 0, null),
+            CharacterView(panel, group, "runner", 0, "Runner"),
+            CharacterView(panel, group, "robot", 2, "Robot"),
+            CharacterView(panel, group, "ninja", 3, "Ninja"),
+        };
+    }
+
+    static CharacterView CharacterView(Transform panel, ToggleGroup group, string id, int videos, string prefab)
+    {
+        var toggle = Ui.Toggle(id, panel, false);
+        toggle.group = group;
+        var view = toggle.gameObject.AddComponent<CharacterView>();
+        view.data = new CharacterData { id = id, costUnlock = videos };
+        view.characterToggle = toggle;
+        view.mainImage = Ui.Image("Image", toggle.transform);
+        view.description = Ui.Label("Description", toggle.transform);
+        view.notice = Ui.Label("Notice", toggle.transform);
+        if (prefab != null)
+        {
+            view.player = Prefabs.Character(prefab);
+            view.playerTrail = Prefabs.Trail(prefab + " trail");
+        }
+        return view;
+    }
+
+    static void Maps(Transform canvas)
+    {
+        var panel = Ui.Panel("Maps", canvas);
+        var list = panel.gameObject.AddComponent<MapListView>();
+        list.notice = Ui.Label("New", canvas, "!").gameObject;
+        var group = panel.gameObject.AddComponent<ToggleGroup>();
+        list.mapViewList = new List<MapView> { MapView(panel, group, list, "Map_01", 0), MapView(panel, group, list, "Map_02", 3) };
+    }
+
+    static MapView MapView(Transform panel, ToggleGroup group, MapListView list, string id, int stars)
+    {
+        var toggle = Ui.Toggle(id, panel, false, list.Seclect, id);
+        toggle.group = group;
+        var view = toggle.gameObject.AddComponent<MapView>();
+        view.data = new MapData { id = id, valueToUnlock = stars };
+        view.mapToggle = toggle;
+        view.mainImage = Ui.Image("Image", toggle.transform);
+        view.description = Ui.Label("Description", toggle.transform);
+        return view;
+    }
+
+    static void Log(Transform canvas, GameHelper gameHelper)
+    {
+        var log = Ui.Add<UILog>("Log", canvas);
+        log.debugToggle = Ui.Toggle("Debug", log.transform, false, log.ToggleDebug, "Debug");
+        log.textLogPanel = Ui.Panel("LogPanel", log.transform, false).gameObject;
+        log.textLog = Ui.Label("Text", log.textLogPanel.transform);
+        log.debugIcon = Ui.Label("Icon", log.transform, "i");
+        var admin = Ui.Panel("AdminTools", log.transform, false);
+        log.debugGroup = new List<GameObject> { admin.gameObject };
+        Ui.Toggle("ShowLog", admin, false, log.ToggleShow, "Log");
+        Ui.Button("SendLog", admin, log.SendLog, "Send log");
+
+        var version = Ui.Button("Version", canvas, log.ShowDebugMode);
+        gameHelper.version = Ui.Label("Text", version.transform);
+    }
+
+    static void Settings(Transform canvas, MusicController music, PlayerController player, MapRegenaration map)
+    {
+        var panel = Ui.Panel("SettingsPanel", canvas, false);
+        UnityEventTools.AddPersistentListener(Ui.Toggle("Settings", canvas, false, "Settings", "Settings").onValueChanged, panel.gameObject.SetActive);
+        var musicToggle = Ui.Toggle("Music", panel, true, music.ToggleMusic, null);
+        music.musicToggle = musicToggle;
+        Set(music, "controlsToggle", Ui.Toggle("Controls", panel, false, music.CheckShowHideControls, "Controls"));
+        Set(music, "controls", new GameObject[0]);
+        var latency = Ui.Add<UISlider>("Latency", panel);
+        latency.scale = 0.001f;
+        latency.slider = Ui.Slider("Slider", latency.transform, -300, 300, 0);
+        UnityEventTools.AddVoidPersistentListener(latency.slider.onValueChanged, music.SliderLatency);
+        Set(music, "latencySlider", latency);
+        Ui.Toggle("PerfectToast", panel, true, player.ToggleOnToastPerfect, "Perfect");
+        Ui.Toggle("Trash", panel, true, map.ToogleTrash, "Trash");
+        Ui.Toggle("Light", panel, true, map.ToggleLight, "Light");
+        Ui.Toggle("RoadCoroutine", panel, true, map.ToggleDoUpdateRoadCoroutine, "Road");
+    }
+}
