@@ -63,12 +63,12 @@ public static class Host
     }
 
     /// <summary>
-    /// Presses the active button, or flips the active toggle, with that name or showing that
-    /// text; the next frame follows.
+    /// Presses the button, or flips the toggle, on screen with that name or showing that text;
+    /// the next frame follows.
     /// </summary>
     public static bool Click(string name)
     {
-        var controls = EngineHost.FindAll<Selectable>().Where(s => (s is Button || s is Toggle) && s.isActiveAndEnabled).ToList();
+        var controls = EngineHost.FindAll<Selectable>().Where(s => (s is Button || s is Toggle) && s.isActiveAndEnabled && s.transform.lossyScale.x != 0).ToList();
         var control = controls.FirstOrDefault(s => Matches(s.name, name))
             ?? controls.FirstOrDefault(s => s.GetComponentsInChildren<Text>().Any(t => Plain(t.text).IndexOf(name, StringComparison.OrdinalIgnoreCase) >= 0));
         if (control == null)

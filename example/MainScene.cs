@@ -41,6 +41,7 @@ static class MainScene
         Ui.Add<ColorHelper>("Colors", managers);
         Ui.Add<EggsEventHelper>("Eggs", managers);
         Ui.Add<MidiHelper>("Midi", managers);
+        Ui.Add<AdsRewardedHelper>("Ads", managers);
         var uiManager = Ui.Add<UIManager>("UIManager", managers);
         uiManager.sfxSource = uiManager.gameObject.AddComponent<AudioSource>();
         var music = Ui.Node("Music", managers);
@@ -103,7 +104,6 @@ static class MainScene
         var inGame = Ui.Popup("InGame", canvas);
         manager.menuInGame = inGame;
         Ui.Button("Pause", inGame.transform, manager.GamePause, "||");
-        Ui.Toggle("AutoPlay", inGame.transform, false, player.CheckAutoPlay, "Auto play");
         var progress = Ui.Add<ProcessSliderHelper>("Progress", inGame.transform);
         progress.slider = Ui.Slider("Slider", progress.transform, 0, 1, 0);
         progress.sliderHandle = Ui.Panel("Handle", progress.slider.transform);
@@ -298,6 +298,7 @@ static class MainScene
         latency.slider = Ui.Slider("Slider", latency.transform, -300, 300, 0);
         UnityEventTools.AddVoidPersistentListener(latency.slider.onValueChanged, music.SliderLatency);
         Set(music, "latencySlider", latency);
+        Ui.Toggle("AutoPlay", panel, false, player.CheckAutoPlay, "Auto play");
         Ui.Toggle("PerfectToast", panel, true, player.ToggleOnToastPerfect, "Perfect");
         Ui.Toggle("Trash", panel, true, map.ToogleTrash, "Trash");
         Ui.Toggle("Light", panel, true, map.ToggleLight, "Light");

@@ -71,6 +71,7 @@ public class UIGameOver : MonoBehaviour
     public void Replay()
     {
         anim.Hide();
+        GameUIManager.GameStatus = GameStatus.PLAYING;
         MapRegenaration.instance.player.EnableTouch(true);
     }
 
@@ -88,6 +89,7 @@ public class UIGameOver : MonoBehaviour
         GameUIManager.AdsRewarded.Show(() =>
         {
             anim.Hide();
+            GameUIManager.GameStatus = GameStatus.PLAYING;
             MapRegenaration.instance.player.EnableTouch(false);
         }, "Reborn");
     }

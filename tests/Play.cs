@@ -1,0 +1,53 @@
+using UnityEngine;
+
+/// <summary>A player's hands: picking a stage, starting it, and tapping at the turns.</summary>
+static class Play
+{
+    public static PlayerController Player => MapRegenaration.instance.player;
+
+    /// <summary>Clicks the stage entry twice (focus, then play) and waits for the map.</summary>
+    public static void Open(string title)
+    {
+        Host.Click(title);
+        Host.Wait(1);
+        Host.Click(title);
+        Host.Wait(5);
+    }
+
+    /// <summary>The first tap starts the run once the music has begun.</summary>
+    public static void Start()
+    {
+        Host.Tap();
+        Host.Wait(0.5f);
+    }
+
+    /// <summary>Taps as the character reaches each of the next turns.</summary>
+    public static void TapTurns(int turns)
+    {
+        while (turns > 0 && Player.isStart)
+        {
+            var next = Player.nextAction;
+            if (next != null && (next.point - Player.transform.position).magnitude < 0.1f)
+            {
+                Host.Tap();
+                turns--;
+            }
+            else
+            {
+                EngineHost.Step();
+            }
+        }
+    }
+
+    /// <summary>Waits until the run ends and its popup has come up.</summary>
+    public static void UntilGameOver()
+    {
+        for (int i = 0; i < 60 * 60 && GameUIManager.GameStatus != GameStatus.GAMEOVER; i++)
+        {
+            EngineHost.Step();
+        }
+        Host.Wait(0.5f);
+    }
+
+    public static UserData Saved => JsonUtility.FromJson<UserData>(PlayerPrefs.GetString("UserData", ""));
+}
