@@ -42,6 +42,8 @@ static class MainScene
         Ui.Add<EggsEventHelper>("Eggs", managers);
         Ui.Add<MidiHelper>("Midi", managers);
         Ui.Add<AdsRewardedHelper>("Ads", managers);
+        var facebook = Ui.Add<FacebookHelper>("Facebook", managers);
+        Set(facebook, "initAtStart", true);
         var uiManager = Ui.Add<UIManager>("UIManager", managers);
         uiManager.sfxSource = uiManager.gameObject.AddComponent<AudioSource>();
         var music = Ui.Node("Music", managers);
@@ -122,7 +124,7 @@ static class MainScene
         loadGame.status = Ui.Label("Status", loading);
 
         manager.popupGameOver = GameOver(canvas);
-        manager.popupMesBox = MessageBox(canvas);
+        manager.popupMesBox = MessageBox(canvas, manager);
         manager.popupIAP = Shop(canvas);
 
         var toast = Ui.Add<UIToast>("Toast", canvas);
@@ -132,8 +134,9 @@ static class MainScene
         Characters(top.transform);
         Maps(top.transform);
         Ui.Button("Shop", top.transform, manager.popupIAP.Show, "Shop");
+        manager.gift = Gift(canvas, lives.lifeText.transform);
         Log(canvas, gameHelper);
-        Settings(top.transform, musicController, player, map);
+        Settings(top.transform, musicController, player, map, manager, gameHelper);
     }
 
     static MapPrefab MapPrefab(string name, Color background, Color light)
@@ -183,7 +186,7 @@ static class MainScene
         return gameOver;
     }
 
-    static UIMesBox MessageBox(Transform canvas)
+    static UIMesBox MessageBox(Transform canvas, GameUIManager manager)
     {
         var popup = Ui.Popup("MessageBox", canvas);
         var box = popup.gameObject.AddComponent<UIMesBox>();
@@ -198,7 +201,7 @@ static class MainScene
         Set(box, "leftButton", left);
         Set(box, "leftButtonContent", Ui.Label("Text", left.transform));
         Set(box, "closeButton", Ui.Button("Close", popup.transform, null, "X"));
-        Set(box, "watchAdsToUnlockButton", Ui.Button("WatchVideo", popup.transform, null, null, "WatchVideo"));
+        Set(box, "watchAdsToUnlockButton", Ui.Button("WatchVideo", popup.transform, manager.UnlockStageByVideo, null, "WatchVideo"));
         return box;
     }
 
@@ -208,7 +211,48 @@ static class MainScene
         var shop = popup.gameObject.AddComponent<UIIAP>();
         Set(shop, "anim", popup);
         Set(shop, "message", Ui.Label("Message", popup.transform));
+        Ui.Button("Video", popup.transform, shop.WatchVideo, null, "WatchVideo");
+        foreach (var product in Products)
+        {
+            UnityEngine.Purchasing.CodelessIAPStoreListener.Instance.AddProduct(product[0], product[1]);
+            UnityEventTools.AddStringPersistentListener(Ui.Button(product[0], popup.transform, null, product[1]).onClick, shop.Buy, product[0]);
+        }
+        Ui.Button("Close", popup.transform, shop.Close, "X");
         return shop;
+    }
+
+    /// <summary>The store's products: id and title.</summary>
+    static readonly string[][] Products =
+    {
+        new[] { "lives_50", "50 lives" },
+        new[] { "infinite_24h", "Infinite lives 24h" },
+        new[] { "removeads", "Remove ads" },
+        new[] { "vip", "VIP" },
+    };
+
+    static GiftHelper Gift(Transform canvas, Transform lives)
+    {
+        var popup = Ui.Popup("Gift", canvas);
+        var show = Ui.Button("GiftButton", popup.transform);
+        var gift = popup.gameObject.AddComponent<GiftHelper>();
+        Set(gift, "showButton", show);
+        Set(gift, "showButtonStatus", Ui.Label("Status", show.transform));
+        var group = Ui.Panel("GiftGroup", popup.transform);
+        Set(gift, "giftGroup", group.gameObject);
+        Set(gift, "hideButton", Ui.Button("Background", group));
+        Set(gift, "fadeImage", Ui.Image("Fade", group));
+        var box = Ui.Panel("GiftBox", group);
+        Set(gift, "giftGameObject", box.gameObject);
+        Set(gift, "giftIconTransform", Ui.Image("Icon", box).transform);
+        Set(gift, "closeButton", Ui.Button("Close", box, null, "X"));
+        var claim = Ui.Button("Claim", box);
+        Set(gift, "clampButton", claim);
+        Set(gift, "clampButtonStatus", Ui.Label("Status", claim.transform));
+        var particle = Ui.Add<ParticleLockAt>("Lives particles", group);
+        particle.particle = particle.gameObject.AddComponent<ParticleSystem>();
+        particle.target = lives;
+        Set(gift, "particleInfinityLive", particle);
+        return gift;
     }
 
     static void Characters(Transform canvas)
@@ -228,6 +272,8 @@ static class MainScene
             CharacterView(panel, group, "robot", 2, "Robot"),
             CharacterView(panel, group, "ninja", 3, "Ninja"),
         };
+        UnityEventTools.AddIntPersistentListener(Ui.Button("UnlockVideo", info, null, null, "WatchVideo").onClick, list.ShowAdsToUnlockCharacter, 1);
+        Ui.Button("Suggest", panel, list.SuggestChar, "?");
     }
 
     static CharacterView CharacterView(Transform panel, ToggleGroup group, string id, int videos, string prefab)
@@ -285,7 +331,7 @@ static class MainScene
         gameHelper.version = Ui.Label("Text", version.transform);
     }
 
-    static void Settings(Transform canvas, MusicController music, PlayerController player, MapRegenaration map)
+    static void Settings(Transform canvas, MusicController music, PlayerController player, MapRegenaration map, GameUIManager manager, GameHelper gameHelper)
     {
         var panel = Ui.Panel("SettingsPanel", canvas, false);
         UnityEventTools.AddPersistentListener(Ui.Toggle("Settings", canvas, false, "Settings", "Settings").onValueChanged, panel.gameObject.SetActive);
@@ -303,5 +349,10 @@ static class MainScene
         Ui.Toggle("Trash", panel, true, map.ToogleTrash, "Trash");
         Ui.Toggle("Light", panel, true, map.ToggleLight, "Light");
         Ui.Toggle("RoadCoroutine", panel, true, map.ToggleDoUpdateRoadCoroutine, "Road");
+        var language = Ui.Button("Language", panel, manager.NextLanguage, null, "Language");
+        manager.languageText = Ui.Label("Name", language.transform);
+        Ui.Button("Rate", panel, gameHelper.Rate, "Rate");
+        UnityEventTools.AddStringPersistentListener(Ui.Button("Feedback", panel, null, "Feedback").onClick, gameHelper.Feedback, "");
+        Ui.Button("Share", panel, gameHelper.ShareScreenshot, "Share");
     }
 }

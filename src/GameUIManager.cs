@@ -4,6 +4,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using UnityEngine;
+using UnityEngine.UI;
 
 /// <summary>
 /// The game's manager: the player's data, the current track and stage, the menus, and loading a
@@ -43,6 +44,8 @@ public class GameUIManager : MonoBehaviour
     public UIGameOver popupGameOver;
     public ToastPerfect toastPerfectPrefab;
     public MusicController musicController;
+    public GiftHelper gift;
+    public Text languageText;
 
     void Awake()
     {
@@ -56,10 +59,13 @@ public class GameUIManager : MonoBehaviour
         installVersion = PlayerPrefs.GetInt("installVersion", GameHelper.instance.buildVersion);
         PlayerPrefs.SetInt("installVersion", installVersion);
         GameStatus = GameStatus.MENU;
+        LocalizationHelper.localizationText = languageText;
+        LocalizationHelper.UpdateView();
         StageListView.instance.FillData(true, null);
         CharacterListView.instance.FillData();
         MapListView.instance.FillData();
         LifeCountdownHelper.instance.StartUpdate();
+        gift.CheckToShow();
     }
 
     /// <summary>
@@ -71,6 +77,7 @@ public class GameUIManager : MonoBehaviour
         {
             LifeCountdownHelper.instance.StopUpdate();
             SaveUserData(false, false);
+            GiftHelper.SetNotifiGift();
         }
         else
         {
@@ -337,6 +344,32 @@ public class GameUIManager : MonoBehaviour
         menuTop.Show();
         stagesCanvas.Show();
         ReloadStageListView();
+        gift.CheckToShow();
+    }
+
+    /// <summary>
+    /// A rewarded video opens the current stage for GameConfig.unlockStageTemp minutes.
+    /// </summary>
+    public void UnlockStageByVideo()
+    {
+        AdsRewarded.Show(() =>
+        {
+            curStage.unlockTemp = DateTime.Now.AddMinutes(GameConfig.unlockStageTemp).Ticks;
+            SaveUserData(false, false);
+            UIMesBox.Hide(null);
+            curStageView.FillData();
+        }, "UnlockStage");
+    }
+
+    /// <summary>
+    /// The language button: the next language, and the lists drawn again in it.
+    /// </summary>
+    public void NextLanguage()
+    {
+        LocalizationHelper.NextLanguage();
+        ReloadStageListView();
+        CharacterListView.instance.FillData();
+        MapListView.instance.FillData();
     }
 
     /// <summary>

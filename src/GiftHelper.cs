@@ -56,7 +56,7 @@ public class GiftHelper : MonoBehaviour
         showButton.onClick.AddListener(delegate ()
         {
             if (stage != UIAnimation.State.IsAnimation)
-                ShowGift(null, onDone: delegate ()
+                ShowGift(null, onClamp: delegate ()
                 {
                     ResetGiftData(true);
                 });

@@ -32,11 +32,14 @@ public class ToastPerfect : MonoBehaviour {
 	private static List<ToastPerfect> allToast = new List<ToastPerfect>();
 
     /// <summary>
-    /// Show with the toast prefab, instance.
+    /// Show with the toast prefab, instance, unless the player has turned the toasts off.
     /// </summary>
     public static void Show(string value, float autoHide = 0f)
     {
-        Show(instance, value, autoHide);
+        if (MapRegenaration.instance == null || MapRegenaration.instance.player.isShowToastPerfect)
+        {
+            Show(instance, value, autoHide);
+        }
     }
 
     /// <summary>

@@ -2,6 +2,7 @@ using DG.Tweening;
 using System;
 using UnityEngine;
 using UnityEngine.UI;
+using UnityEngine.Purchasing;
 
 public class UIIAP : MonoBehaviour {
 
@@ -18,6 +19,42 @@ public class UIIAP : MonoBehaviour {
         instance = this;
 
         anim = GetComponent<UIAnimation>();
+        CodelessIAPStoreListener.Instance.OnPurchaseFailed += OnPurchaseFailed;
+    }
+
+    void OnDestroy()
+    {
+        CodelessIAPStoreListener.Instance.OnPurchaseFailed -= OnPurchaseFailed;
+    }
+
+    /// <summary>
+    /// A rewarded video gives lifeEachWatchAds lives.
+    /// </summary>
+    public void WatchVideo()
+    {
+        GameUIManager.AdsRewarded.Show(() =>
+        {
+            LifeCountdownHelper.AddLife(GameUIManager.GameConfig.lifeEachWatchAds);
+            GameUIManager.SaveUserData(false, false);
+            anim.Hide();
+        }, "Lives");
+    }
+
+    public void Buy(string productId)
+    {
+        AnalyticsHelper.IAP(productId, AnalyticsHelper.IAPAction.Click);
+        CodelessIAPStoreListener.Instance.InitiatePurchase(productId);
+    }
+
+    void OnPurchaseFailed(Product product, string reason)
+    {
+        AnalyticsHelper.IAP(product != null ? product.definition.id : "", AnalyticsHelper.IAPAction.Fail);
+        UIToast.ShowError(LocalizationHelper.Key("Oops") + "\n" + reason);
+    }
+
+    public void Close()
+    {
+        anim.Hide();
     }
 
 

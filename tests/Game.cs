@@ -55,11 +55,22 @@ static class Game
         }
     }
 
+    /// <summary>This run's data folder.</summary>
+    public static string Data => (string)AppDomain.CurrentDomain.GetData("data");
+
+    /// <summary>PlayerPrefs of this run's data, to set what a former session left.</summary>
+    public static void Prefs(Action set)
+    {
+        EngineHost.DataFolder = Data;
+        set();
+        PlayerPrefs.Save();
+    }
+
     /// <summary>Boots the start with this run's data folder and waits for the main scene.</summary>
     public static void Boot()
     {
         Debug.ShowLogs = false;
-        Host.Boot((string)AppDomain.CurrentDomain.GetData("data"));
+        Host.Boot(Data);
         Host.Wait(3);
     }
 

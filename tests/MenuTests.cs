@@ -1,0 +1,136 @@
+using System;
+using System.Linq;
+using UnityEngine;
+using Xunit;
+
+public class MenuTests
+{
+    [Fact]
+    public void ALockedStageSaysWhatItNeedsAndAVideoOpensItForAWhile()
+    {
+        Game.Run(() =>
+        {
+            Game.Boot();
+            Play.Open("Night Run");
+            Assert.Contains("MessageBox/Message: OOPS |  | You must get 2 stars of | “FIRST STEPS” | to unlock it!", Game.Screen);
+
+            Host.Click("WatchVideo");
+            Host.Wait(1);
+            var stage = Play.Saved.stages.First(x => x.id == "nightrun");
+            Assert.Equal(0, stage.unlock);
+            Assert.InRange(new DateTime(stage.unlockTemp) - DateTime.Now, TimeSpan.FromMinutes(59), TimeSpan.FromMinutes(60));
+            Assert.Contains("status left: 0% perfect", Game.Screen);
+        });
+    }
+
+    [Fact]
+    public void WithoutLivesTheShopOpensAndItsVideoGivesLivesWhilePurchasesStayUnpaid()
+    {
+        Game.Run(() =>
+        {
+            Game.Boot();
+            GameUIManager.UserData.currentLife = 0;
+            Play.Open("First Steps");
+            Assert.Equal(GameStatus.MENU, GameUIManager.GameStatus);
+            Assert.Contains("Video/Text: Watch video", Game.Screen);
+
+            Host.Click("lives_50");
+            Host.Wait(0.5f);
+            Assert.Contains("Toast/Message: Oops | PurchasingUnavailable", Game.Screen);
+            Assert.Equal(0, GameUIManager.UserData.currentLife);
+            Host.Click("Video");
+            Host.Wait(1);
+            Assert.Contains("Lives/Text: 15/15", Game.Screen);
+            Assert.Equal(15, Play.Saved.currentLife);
+        });
+    }
+
+    [Fact]
+    public void LivesComeBackOverTimeInPlayAndAway()
+    {
+        Game.Run(() =>
+        {
+            Game.Prefs(() =>
+            {
+                var away = new UserData { currentLife = 10, currentLifeCountDown = 60, updateTime = DateTime.Now.AddMinutes(-10).ToString() };
+                away.tracks.AddRange(JsonUtility.FromJson<GameContentData>(Resources.Load<TextAsset>("content").text).tracks);
+                PlayerPrefs.SetString("UserData", JsonUtility.ToJson(away));
+            });
+            Game.Boot();
+            Assert.Equal(13, GameUIManager.UserData.currentLife);
+            Assert.StartsWith("Lives/Text: 13/15 | 02:5", Game.Screen.Split('\n').First(l => l.StartsWith("Lives")));
+
+            Host.Wait(181);
+            Assert.Equal(14, GameUIManager.UserData.currentLife);
+        });
+    }
+
+    [Fact]
+    public void TheDailyGiftWaitsForItsTimeThenGivesInfiniteLives()
+    {
+        Game.Run(() =>
+        {
+            Game.Boot();
+            Host.Click("GiftButton");
+            Host.Wait(1);
+            Assert.Contains("GiftButton/Status: HAPPY TIME | 0", Game.Screen);
+            Host.Click("Claim");
+            Host.Wait(1);
+            Assert.Equal(0, GameUIManager.UserData.infinityLifeCountDown);
+        });
+        Game.Run(() =>
+        {
+            Game.Prefs(() => PlayerPrefs.SetFloat("giftDataTimeClamp", 1));
+            Game.Boot();
+            Assert.Contains("GiftButton/Status: HAPPY TIME | Get free lives", Game.Screen);
+
+            Host.Click("GiftButton");
+            Host.Wait(1);
+            Host.Click("Claim");
+            Host.Wait(2);
+            Assert.InRange(GameUIManager.UserData.infinityLifeCountDown, 15 * 60 - 3, 15 * 60);
+            Assert.Contains("Lives/Text: 999+ | 00:14:5", Game.Screen);
+        });
+    }
+
+    [Fact]
+    public void CharactersUnlockByStarsOrVideosAndTheSelectedOneRuns()
+    {
+        Game.Run(() =>
+        {
+            Game.Boot();
+            Host.Click("robot");
+            Assert.Contains("Info/Status: Collect 0/1* or", Game.Screen);
+            Assert.Contains("Info/Video: watch video | 2 left", Game.Screen);
+            Host.Click("UnlockVideo");
+            Assert.Contains("Info/Video: watch video | 1 left", Game.Screen);
+            Host.Click("UnlockVideo");
+            Assert.True(Play.Saved.chars.First(x => x.id == "robot").isUnlocked);
+
+            GameUIManager.UserData.stages.First(x => x.id == "firststeps").rank = 3;
+            CharacterListView.instance.FillData();
+            Assert.True(GameUIManager.UserData.chars.First(x => x.id == "ninja").isUnlocked);
+            Host.Click("ninja");
+            Play.Open("First Steps");
+            Assert.Equal("Ninja(Clone)", Play.Player.character.name);
+        });
+    }
+
+    [Fact]
+    public void MapsUnlockByStarsAndTheSelectedOneBuildsTheNextRun()
+    {
+        Game.Run(() =>
+        {
+            Game.Boot();
+            Host.Click("Map_02");
+            Assert.Equal(0, GameUIManager.UserData.currentMap);
+
+            GameUIManager.UserData.stages.First(x => x.id == "firststeps").rank = 3;
+            MapListView.instance.FillData();
+            Host.Click("Map_02");
+            Assert.Equal(1, GameUIManager.UserData.currentMap);
+            Play.Open("First Steps");
+            Assert.Equal("Map_02", MapChild.currentSpriteName);
+        });
+    }
+}
