@@ -135,7 +135,8 @@ static class MainScene
         Maps(top.transform);
         Ui.Button("Shop", top.transform, manager.popupIAP.Show, "Shop");
         manager.gift = Gift(canvas, lives.lifeText.transform);
-        Log(canvas, gameHelper);
+        Log(canvas, gameHelper, manager);
+        StageEditor(canvas);
         Settings(top.transform, musicController, player, map, manager, gameHelper);
     }
 
@@ -255,6 +256,34 @@ static class MainScene
         return gift;
     }
 
+    static void StageEditor(Transform canvas)
+    {
+        var popup = Ui.Popup("StageEdit", canvas);
+        var editor = popup.gameObject.AddComponent<UIStageEdit>();
+        var t = popup.transform;
+        Set(editor, "anim", popup);
+        Set(editor, "mp3Url", Ui.Input("Audio", t));
+        Set(editor, "browseMp3UrlButton", Ui.Button("BrowseAudio", t, null, "..."));
+        Set(editor, "midUrl", Ui.Input("Midi", t));
+        Set(editor, "browseMidUrlButton", Ui.Button("BrowseMidi", t, null, "..."));
+        Set(editor, "title", Ui.Input("Title", t));
+        Set(editor, "subTitle", Ui.Input("Artist", t));
+        Set(editor, "index", Ui.Input("Index", t));
+        Set(editor, "id", Ui.Input("Id", t));
+        Set(editor, "deleteButton", Ui.Button("Delete", t, null, "Delete"));
+        Set(editor, "uploadToCloud", Ui.Button("Upload", t, null, "Upload"));
+        Set(editor, "saveButton", Ui.Button("Save", t, null, "Save"));
+        Set(editor, "info", Ui.Label("Info", t));
+        Set(editor, "minRankMidiOnSet", Ui.Slider("MinRank", t, 1, 5, 4));
+        Set(editor, "minStrengthMidiOnSet", Ui.Slider("MinStrength", t, 0, 10, 5));
+        Set(editor, "maxStrengthMidiOnSet", Ui.Slider("MaxStrength", t, 5, 20, 20));
+        Set(editor, "createMidiButton", Ui.Button("CreateMidi", t, null, "Create midi"));
+        var level = Ui.Add<UISlider>("Level", t);
+        level.slider = Ui.Slider("Slider", level.transform, 0, 25, 0);
+        Set(editor, "levelSlider", level);
+        UnityEventTools.AddBoolPersistentListener(Ui.Button("CloseEditor", t, null, "X").onClick, popup.gameObject.SetActive, false);
+    }
+
     static void Characters(Transform canvas)
     {
         var panel = Ui.Panel("Characters", canvas);
@@ -315,7 +344,7 @@ static class MainScene
         return view;
     }
 
-    static void Log(Transform canvas, GameHelper gameHelper)
+    static void Log(Transform canvas, GameHelper gameHelper, GameUIManager manager)
     {
         var log = Ui.Add<UILog>("Log", canvas);
         log.debugToggle = Ui.Toggle("Debug", log.transform, false, log.ToggleDebug, "Debug");
@@ -326,6 +355,7 @@ static class MainScene
         log.debugGroup = new List<GameObject> { admin.gameObject };
         Ui.Toggle("ShowLog", admin, false, log.ToggleShow, "Log");
         Ui.Button("SendLog", admin, log.SendLog, "Send log");
+        Ui.Button("EditStage", admin, manager.ShowStageEdit, "Edit stage");
 
         var version = Ui.Button("Version", canvas, log.ShowDebugMode);
         gameHelper.version = Ui.Label("Text", version.transform);

@@ -295,6 +295,10 @@ public class GameUIManager : MonoBehaviour
             yield break;
         }
         AnalyticsHelper.LoadContentDone("LoadStage");
+        if (UILog.isDebugMode)
+        {
+            MapDataJSONHelper.Instance.GenarationMapDataToJSON(MapRegenaration.instance.playerActionQueue);
+        }
 
         var player = MapRegenaration.instance.player;
         player.InitCharacter();
@@ -364,6 +368,14 @@ public class GameUIManager : MonoBehaviour
     /// <summary>
     /// The language button: the next language, and the lists drawn again in it.
     /// </summary>
+    /// <summary>
+    /// The admin tools open the stage editor on the focused stage.
+    /// </summary>
+    public void ShowStageEdit()
+    {
+        UIStageEdit.Show(curTrack, curStage);
+    }
+
     public void NextLanguage()
     {
         LocalizationHelper.NextLanguage();

@@ -289,6 +289,7 @@ public class RhythmTool : MonoBehaviour
         loading = null;
         songLoaded = true;
         AnalyzeProcess?.Invoke(100f);
+        yield return null;
         SongLoaded?.Invoke();
         foreach (var provider in GetComponentsInChildren<RhythmEventProvider>())
         {

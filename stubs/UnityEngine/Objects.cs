@@ -301,7 +301,14 @@ namespace UnityEngine
                 if (method != null)
                 {
                     found = true;
-                    method.Invoke(c, method.GetParameters().Length == 0 ? null : new[] { value });
+                    try
+                    {
+                        method.Invoke(c, method.GetParameters().Length == 0 ? null : new[] { value });
+                    }
+                    catch (TargetInvocationException e)
+                    {
+                        System.Runtime.ExceptionServices.ExceptionDispatchInfo.Capture(e.InnerException).Throw();
+                    }
                 }
             }
             if (!found && options == SendMessageOptions.RequireReceiver)
