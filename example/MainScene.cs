@@ -1,3 +1,4 @@
+using System.Linq;
 using System.Collections.Generic;
 using UnityEditor.Events;
 using UnityEngine;
@@ -44,6 +45,15 @@ static class MainScene
         Ui.Add<AdsRewardedHelper>("Ads", managers);
         var facebook = Ui.Add<FacebookHelper>("Facebook", managers);
         Set(facebook, "initAtStart", true);
+        Ui.Add<FirebaseHelper>("Firebase", managers);
+        Ui.Add<AppsFlyerHelper>("AppsFlyer", managers);
+        Ui.Add<TapStreamHelper>("Tapstream", managers);
+        Ui.Add<ApplovinHelper>("Applovin", managers);
+        Ui.Add<NotifiHelper>("Notifications", managers);
+        Ui.Add<PickerHelper>("Picker", managers);
+        Set(Ui.Add<AmaContentTools>("Content", managers), "initAtStart", true);
+        var playGames = Ui.Add<GooglePlayGamesHelper>("PlayGames", managers);
+        playGames.saveName = "userdata";
         var uiManager = Ui.Add<UIManager>("UIManager", managers);
         uiManager.sfxSource = uiManager.gameObject.AddComponent<AudioSource>();
         var music = Ui.Node("Music", managers);
@@ -137,7 +147,7 @@ static class MainScene
         manager.gift = Gift(canvas, lives.lifeText.transform);
         Log(canvas, gameHelper, manager);
         StageEditor(canvas);
-        Settings(top.transform, musicController, player, map, manager, gameHelper);
+        Settings(top.transform, musicController, player, map, manager, gameHelper, playGames);
     }
 
     static MapPrefab MapPrefab(string name, Color background, Color light)
@@ -361,7 +371,7 @@ static class MainScene
         gameHelper.version = Ui.Label("Text", version.transform);
     }
 
-    static void Settings(Transform canvas, MusicController music, PlayerController player, MapRegenaration map, GameUIManager manager, GameHelper gameHelper)
+    static void Settings(Transform canvas, MusicController music, PlayerController player, MapRegenaration map, GameUIManager manager, GameHelper gameHelper, GooglePlayGamesHelper playGames)
     {
         var panel = Ui.Panel("SettingsPanel", canvas, false);
         UnityEventTools.AddPersistentListener(Ui.Toggle("Settings", canvas, false, "Settings", "Settings").onValueChanged, panel.gameObject.SetActive);
@@ -384,5 +394,13 @@ static class MainScene
         Ui.Button("Rate", panel, gameHelper.Rate, "Rate");
         UnityEventTools.AddStringPersistentListener(Ui.Button("Feedback", panel, null, "Feedback").onClick, gameHelper.Feedback, "");
         Ui.Button("Share", panel, gameHelper.ShareScreenshot, "Share");
+        var restore = Ui.Add<UIButtonRestore>("Restore", panel);
+        restore.productIdList = Products.Select(p => p[0]).ToList();
+        Ui.Label("Text", restore.transform, "Restore purchases");
+        manager.restoreButton = restore;
+        playGames.authenticatedToggle = Ui.Toggle("PlayGames", panel, false, playGames.SignIn, "Play Games");
+        Ui.Button("CloudLoad", panel, manager.LoadCloudData, "Load from cloud");
+        UnityEventTools.AddStringPersistentListener(Ui.Button("Leaderboard", panel, null, "Leaderboard").onClick, playGames.LeaderboardUIShow, "leaderboard_score");
+        Ui.Button("Achievements", panel, playGames.AchievementsShow, "Achievements");
     }
 }

@@ -1,8 +1,8 @@
 public enum FirebaseStatus
 {
+    Faulted,
     Checking,
     Available,
-    Faulted,
     Initialing,
     Initialized,
     Getting,

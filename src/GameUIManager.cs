@@ -45,6 +45,7 @@ public class GameUIManager : MonoBehaviour
     public ToastPerfect toastPerfectPrefab;
     public MusicController musicController;
     public GiftHelper gift;
+    public UIButtonRestore restoreButton;
     public Text languageText;
 
     void Awake()
@@ -66,6 +67,81 @@ public class GameUIManager : MonoBehaviour
         MapListView.instance.FillData();
         LifeCountdownHelper.instance.StartUpdate();
         gift.CheckToShow();
+        restoreButton.OnRestore += OnRestore;
+        NotifiHelper.CheckNotifiData(notifications => UILog.Log("[GameUIManager] Notifications: " + notifications.Count));
+        StartCoroutine(FetchRemoteConfig());
+    }
+
+    /// <summary>
+    /// Firebase's check and initialisation, then the remote config: each value found replaces
+    /// the GameConfig field of its name.
+    /// </summary>
+    IEnumerator FetchRemoteConfig()
+    {
+        while (FirebaseHelper.Status == FirebaseStatus.Checking)
+        {
+            yield return null;
+        }
+        yield return FirebaseHelper.DoCheckStatus(true, true);
+        FirebaseHelper.FetchRemoteData(status =>
+        {
+            UILog.Log("[GameUIManager] Remote config: " + status);
+            if (status == FirebaseStatus.Completed)
+            {
+                ApplyRemoteConfig();
+                SaveUserData(false, false);
+            }
+        }, TimeSpan.FromHours(GameConfig.checkPerHour));
+    }
+
+    static void ApplyRemoteConfig()
+    {
+        foreach (var field in typeof(GameConfig).GetFields())
+        {
+            if (string.IsNullOrEmpty(FirebaseHelper.RemoteGetValueString(field.Name)))
+            {
+                continue;
+            }
+            if (field.FieldType == typeof(int))
+            {
+                field.SetValue(GameConfig, FirebaseHelper.RemoteGetValueInt(field.Name));
+            }
+            else if (field.FieldType == typeof(float))
+            {
+                field.SetValue(GameConfig, FirebaseHelper.RemoteGetValueFloat(field.Name));
+            }
+            else if (field.FieldType == typeof(string))
+            {
+                field.SetValue(GameConfig, FirebaseHelper.RemoteGetValueString(field.Name));
+            }
+        }
+    }
+
+    /// <summary>
+    /// A restored purchase: no ads, or VIP.
+    /// </summary>
+    public void OnRestore(string productId)
+    {
+        UILog.Log("[GameUIManager] Restored: " + productId);
+        UserData.removedAds |= productId == "removeads";
+        UserData.vip |= productId == "vip";
+        SaveUserData(false, false);
+    }
+
+    /// <summary>
+    /// The player's data from the cloud save, when there is one.
+    /// </summary>
+    public void LoadCloudData()
+    {
+        GooglePlayGamesHelper.instance.LoadGameData<UserData>((status, data) =>
+        {
+            UILog.Log("[GameUIManager] LoadGameData: " + status);
+            if (data != null)
+            {
+                UserData = data;
+                SaveUserData(false, true);
+            }
+        });
     }
 
     /// <summary>
@@ -78,10 +154,13 @@ public class GameUIManager : MonoBehaviour
             LifeCountdownHelper.instance.StopUpdate();
             SaveUserData(false, false);
             GiftHelper.SetNotifiGift();
+            NotifiHelper.SetReminder();
+            NotifiHelper.SetLivesIsFull(LifeCountdownHelper.secondsToMaxLife);
         }
         else
         {
             LifeCountdownHelper.instance.StartUpdate();
+            NotifiHelper.CheckNotifiData(notifications => UILog.Log("[GameUIManager] Notifications: " + notifications.Count));
         }
     }
 

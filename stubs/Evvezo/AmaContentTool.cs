@@ -1,7 +1,8 @@
 // Stand-in for the publisher's Evvezo content SDK (content song list): serves the song list from
 // a local catalogue JSON file instead of the publisher's service. The file is
 // {"songs": [{"songName", "singer", "urlSong", "urlContent", "lastUpdated", "plays"}, ...]};
-// Newest sorts by lastUpdated (a date) descending, Hottest by plays descending.
+// Newest sorts by lastUpdated (a date) descending, Hottest by plays descending. A relative URL
+// names a file beside the catalogue.
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -128,8 +129,8 @@ namespace Evvezo.ContentTool
             {
                 songName = s.songName,
                 singer = s.singer,
-                urlSong = s.urlSong,
-                urlContent = s.urlContent,
+                urlSong = Resolve(path, s.urlSong),
+                urlContent = Resolve(path, s.urlContent),
                 lastUpdated = s.lastUpdated
             }).ToList();
             return new AmaContentResult
@@ -138,6 +139,16 @@ namespace Evvezo.ContentTool
                 linkData = linkData,
                 info = "Loaded " + linkData.Count + " songs"
             };
+        }
+
+        // A relative URL names a file beside the catalogue.
+        static string Resolve(string cataloguePath, string url)
+        {
+            if (string.IsNullOrEmpty(url) || url.Contains("://") || Path.IsPathRooted(url))
+            {
+                return url;
+            }
+            return Path.Combine(Path.GetDirectoryName(Path.GetFullPath(cataloguePath)), url);
         }
 
         // Dates that do not parse sort last.
