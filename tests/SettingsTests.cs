@@ -45,9 +45,9 @@ public class SettingsTests
             Play.Start();
             Host.Wait(5);
 
-            Assert.Empty(EngineHost.FindAll<TrashChild>().Where(t => t.gameObject.activeInHierarchy));
+            Assert.DoesNotContain(EngineHost.FindAll<TrashChild>(), t => t.gameObject.activeInHierarchy);
             Assert.False(Play.Player.dynLight.gameObject.activeSelf);
-            Assert.Empty(EngineHost.FindAll<ToastPerfect>().Where(t => t.gameObject.activeInHierarchy));
+            Assert.DoesNotContain(EngineHost.FindAll<ToastPerfect>(), t => t.gameObject.activeInHierarchy);
         });
     }
 
