@@ -344,23 +344,6 @@ namespace UnityEngine
             });
         }
 
-        /// <summary>Destroys every object and forgets every scene: a fresh start for the next run.</summary>
-        public static void Reset()
-        {
-            foreach (var go in objects.ToList())
-            {
-                if (go.transform.parent == null)
-                {
-                    DestroyNow(go);
-                }
-            }
-            objects.Clear();
-            behaviours.Clear();
-            destroyQueue.Clear();
-            Time.Reset();
-            SceneManagement.SceneManager.Reset();
-        }
-
         internal static void DestroyScene(Predicate<GameObject> which)
         {
             foreach (var go in objects.ToList())
@@ -440,22 +423,6 @@ namespace UnityEngine
         }
     }
 
-    public sealed class WaitForEndOfFrame : YieldInstruction
-    {
-    }
-
-    public class WaitForSecondsRealtime : CustomYieldInstruction
-    {
-        readonly float until;
-
-        public WaitForSecondsRealtime(float time)
-        {
-            until = Time.realtimeSinceStartup + time;
-        }
-
-        public override bool keepWaiting => Time.realtimeSinceStartup < until;
-    }
-
     public abstract class CustomYieldInstruction : IEnumerator
     {
         public abstract bool keepWaiting { get; }
@@ -466,30 +433,6 @@ namespace UnityEngine
         }
     }
 
-    public sealed class WaitUntil : CustomYieldInstruction
-    {
-        readonly Func<bool> predicate;
-
-        public WaitUntil(Func<bool> predicate)
-        {
-            this.predicate = predicate;
-        }
-
-        public override bool keepWaiting => !predicate();
-    }
-
-    public sealed class WaitWhile : CustomYieldInstruction
-    {
-        readonly Func<bool> predicate;
-
-        public WaitWhile(Func<bool> predicate)
-        {
-            this.predicate = predicate;
-        }
-
-        public override bool keepWaiting => predicate();
-    }
-
     public class AsyncOperation : YieldInstruction
     {
         bool done;
@@ -497,7 +440,6 @@ namespace UnityEngine
         public bool isDone => done;
         public float progress { get; protected internal set; }
         public bool allowSceneActivation { get; set; } = true;
-        public int priority { get; set; }
 
         public event Action<AsyncOperation> completed;
 
@@ -620,11 +562,9 @@ namespace UnityEngine
         public static float deltaTime { get; private set; }
         public static float unscaledDeltaTime { get; private set; }
         public static float smoothDeltaTime => deltaTime;
-        public static float fixedDeltaTime { get; set; } = 0.02f;
         public static float time { get; private set; }
         public static float unscaledTime { get; private set; }
         public static float realtimeSinceStartup => unscaledTime;
-        public static float timeSinceLevelLoad => time;
         public static int frameCount { get; private set; }
 
         public static float timeScale
@@ -642,15 +582,6 @@ namespace UnityEngine
             time += deltaTime;
         }
 
-        internal static void Reset()
-        {
-            scale = 1f;
-            deltaTime = 0;
-            unscaledDeltaTime = 0;
-            time = 0;
-            unscaledTime = 0;
-            frameCount = 0;
-        }
     }
 
     public static class Input
@@ -661,10 +592,6 @@ namespace UnityEngine
         public static Vector3 mousePosition { get; set; }
 
         public static bool GetMouseButtonDown(int button) => button == 0 && pressedThisFrame;
-
-        public static bool GetMouseButton(int button) => button == 0 && pressedThisFrame;
-
-        public static bool GetMouseButtonUp(int button) => false;
 
         /// <summary>Host: a touch at the given screen point, seen by the next frame's Update.</summary>
         public static void SimulateTap(Vector2 screenPoint)
@@ -685,13 +612,7 @@ namespace UnityEngine
     {
         public static int width { get; set; } = 1080;
         public static int height { get; set; } = 1920;
-        public static float dpi => 420f;
         public static Rect safeArea => new Rect(0, 0, width, height);
-        public static int sleepTimeout { get; set; }
     }
 
-    public static class SleepTimeout
-    {
-        public const int NeverSleep = -1;
-    }
 }

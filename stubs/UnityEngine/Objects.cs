@@ -39,10 +39,6 @@ namespace UnityEngine
             set => objectName = value;
         }
 
-        public HideFlags hideFlags { get; set; }
-
-        public int GetInstanceID() => instanceId;
-
         public override string ToString() => name + " (" + GetType().Name + ")";
 
         public override bool Equals(object other) => ReferenceEquals(this, other) || (other == null && destroyed);
@@ -68,14 +64,6 @@ namespace UnityEngine
             if (obj)
             {
                 EngineHost.QueueDestroy(obj, t);
-            }
-        }
-
-        public static void DestroyImmediate(Object obj)
-        {
-            if (obj)
-            {
-                EngineHost.DestroyNow(obj);
             }
         }
 
@@ -114,7 +102,6 @@ namespace UnityEngine
         public int buildIndex => index;
         public string name => sceneName;
         public bool IsValid() => sceneName != null;
-        public bool isLoaded => sceneName != null && SceneManagement.SceneManager.IsLoaded(index);
     }
 
     public sealed class GameObject : Object
@@ -279,19 +266,6 @@ namespace UnityEngine
             }
         }
 
-        public T GetComponentInParent<T>()
-        {
-            for (Transform t = transform; t != null; t = t.parent)
-            {
-                var c = t.owner.GetComponent<T>();
-                if (c != null)
-                {
-                    return c;
-                }
-            }
-            return default(T);
-        }
-
         public void SendMessage(string methodName, object value = null, SendMessageOptions options = SendMessageOptions.RequireReceiver)
         {
             bool found = false;
@@ -317,10 +291,6 @@ namespace UnityEngine
             }
         }
 
-        public static GameObject Find(string name)
-        {
-            return EngineHost.AllGameObjects().FirstOrDefault(g => g.activeInHierarchy && g.name == name);
-        }
     }
 
     public class Component : Object
@@ -354,7 +324,6 @@ namespace UnityEngine
         public T[] GetComponents<T>() => owner.GetComponents<T>();
         public T GetComponentInChildren<T>(bool includeInactive = false) => owner.GetComponentInChildren<T>(includeInactive);
         public T[] GetComponentsInChildren<T>(bool includeInactive = false) => owner.GetComponentsInChildren<T>(includeInactive);
-        public T GetComponentInParent<T>() => owner.GetComponentInParent<T>();
 
         public void SendMessage(string methodName, object value = null, SendMessageOptions options = SendMessageOptions.RequireReceiver)
         {
@@ -399,8 +368,6 @@ namespace UnityEngine
         internal bool started;
         internal bool onEnableCalled;
         internal readonly List<Coroutine> coroutines = new List<Coroutine>();
-
-        public bool useGUILayout { get; set; } = true;
 
         public Coroutine StartCoroutine(IEnumerator routine) => StartCoroutine(routine, null);
 
@@ -461,18 +428,6 @@ namespace UnityEngine
             }
         }
 
-        public void Invoke(string methodName, float time)
-        {
-            StartCoroutine(InvokeLater(methodName, time));
-        }
-
-        IEnumerator InvokeLater(string methodName, float time)
-        {
-            yield return new WaitForSeconds(time);
-            GetType().GetMethod(methodName, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic)?.Invoke(this, null);
-        }
-
-        public static void print(object message) => Debug.Log(message);
     }
 
     public class Transform : Component, IEnumerable
@@ -512,30 +467,6 @@ namespace UnityEngine
         public Transform GetChild(int index) => children[index];
 
         public IEnumerator GetEnumerator() => children.ToList().GetEnumerator();
-
-        public Transform Find(string n)
-        {
-            Transform t = this;
-            foreach (var part in n.Split('/'))
-            {
-                t = t?.children.FirstOrDefault(c => c.name == part);
-            }
-            return t;
-        }
-
-        public int GetSiblingIndex() => parentTransform != null ? parentTransform.children.IndexOf(this) : 0;
-
-        public void SetSiblingIndex(int index)
-        {
-            if (parentTransform != null)
-            {
-                parentTransform.children.Remove(this);
-                parentTransform.children.Insert(Mathf.Clamp(index, 0, parentTransform.children.Count), this);
-            }
-        }
-
-        public void SetAsLastSibling() => SetSiblingIndex(int.MaxValue);
-        public void SetAsFirstSibling() => SetSiblingIndex(0);
 
         public void SetParent(Transform newParent) => SetParent(newParent, true);
 
@@ -587,12 +518,6 @@ namespace UnityEngine
             set => localScl = value;
         }
 
-        public Vector3 localEulerAngles
-        {
-            get => localRot.eulerAngles;
-            set => localRot = Quaternion.Euler(value);
-        }
-
         public Vector3 position
         {
             get => parentTransform == null ? localPos : parentTransform.TransformPoint(localPos);
@@ -626,33 +551,11 @@ namespace UnityEngine
             return new Vector3(Div(local.x, s.x), Div(local.y, s.y), Div(local.z, s.z));
         }
 
-        public Vector3 TransformDirection(Vector3 d) => rotation * d;
-
         public void Translate(Vector3 translation, Space relativeTo = Space.Self)
         {
             position += relativeTo == Space.Self ? rotation * translation : translation;
         }
 
-        public void Translate(float x, float y, float z) => Translate(new Vector3(x, y, z));
-
-        public void Rotate(Vector3 eulers, Space relativeTo = Space.Self)
-        {
-            Quaternion q = Quaternion.Euler(eulers);
-            if (relativeTo == Space.Self)
-            {
-                localRot = localRot * q;
-            }
-            else
-            {
-                rotation = q * rotation;
-            }
-        }
-
-        public void LookAt(Vector3 worldPosition)
-        {
-            Vector3 d = worldPosition - position;
-            rotation = Quaternion.Euler(0, 0, Mathf.Atan2(d.y, d.x) * Mathf.Rad2Deg - 90);
-        }
     }
 
     public class RectTransform : Transform
@@ -668,12 +571,6 @@ namespace UnityEngine
         {
             get => localPosition;
             set => localPosition = new Vector3(value.x, value.y, localPosition.z);
-        }
-
-        public Vector3 anchoredPosition3D
-        {
-            get => localPosition;
-            set => localPosition = value;
         }
 
         public Rect rect => new Rect(-sizeDelta.x * pivot.x, -sizeDelta.y * pivot.y, sizeDelta.x, sizeDelta.y);

@@ -25,10 +25,6 @@ namespace UnityEngine.SceneManagement
             scenes[buildIndex] = Tuple.Create(name, build);
         }
 
-        public static event Action<Scene, LoadSceneMode> sceneLoaded;
-
-        public static Scene GetActiveScene() => active;
-
         public static Scene GetSceneByBuildIndex(int buildIndex)
         {
             return scenes.TryGetValue(buildIndex, out var s) ? new Scene { index = buildIndex, sceneName = s.Item1 } : default(Scene);
@@ -43,8 +39,6 @@ namespace UnityEngine.SceneManagement
             active = scene;
             return true;
         }
-
-        internal static bool IsLoaded(int buildIndex) => loaded.Contains(buildIndex);
 
         public static void LoadScene(int buildIndex, LoadSceneMode mode = LoadSceneMode.Single)
         {
@@ -112,15 +106,6 @@ namespace UnityEngine.SceneManagement
                     EngineHost.Awaken(go);
                 }
             }
-            sceneLoaded?.Invoke(scene, mode);
-        }
-
-        internal static void Reset()
-        {
-            scenes.Clear();
-            loaded.Clear();
-            pending.Clear();
-            active = default(Scene);
         }
 
         sealed class SceneLoad : AsyncOperation
