@@ -11,11 +11,6 @@ namespace Evvezo.Data
 {
     public enum Difficulty
     {
-        SuperEasy = 0,
-        Easy = 1,
-        Normal = 2,
-        Advanced = 3,
-        SuperHard = 4
     }
 
     public enum NoteDataType
@@ -38,7 +33,8 @@ namespace Evvezo.Data
 
     public static class NoteGeneration
     {
-        // Smallest gap in seconds between kept notes, indexed by Difficulty.
+        // Smallest gap in seconds between kept notes, indexed by the Difficulty value, from 0 (super
+        // easy) to 4 (super hard).
         static readonly float[] MinGaps = { 0.6f, 0.4f, 0.25f, 0.15f, 0f };
 
         // Calls onDone with the notes in time order, or onError with a message on bad input. Both

@@ -13,9 +13,6 @@ namespace Firebase
 
     public class FirebaseException : Exception
     {
-        public FirebaseException(string message) : base(message)
-        {
-        }
     }
 
     public static class FirebaseApp

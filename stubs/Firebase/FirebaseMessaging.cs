@@ -6,31 +6,16 @@ namespace Firebase.Messaging
 {
     public class FirebaseMessage
     {
-        public FirebaseMessage(IDictionary<string, string> data)
-        {
-            Data = data;
-        }
-
         public IDictionary<string, string> Data { get; }
     }
 
     public class TokenReceivedEventArgs : EventArgs
     {
-        public TokenReceivedEventArgs(string token)
-        {
-            Token = token;
-        }
-
         public string Token { get; }
     }
 
     public class MessageReceivedEventArgs : EventArgs
     {
-        public MessageReceivedEventArgs(FirebaseMessage message)
-        {
-            Message = message;
-        }
-
         public FirebaseMessage Message { get; }
     }
 

@@ -5,29 +5,15 @@ using System;
 public class IronSourcePlacement
 {
     private readonly string placementName;
-    private readonly string rewardName;
-    private readonly int rewardAmount;
 
-    public IronSourcePlacement(string placementName, string rewardName, int rewardAmount)
+    public IronSourcePlacement(string placementName)
     {
         this.placementName = placementName;
-        this.rewardName = rewardName;
-        this.rewardAmount = rewardAmount;
     }
 
     public string getPlacementName()
     {
         return placementName;
-    }
-
-    public string getRewardName()
-    {
-        return rewardName;
-    }
-
-    public int getRewardAmount()
-    {
-        return rewardAmount;
     }
 }
 
@@ -77,7 +63,7 @@ public class IronSource
     public void showRewardedVideo(string placementName)
     {
         Console.WriteLine(Prefix + "showRewardedVideo " + placementName);
-        IronSourceEvents.RaiseRewarded(new IronSourcePlacement(placementName, "reward", 1));
+        IronSourceEvents.RaiseRewarded(new IronSourcePlacement(placementName));
         IronSourceEvents.RaiseClosed();
     }
 }

@@ -12,8 +12,7 @@ namespace UnityEngine
     public enum RuntimePlatform
     {
         LinuxPlayer,
-        Android,
-        IPhonePlayer
+        Android
     }
 
     public enum SystemLanguage

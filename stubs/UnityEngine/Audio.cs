@@ -10,7 +10,6 @@ namespace UnityEngine
 {
     public enum FFTWindow
     {
-        Rectangular = 0,
         Triangle = 1,
         Hamming = 2,
         Hanning = 3,

@@ -11,9 +11,7 @@ namespace UnityEngine
     public enum AudioType
     {
         UNKNOWN = 0,
-        AIFF,
         MPEG,
-        OGGVORBIS,
         WAV
     }
 
@@ -185,8 +183,6 @@ namespace UnityEngine.Networking
         }
 
         public byte[] data => received;
-
-        public string text => received == null ? null : Encoding.UTF8.GetString(received).TrimStart('\uFEFF');
     }
 
     public sealed class DownloadHandlerBuffer : DownloadHandler

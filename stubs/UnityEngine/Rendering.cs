@@ -8,7 +8,6 @@ namespace UnityEngine
 {
     public enum TransparencySortMode
     {
-        Default,
         Orthographic
     }
 
