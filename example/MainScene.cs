@@ -38,6 +38,7 @@ static class MainScene
         var managers = new GameObject("Managers").transform;
         Ui.Add<LocalizationHelper>("Localization", managers);
         var gameHelper = Ui.Add<GameHelper>("GameHelper", managers);
+        gameHelper.androidAppId = "com.example.game";
         Ui.Add<AnalyticsHelper>("Analytics", managers);
         Ui.Add<ColorHelper>("Colors", managers);
         Ui.Add<EggsEventHelper>("Eggs", managers);
