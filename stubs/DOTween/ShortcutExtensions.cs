@@ -85,28 +85,25 @@ namespace DG.Tweening
 
         public static Tweener DOFade(this SpriteRenderer target, float endValue, float duration)
         {
-            return new Tweener(target, duration, () =>
-            {
-                float from = target.color.a;
-                return t =>
-                {
-                    Color c = target.color;
-                    c.a = Mathf.LerpUnclamped(from, endValue, t);
-                    target.color = c;
-                };
-            });
+            return Fade(target, () => target.color, c => target.color = c, endValue, duration);
         }
 
         public static Tweener DOFade(this Graphic target, float endValue, float duration)
         {
+            return Fade(target, () => target.color, c => target.color = c, endValue, duration);
+        }
+
+        /// <summary>Tweens the alpha of the colour that get reads and set writes.</summary>
+        static Tweener Fade(object target, System.Func<Color> get, System.Action<Color> set, float endValue, float duration)
+        {
             return new Tweener(target, duration, () =>
             {
-                float from = target.color.a;
+                float from = get().a;
                 return t =>
                 {
-                    Color c = target.color;
+                    Color c = get();
                     c.a = Mathf.LerpUnclamped(from, endValue, t);
-                    target.color = c;
+                    set(c);
                 };
             });
         }
