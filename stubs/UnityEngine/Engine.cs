@@ -158,10 +158,7 @@ namespace UnityEngine
             {
                 foreach (var mb in g.components.OfType<MonoBehaviour>().ToList())
                 {
-                    foreach (var c in mb.coroutines.ToList())
-                    {
-                        c.Stop();
-                    }
+                    mb.StopAllCoroutines();
                     Disable(mb);
                 }
             }
@@ -207,10 +204,7 @@ namespace UnityEngine
         {
             if (c is MonoBehaviour mb)
             {
-                foreach (var co in mb.coroutines.ToList())
-                {
-                    co.Stop();
-                }
+                mb.StopAllCoroutines();
                 Disable(mb);
                 if (mb.awoken)
                 {
