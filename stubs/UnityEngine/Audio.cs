@@ -389,15 +389,16 @@ namespace UnityEngine
             int end = (int)(time * audioClip.frequency);
             var raw = new float[size * channels];
             audioClip.GetData(raw, end - size);
-            var re = new double[size];
-            var im = new double[size];
+            var windowed = new double[size];
+            var re = new double[n + 1];
+            var im = new double[n + 1];
             int c = Mathf.Clamp(channel, 0, channels - 1);
             for (int i = 0; i < size; i++)
             {
                 float value = end - size + i >= 0 ? raw[i * channels + c] : 0f;
-                re[i] = value * WindowAt(window, i, size);
+                windowed[i] = value * WindowAt(window, i, size);
             }
-            Fourier.Transform(re, im);
+            Fourier.RealTransform(windowed, re, im);
             for (int k = 0; k < n; k++)
             {
                 samples[k] = (float)(Math.Sqrt(re[k] * re[k] + im[k] * im[k]) / n) * volume;
@@ -447,10 +448,6 @@ namespace UnityEngine
         }
     }
 
-    /// <summary>
-    /// Plain radix-2 FFT, giving FftSharp's results: FftSharp 2.2 takes milliseconds per
-    /// 2048-point transform on Mono, too slow to analyse whole songs.
-    /// </summary>
     /// <summary>Spectra through FftSharp.</summary>
     internal static class Fourier
     {
@@ -462,22 +459,6 @@ namespace UnityEngine
             {
                 re[k] = spectrum[k].Real;
                 im[k] = spectrum[k].Imaginary;
-            }
-        }
-
-        /// <summary>Transforms re + i im in place; the length must be a power of two.</summary>
-        internal static void Transform(double[] re, double[] im)
-        {
-            var values = new System.Numerics.Complex[re.Length];
-            for (int k = 0; k < re.Length; k++)
-            {
-                values[k] = new System.Numerics.Complex(re[k], im[k]);
-            }
-            FftSharp.FFT.Forward(values);
-            for (int k = 0; k < re.Length; k++)
-            {
-                re[k] = values[k].Real;
-                im[k] = values[k].Imaginary;
             }
         }
     }
