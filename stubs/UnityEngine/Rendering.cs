@@ -1,7 +1,6 @@
 // Stand-in for the Unity engine (UnityEngine rendering types): Sprite, Texture2D, Material, the
 // sprite, trail and text renderers, Camera, ParticleSystem, Animator and AnimationClip. Nothing is
 // drawn or animated; each keeps the state scripts set and read. Texture sizes come from PNG headers.
-using System.Collections.Generic;
 using System.IO;
 
 namespace UnityEngine
@@ -131,8 +130,6 @@ namespace UnityEngine
         float lifetime = 5f;
         Color tint = Color.white;
         bool collides;
-        bool playing;
-        int emitted;
 
         /// <summary>A view onto the system's main settings; setting through a copy changes the system.</summary>
         public struct MainModule
@@ -177,20 +174,17 @@ namespace UnityEngine
         public MainModule main => new MainModule(this);
         public CollisionModule collision => new CollisionModule(this);
 
+        /// <summary>No particles are simulated, so playing, stopping and emitting change nothing.</summary>
         public void Play()
         {
-            playing = true;
         }
 
         public void Stop()
         {
-            playing = false;
         }
 
-        /// <summary>Counts the particles asked for; none are simulated.</summary>
         public void Emit(int count)
         {
-            emitted += count;
         }
     }
 
@@ -202,14 +196,11 @@ namespace UnityEngine
 
     public class Animator : Behaviour
     {
-        readonly HashSet<string> triggers = new HashSet<string>();
-
         public float speed { get; set; } = 1f;
 
-        /// <summary>Marks the trigger as set; with no state machine it stays set.</summary>
+        /// <summary>There is no state machine, so a trigger changes nothing.</summary>
         public void SetTrigger(string name)
         {
-            triggers.Add(name);
         }
     }
 }

@@ -17,7 +17,6 @@ namespace UnityEngine.SceneManagement
         static readonly Dictionary<int, Tuple<string, Action>> scenes = new Dictionary<int, Tuple<string, Action>>();
         static readonly HashSet<int> loaded = new HashSet<int>();
         static readonly List<Tuple<int, LoadSceneMode, SceneLoad>> pending = new List<Tuple<int, LoadSceneMode, SceneLoad>>();
-        static Scene active;
 
         /// <summary>Host: registers the code that builds the scene with the given build index.</summary>
         public static void RegisterScene(int buildIndex, string name, Action build)
@@ -30,14 +29,10 @@ namespace UnityEngine.SceneManagement
             return scenes.TryGetValue(buildIndex, out var s) ? new Scene { index = buildIndex, sceneName = s.Item1 } : default(Scene);
         }
 
+        /// <summary>Nothing here reads the active scene, so this only tells whether the scene is loaded.</summary>
         public static bool SetActiveScene(Scene scene)
         {
-            if (!scene.IsValid() || !loaded.Contains(scene.buildIndex))
-            {
-                return false;
-            }
-            active = scene;
-            return true;
+            return scene.IsValid() && loaded.Contains(scene.buildIndex);
         }
 
         public static void LoadScene(int buildIndex, LoadSceneMode mode = LoadSceneMode.Single)
@@ -85,10 +80,6 @@ namespace UnityEngine.SceneManagement
             }
             var scene = new Scene { index = buildIndex, sceneName = s.Item1 };
             loaded.Add(buildIndex);
-            if (mode == LoadSceneMode.Single || !active.IsValid())
-            {
-                active = scene;
-            }
             var before = EngineHost.SceneForNewObjects;
             var built = new List<GameObject>();
             using (EngineHost.BuildingScope())
