@@ -68,8 +68,13 @@ public class GameUIManager : MonoBehaviour
         LifeCountdownHelper.instance.StartUpdate();
         gift.CheckToShow();
         restoreButton.OnRestore += OnRestore;
-        NotifiHelper.CheckNotifiData(notifications => UILog.Log("[GameUIManager] Notifications: " + notifications.Count));
+        CheckNotifications();
         StartCoroutine(FetchRemoteConfig());
+    }
+
+    static void CheckNotifications()
+    {
+        NotifiHelper.CheckNotifiData(notifications => UILog.Log("[GameUIManager] Notifications: " + notifications.Count));
     }
 
     /// <summary>
@@ -98,7 +103,8 @@ public class GameUIManager : MonoBehaviour
     {
         foreach (var field in typeof(GameConfig).GetFields())
         {
-            if (string.IsNullOrEmpty(FirebaseHelper.RemoteGetValueString(field.Name)))
+            string value = FirebaseHelper.RemoteGetValueString(field.Name);
+            if (string.IsNullOrEmpty(value))
             {
                 continue;
             }
@@ -112,7 +118,7 @@ public class GameUIManager : MonoBehaviour
             }
             else if (field.FieldType == typeof(string))
             {
-                field.SetValue(GameConfig, FirebaseHelper.RemoteGetValueString(field.Name));
+                field.SetValue(GameConfig, value);
             }
         }
     }
@@ -160,7 +166,7 @@ public class GameUIManager : MonoBehaviour
         else
         {
             LifeCountdownHelper.instance.StartUpdate();
-            NotifiHelper.CheckNotifiData(notifications => UILog.Log("[GameUIManager] Notifications: " + notifications.Count));
+            CheckNotifications();
         }
     }
 
@@ -445,9 +451,6 @@ public class GameUIManager : MonoBehaviour
     }
 
     /// <summary>
-    /// The language button: the next language, and the lists drawn again in it.
-    /// </summary>
-    /// <summary>
     /// The admin tools open the stage editor on the focused stage.
     /// </summary>
     public void ShowStageEdit()
@@ -455,6 +458,9 @@ public class GameUIManager : MonoBehaviour
         UIStageEdit.Show(curTrack, curStage);
     }
 
+    /// <summary>
+    /// The language button: the next language, and the lists drawn again in it.
+    /// </summary>
     public void NextLanguage()
     {
         LocalizationHelper.NextLanguage();
