@@ -1,4 +1,3 @@
-using System;
 using System.Linq;
 using UnityEngine;
 using Xunit;
@@ -63,9 +62,7 @@ public class OpenGameTests
     {
         Game.Run(() =>
         {
-            EngineHost.DataFolder = (string)AppDomain.CurrentDomain.GetData("data");
-            PlayerPrefs.SetString("localize", "fr-FR");
-            PlayerPrefs.Save();
+            Game.Prefs(() => PlayerPrefs.SetString("localize", "fr-FR"));
             Game.Boot();
 
             Assert.Contains("title left: Get more songs", Game.Screen);
