@@ -111,8 +111,9 @@ static class MainScene
 
         var top = Ui.Popup("Menu", canvas, true);
         manager.menuTop = top;
-        var lives = Ui.Add<LifeCountdownHelper>("Lives", top.transform);
-        lives.lifeText = Ui.Label("Text", lives.transform);
+        // The countdown sits with the managers, so it goes on while the menu is hidden by a run.
+        var lives = Ui.Add<LifeCountdownHelper>("Lives", managers);
+        lives.lifeText = Ui.Label("Text", Ui.Panel("Lives", top.transform));
 
         var inGame = Ui.Popup("InGame", canvas);
         manager.menuInGame = inGame;

@@ -62,9 +62,7 @@ public class GameUIManager : MonoBehaviour
         GameStatus = GameStatus.MENU;
         LocalizationHelper.localizationText = languageText;
         LocalizationHelper.UpdateView();
-        StageListView.instance.FillData(true, null);
-        CharacterListView.instance.FillData();
-        MapListView.instance.FillData();
+        ReloadListViews();
         LifeCountdownHelper.instance.StartUpdate();
         gift.CheckToShow();
         restoreButton.OnRestore += OnRestore;
@@ -420,11 +418,13 @@ public class GameUIManager : MonoBehaviour
     }
 
     /// <summary>
-    /// Back from a run (or a failed load) to the stage list.
+    /// Back from a run (or a failed load) to the stage list. A run left from the pause menu ends:
+    /// the player is put away (its on-road check stops) until the next map is built.
     /// </summary>
     public void BackToMenu()
     {
         GameStatus = GameStatus.MENU;
+        MapRegenaration.instance.player.gameObject.SetActive(false);
         TouchPanelEventScript.isPause = false;
         touchPanel.SetActive(false);
         loadStageCanvas.gameObject.SetActive(false);
@@ -432,7 +432,7 @@ public class GameUIManager : MonoBehaviour
         menuPause.Hide();
         menuTop.Show();
         stagesCanvas.Show();
-        ReloadStageListView();
+        ReloadListViews();
         gift.CheckToShow();
     }
 
@@ -464,6 +464,14 @@ public class GameUIManager : MonoBehaviour
     public void NextLanguage()
     {
         LocalizationHelper.NextLanguage();
+        ReloadListViews();
+    }
+
+    /// <summary>
+    /// The stage, character and map lists drawn from the saved data: what the stars unlock.
+    /// </summary>
+    static void ReloadListViews()
+    {
         ReloadStageListView();
         CharacterListView.instance.FillData();
         MapListView.instance.FillData();

@@ -29,7 +29,11 @@ public class MenuTests
         Game.Run(() =>
         {
             Game.Boot();
-            GameUIManager.UserData.currentLife = 0;
+            for (int run = 0; run < 15; run++)
+            {
+                Play.Miss("First Steps");
+            }
+            Assert.Equal(0, Play.Saved.currentLife);
             Play.Open("First Steps");
             Assert.Equal(GameStatus.MENU, GameUIManager.GameStatus);
             Assert.Contains("Video/Text: Watch video", Game.Screen);
@@ -60,8 +64,11 @@ public class MenuTests
             Assert.Equal(13, GameUIManager.UserData.currentLife);
             Assert.StartsWith("Lives/Text: 13/15 | 02:5", Game.Screen.Split('\n').First(l => l.StartsWith("Lives")));
 
+            Play.Miss("First Steps");
+            Assert.Equal(12, GameUIManager.UserData.currentLife);
             Host.Wait(181);
-            Assert.Equal(14, GameUIManager.UserData.currentLife);
+            Assert.Equal(13, GameUIManager.UserData.currentLife);
+            Assert.StartsWith("Lives/Text: 13/15 | 02:", Game.Screen.Split('\n').First(l => l.StartsWith("Lives")));
         });
     }
 
@@ -94,7 +101,7 @@ public class MenuTests
     }
 
     [Fact]
-    public void CharactersUnlockByStarsOrVideosAndTheSelectedOneRuns()
+    public void ACharacterUnlocksWhenItsVideosAreWatched()
     {
         Game.Run(() =>
         {
@@ -106,13 +113,20 @@ public class MenuTests
             Assert.Contains("Info/Video: watch video | 1 left", Game.Screen);
             Host.Click("UnlockVideo");
             Assert.True(Play.Saved.chars.First(x => x.id == "robot").isUnlocked);
+        });
+    }
 
-            GameUIManager.UserData.stages.First(x => x.id == "firststeps").rank = 3;
-            CharacterListView.instance.FillData();
-            Assert.True(GameUIManager.UserData.chars.First(x => x.id == "ninja").isUnlocked);
-            Host.Click("ninja");
+    [Fact]
+    public void TheStarsOfARunUnlockCharactersInTheMenuAndTheSelectedOneRunsNext()
+    {
+        Game.Run(() =>
+        {
+            Game.Boot();
+            PlayToThreeStars();
+            Host.Click("robot");
+            Assert.DoesNotContain("Info/Status", Game.Screen);
             Play.Open("First Steps");
-            Assert.Equal("Ninja(Clone)", Play.Player.character.name);
+            Assert.Equal("Robot(Clone)", Play.Player.character.name);
         });
     }
 
@@ -125,12 +139,23 @@ public class MenuTests
             Host.Click("Map_02");
             Assert.Equal(0, GameUIManager.UserData.currentMap);
 
-            GameUIManager.UserData.stages.First(x => x.id == "firststeps").rank = 3;
-            MapListView.instance.FillData();
+            PlayToThreeStars();
             Host.Click("Map_02");
             Assert.Equal(1, GameUIManager.UserData.currentMap);
             Play.Open("First Steps");
             Assert.Equal("Map_02", MapChild.currentSpriteName);
         });
+    }
+
+    /// <summary>An auto-played run of the first song, to its 3 stars, and back to the menu.</summary>
+    static void PlayToThreeStars()
+    {
+        Host.Click("Settings");
+        Host.Click("AutoPlay");
+        Play.Open("First Steps");
+        Play.Start();
+        Play.UntilGameOver();
+        Host.Click("Home");
+        Host.Wait(1);
     }
 }

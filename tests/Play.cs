@@ -5,13 +5,32 @@ static class Play
 {
     public static PlayerController Player => MapRegenaration.instance.player;
 
-    /// <summary>Clicks the stage entry twice (focus, then play) and waits for the map.</summary>
+    /// <summary>
+    /// Clicks the stage entry twice (focus, then play) and waits while the stage loads: its map is
+    /// built on a thread in real time, so the wait is bounded by a minute of real time.
+    /// </summary>
     public static void Open(string title)
     {
         Host.Click(title);
         Host.Wait(1);
         Host.Click(title);
-        Host.Wait(5);
+        Host.Wait(1);
+        var bound = System.DateTime.Now.AddMinutes(1);
+        while (GameUIManager.GameStatus == GameStatus.LOADING && System.DateTime.Now < bound)
+        {
+            EngineHost.Step();
+        }
+        Host.Wait(0.5f);
+    }
+
+    /// <summary>Plays a stage without tapping, so the first turn is missed, and goes Home.</summary>
+    public static void Miss(string title)
+    {
+        Open(title);
+        Start();
+        UntilGameOver();
+        Host.Click("Home");
+        Host.Wait(1);
     }
 
     /// <summary>The first tap starts the run once the music has begun.</summary>

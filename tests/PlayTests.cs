@@ -80,6 +80,28 @@ public class PlayTests
     }
 
     [Fact]
+    public void HomeFromThePauseMenuEndsTheRunWithNoRecordAndTheNextStageStartsClean()
+    {
+        Game.Run(() =>
+        {
+            Game.Boot();
+            Play.Open("First Steps");
+            Play.Start();
+            Host.Click("Pause");
+            Host.Click("Home");
+            Host.Wait(1);
+            Play.Open("First Steps");
+            Host.Wait(5);
+
+            Assert.Equal(GameStatus.PLAYING, GameUIManager.GameStatus);
+            Assert.DoesNotContain("GameOver/", Game.Screen);
+            Assert.Equal(0, Play.Saved.stages.First(x => x.id == "firststeps").process);
+            Play.Start();
+            Assert.True(Play.Player.isStart);
+        });
+    }
+
+    [Fact]
     public void ContinueRestartsAtTheLastStarWithItsScore()
     {
         Game.Run(() =>
