@@ -10,13 +10,17 @@ using UnityEngine.UI;
 
 /// <summary>
 /// The host's part: it starts the engine stand-in on the splash scene and runs the start's
-/// commands: wait S, tap, click NAME, set NAME VALUE, screen.
+/// commands: wait S, tap, click NAME, set NAME VALUE, pick PATH, screen.
 /// </summary>
 public static class Host
 {
-    /// <summary>Starts the game with its saved data (persistentDataPath, PlayerPrefs) in dataFolder.</summary>
-    public static void Boot(string dataFolder)
+    /// <summary>
+    /// Starts the game with its saved data (persistentDataPath, PlayerPrefs) in dataFolder; the
+    /// map's genAllMidiData checkbox is ticked or not.
+    /// </summary>
+    public static void Boot(string dataFolder, bool genAllMidiData = false)
     {
+        MainScene.GenAllMidiData = genAllMidiData;
         EngineHost.DataFolder = Path.GetFullPath(dataFolder);
         EngineHost.ResourcesFolder = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Resources");
         MainScene.Register();
@@ -41,6 +45,9 @@ public static class Host
             case "set":
                 var nameValue = arg.Split(new[] { ' ' }, 2);
                 return Set(nameValue[0], nameValue.Length > 1 ? nameValue[1] : "") ? "" : "no slider or field named " + nameValue[0];
+            case "pick":
+                Pick(arg);
+                return "";
             case "screen":
                 return Screen();
             case "":
@@ -88,6 +95,16 @@ public static class Host
         });
         EngineHost.Step();
         return true;
+    }
+
+    /// <summary>
+    /// The device's file picker answering with PATH: the message it sends to the callback object
+    /// and method that PickerHelper registers, as UnitySendMessage does; the next frame follows.
+    /// </summary>
+    public static void Pick(string path)
+    {
+        EngineHost.Invoke(() => EngineHost.FindAll<PickerHelper>().First(p => p.name == "PickerHelper").SendMessage("OnPickerComplete", path));
+        EngineHost.Step();
     }
 
     /// <summary>Sets an active slider's value or an input field's text, with its change event.</summary>

@@ -11,6 +11,9 @@ using UnityEngine.UI;
 /// </summary>
 static class MainScene
 {
+    /// <summary>The map's genAllMidiData checkbox, ticked by the start's --gen-all-midi.</summary>
+    public static bool GenAllMidiData;
+
     public static void Register()
     {
         SceneManager.RegisterScene(0, "Splash", BuildSplash);
@@ -39,6 +42,7 @@ static class MainScene
         Ui.Add<LocalizationHelper>("Localization", managers);
         var gameHelper = Ui.Add<GameHelper>("GameHelper", managers);
         gameHelper.androidAppId = "com.example.game";
+        gameHelper.androidAppUrl = "http://play.google.com/store/apps/details?id=com.example.game";
         Ui.Add<AnalyticsHelper>("Analytics", managers);
         Ui.Add<ColorHelper>("Colors", managers);
         Ui.Add<EggsEventHelper>("Eggs", managers);
@@ -51,7 +55,7 @@ static class MainScene
         Ui.Add<TapStreamHelper>("Tapstream", managers);
         Ui.Add<ApplovinHelper>("Applovin", managers);
         Ui.Add<NotifiHelper>("Notifications", managers);
-        Ui.Add<PickerHelper>("Picker", managers);
+        Ui.Add<PickerHelper>("PickerHelper", managers);
         Set(Ui.Add<AmaContentTools>("Content", managers), "initAtStart", true);
         var playGames = Ui.Add<GooglePlayGamesHelper>("PlayGames", managers);
         playGames.saveName = "userdata";
@@ -84,6 +88,7 @@ static class MainScene
 
         var map = Ui.Add<MapRegenaration>("Map", null);
         map.player = player;
+        map.genAllMidiData = GenAllMidiData;
         map.mapPrefabs = new[] { MapPrefab("Map_01", new Color(0.1f, 0.1f, 0.3f), new Color(1f, 0.8f, 0.3f)), MapPrefab("Map_02", new Color(0.3f, 0.1f, 0.1f), new Color(0.3f, 0.9f, 1f)) };
         map.starEfxPrefab = Prefabs.Circle("StarEfx");
         map.objMoveEfxPrefab = Prefabs.MoveEfx();
@@ -146,8 +151,9 @@ static class MainScene
         Characters(top.transform);
         Maps(top.transform);
         Ui.Button("Shop", top.transform, manager.popupIAP.Show, "Shop");
-        manager.gift = Gift(canvas, lives.lifeText.transform);
+        // The log first: its Awake reads the saved debug mode, which the gift's time depends on.
         Log(canvas, gameHelper, manager);
+        manager.gift = Gift(canvas, lives.lifeText.transform);
         StageEditor(canvas);
         Settings(top.transform, musicController, player, map, manager, gameHelper, playGames);
     }

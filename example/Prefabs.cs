@@ -50,12 +50,20 @@ static class Prefabs
             }
             return node;
         }
-        GameObject Turn(string name, string tag, out GameObject tap)
+        GameObject Turn(string name, string tag, float diagonal, out GameObject tap)
         {
             var node = Ui.Node(name, root.transform, false);
             Ui.Collider(node, tag, tile, Vector2.zero);
             Sprite("sprite", node.transform);
             tap = Ui.Add<TextMesh>("tap", node.transform, false).gameObject;
+            if (diagonal != 0)
+            {
+                // The corner of both headings: a second tile turned to the diagonal, so a tap a
+                // few frames off the turn still leads onto the road.
+                var corner = Ui.Node("corner", node.transform);
+                corner.transform.localRotation = Quaternion.Euler(0, 0, diagonal);
+                Ui.Collider(corner, tag, tile, Vector2.zero);
+            }
             return node;
         }
 
@@ -63,11 +71,11 @@ static class Prefabs
         var end = Ends("end");
         var normal = Road("normal", 0, 1);
         var small = Road("small", 1, 0.5f);
-        var jump = Turn("jump", "jump", out map.jumpTap);
-        var leftup = Turn("leftup", "map", out map.leftupTap);
-        var rightup = Turn("rightup", "map", out map.rightupTap);
-        var upleft = Turn("upleft", "map", out map.upleftTap);
-        var upright = Turn("upright", "map", out map.uprightTap);
+        var jump = Turn("jump", "jump", 0, out map.jumpTap);
+        var leftup = Turn("leftup", "map", 45, out map.leftupTap);
+        var rightup = Turn("rightup", "map", -45, out map.rightupTap);
+        var upleft = Turn("upleft", "map", 45, out map.upleftTap);
+        var upright = Turn("upright", "map", -45, out map.uprightTap);
         map.allChildren = new[] { start, end, normal, jump, leftup, rightup, upleft, upright, small };
         return map;
     }

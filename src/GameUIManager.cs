@@ -77,7 +77,7 @@ public class GameUIManager : MonoBehaviour
 
     /// <summary>
     /// Firebase's check and initialisation, then the remote config: each value found replaces
-    /// the GameConfig field of its name.
+    /// the GameConfig field of its name, and its testingAB is the player's A/B group.
     /// </summary>
     IEnumerator FetchRemoteConfig()
     {
@@ -92,6 +92,8 @@ public class GameUIManager : MonoBehaviour
             if (status == FirebaseStatus.Completed)
             {
                 ApplyRemoteConfig();
+                UserData.ABtesting = GameConfig.testingAB;
+                FirebaseHelper.UserABTesting(UserData.ABtesting);
                 SaveUserData(false, false);
             }
         }, TimeSpan.FromHours(GameConfig.checkPerHour));

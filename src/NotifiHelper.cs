@@ -51,7 +51,7 @@ public class NotifiHelper : MonoBehaviour {
         var time = DateTime.Today.AddDays(days).AddHours(hours).AddMinutes(minutes).AddSeconds(seconds);
         if (time <= DateTime.Now) time = time.AddDays(1);
 
-        var delayMs = (int)(time - DateTime.Today).TotalMilliseconds;
+        var delayMs = (int)(time - DateTime.Now).TotalMilliseconds;
         SetNotification(
             new NotiData(NotiId.RemiderOne, time, NotiRewardType.LiveInfinite, 15), 
             delayMs, "😎 Hey, did you miss something?", "Take this booster and explore...");
@@ -62,7 +62,7 @@ public class NotifiHelper : MonoBehaviour {
         var time = DateTime.Today.AddDays(days).AddHours(hours).AddMinutes(minutes).AddSeconds(seconds);
         if (time <= DateTime.Now) time = time.AddDays(1);
 
-        var delayMs = (int)(time - DateTime.Today).TotalMilliseconds;
+        var delayMs = (int)(time - DateTime.Now).TotalMilliseconds;
         SetNotification(
             new NotiData(NotiId.RemiderTwo, time, NotiRewardType.LiveInfinite, 30), 
             delayMs, "🎁 You've got 30 minutes infinity live!", "Check it right now!");
@@ -73,7 +73,7 @@ public class NotifiHelper : MonoBehaviour {
         var time = DateTime.Today.AddDays(days).AddHours(hours).AddMinutes(minutes).AddSeconds(seconds);
         if (time <= DateTime.Now) time = time.AddDays(1);
 
-        var delayMs = (int)(time - DateTime.Today).TotalMilliseconds;
+        var delayMs = (int)(time - DateTime.Now).TotalMilliseconds;
         SetNotification(
             new NotiData(NotiId.RemiderThree, time, NotiRewardType.LiveInfinite, 45), 
             delayMs, "🎁 You've got 45 minutes infinity live!", "Get it right now and let's play!");

@@ -29,6 +29,7 @@ public class PickerHelper : MonoBehaviour
     private void Awake()
     {
         instance = this;
+        SetListener();
     }
 
     void SetListener()
@@ -38,8 +39,8 @@ public class PickerHelper : MonoBehaviour
             if (Ajc != null) 
             {
                 Ajc.CallStatic("SetCallbackObject", "PickerHelper");
-                Ajc.CallStatic("SetCallbackMethodSuccess", "PickeCompleted");
-                Ajc.CallStatic("SetCallbackMethodFailure", "PickerFailed");
+                Ajc.CallStatic("SetCallbackMethodSuccess", "OnPickerComplete");
+                Ajc.CallStatic("SetCallbackMethodFailure", "OnPickerFailure");
             }
         }
     }

@@ -100,19 +100,14 @@ public class EditorTests
             Game.Prefs(() => PlayerPrefs.SetInt("debugStage", 1));
             Game.Boot();
             var clicks = Enumerable.Range(0, 8).Select(k => 1.0f + 0.5f * k).ToArray();
-            string mp3 = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName() + ".mp3");
+            string mp3 = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName(), "Mp3 Clicks - Band.mp3");
+            Directory.CreateDirectory(Path.GetDirectoryName(mp3));
             File.Copy(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "data", "Clicks - Band.mp3"), mp3);
-            foreach (var audio in new[] { ClickTrain("Clicks - Band.wav"), mp3 })
+            foreach (var (audio, title, id) in new[] { (ClickTrain("Wave Clicks - Band.wav"), "Wave Clicks", "WaveClicksBand"), (mp3, "Mp3 Clicks", "Mp3ClicksBand") })
             {
-                string id = "Clicks" + Path.GetExtension(audio).Substring(1);
                 OpenEditor("Get more songs");
-                Host.Set("Audio", audio);
-                Host.Set("Midi", "none");
-                Host.Set("Title", id);
-                Host.Set("Id", id);
-                Host.Click("Save");
-                Host.Wait(1);
-                OpenEditor(id);
+                Host.Click("BrowseAudio");
+                Host.Pick(audio);
                 Host.Click("CreateMidi");
                 Host.Wait(3);
 
@@ -123,7 +118,9 @@ public class EditorTests
                 Assert.All(notes.Zip(clicks, (n, c) => n.atTime - c), d => Assert.InRange(d, -0.03f, 0.03f));
                 Host.Click("Save");
                 Host.Wait(1);
-                Play.Open(id);
+                var track = Play.Saved.tracks.First(t => t.id == id);
+                Assert.Equal((title, "Band", audio), (track.name, track.artist, track.urlAudio));
+                Play.Open(title);
                 Assert.Equal(GameStatus.PLAYING, GameUIManager.GameStatus);
                 Assert.Equal(midi, GameUIManager.curTrack.urlMidi);
                 Play.Start();
@@ -143,8 +140,7 @@ public class EditorTests
             var console = new StringWriter();
             EngineHost.MessageLogged += message => console.WriteLine(message);
             Game.Prefs(() => PlayerPrefs.SetInt("debugStage", 1));
-            Game.Boot();
-            MapRegenaration.instance.genAllMidiData = true;
+            Game.Boot(genAllMidiData: true);
             Play.Open("First Steps");
 
             Assert.Contains("{\"id\":\"firststeps\",\"map\":[{\"time\":", console.ToString());

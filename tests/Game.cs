@@ -66,11 +66,14 @@ static class Game
         PlayerPrefs.Save();
     }
 
-    /// <summary>Boots the start with this run's data folder and waits for the main scene.</summary>
-    public static void Boot()
+    /// <summary>
+    /// Boots the start with this run's data folder (and --gen-all-midi or not) and waits for the
+    /// main scene.
+    /// </summary>
+    public static void Boot(bool genAllMidiData = false)
     {
         Debug.ShowLogs = false;
-        Host.Boot(Data);
+        Host.Boot(Data, genAllMidiData);
         Host.Wait(3);
     }
 

@@ -80,7 +80,9 @@ public class MenuTests
             Game.Boot();
             Host.Click("GiftButton");
             Host.Wait(1);
-            Assert.Contains("GiftButton/Status: HAPPY TIME | 0", Game.Screen);
+            var due = DateTime.Today.AddHours(DateTime.Now.Hour < 20 ? 20 : 44) - DateTime.Now;
+            var shown = TimeSpan.Parse(Game.Screen.Split('\n').First(l => l.StartsWith("Claim/Status: HAPPY TIME")).Split('|')[1]);
+            Assert.InRange((due - shown).TotalSeconds, -5, 5);
             Host.Click("Claim");
             Host.Wait(1);
             Assert.Equal(0, GameUIManager.UserData.infinityLifeCountDown);

@@ -40,19 +40,26 @@ static class Play
         Host.Wait(0.5f);
     }
 
-    /// <summary>Taps as the character reaches each of the next turns.</summary>
-    public static void TapTurns(int turns)
+    /// <summary>
+    /// Taps as the character reaches each of the next turns (at the turn, or at the frame nearest
+    /// to it); the turn numbered early is tapped at the frame nearest to 5 frames before it.
+    /// </summary>
+    public static void TapTurns(int turns, int early = -1)
     {
-        while (turns > 0 && Player.isStart)
+        float last = float.MaxValue;
+        for (int turn = 0; turn < turns && Player.isStart;)
         {
             var next = Player.nextAction;
-            if (next != null && (next.point - Player.transform.position).magnitude < 0.1f)
+            float distance = next != null ? (next.point - Player.transform.position).magnitude : float.MaxValue;
+            if (turn == early ? distance < 5.5f * Player.speed : distance < 0.1f || distance > last)
             {
                 Host.Tap();
-                turns--;
+                turn++;
+                last = float.MaxValue;
             }
             else
             {
+                last = distance;
                 EngineHost.Step();
             }
         }

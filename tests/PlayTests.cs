@@ -12,13 +12,13 @@ public class PlayTests
             Game.Boot();
             Play.Open("First Steps");
             Play.Start();
-            Play.TapTurns(12);
+            Play.TapTurns(12, early: 2);
             var missed = Play.Player.nextAction;
             Play.UntilGameOver();
 
             Assert.InRange((Play.Player.transform.position - missed.point).magnitude, 0f, 2f);
             string screen = Game.Screen;
-            Assert.Contains("GameOver/Score: 24", screen);
+            Assert.Contains("GameOver/Score: 23", screen);
             Assert.Contains("Rank/Star 1: *", screen);
             var stage = Play.Saved.stages.First(x => x.id == "firststeps");
             Assert.Equal(1, stage.rank);

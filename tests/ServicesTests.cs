@@ -55,7 +55,7 @@ public class ServicesTests
         {
             string remote = Path.Combine(Game.Data, "remote.json");
             Directory.CreateDirectory(Game.Data);
-            File.WriteAllText(remote, "{\"lifeMax\": 20, \"levelScale\": 1.5, \"contentVerion\": \"7\", \"notAField\": 3}");
+            File.WriteAllText(remote, "{\"lifeMax\": 20, \"levelScale\": 1.5, \"contentVerion\": \"7\", \"testingAB\": \"B\", \"notAField\": 3}");
             FirebaseRemoteConfig.ServerFilePath = remote;
             var console = new StringWriter();
             Console.SetOut(console);
@@ -68,8 +68,8 @@ public class ServicesTests
             Assert.Equal(20, Play.Saved.gameConfig.lifeMax);
             Play.Open("First Steps");
             Play.Start();
-            Assert.Contains("[FirebaseAnalytics] LogEvent level_start", console.ToString());
-            Assert.Contains("[UnityAnalytics] CustomEvent level_start", console.ToString());
+            Assert.Contains("[FirebaseAnalytics] LogEvent level_start level_index=0 level_rank=0 testingAB=B", console.ToString());
+            Assert.Contains("[UnityAnalytics] CustomEvent level_start level_index=0 level_rank=0 testingAB=B", console.ToString());
         });
     }
 

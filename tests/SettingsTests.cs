@@ -91,7 +91,7 @@ public class SettingsTests
             Assert.Contains("Device%20Model", Application.LastOpenedURL);
             Host.Click("Share");
             Host.Wait(2);
-            Assert.Contains("android.content.Intent", console.ToString());
+            Assert.Contains("DOWNLOAD NOW:\nhttp://play.google.com/store/apps/details?id=com.example.game", console.ToString());
             Assert.True(File.Exists(Path.Combine(Application.persistentDataPath, "screenshot.png")));
 
             Host.Click("Rate us");
