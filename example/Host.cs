@@ -20,10 +20,9 @@ public static class Host
     /// </summary>
     public static void Boot(string dataFolder, bool genAllMidiData = false)
     {
-        MainScene.GenAllMidiData = genAllMidiData;
         EngineHost.DataFolder = Path.GetFullPath(dataFolder);
         EngineHost.ResourcesFolder = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Resources");
-        MainScene.Register();
+        MainScene.Register(genAllMidiData);
         EngineHost.Invoke(() => SceneManager.LoadScene(0));
     }
 

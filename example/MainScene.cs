@@ -11,13 +11,11 @@ using UnityEngine.UI;
 /// </summary>
 static class MainScene
 {
-    /// <summary>The map's genAllMidiData checkbox, ticked by the start's --gen-all-midi.</summary>
-    public static bool GenAllMidiData;
-
-    public static void Register()
+    /// <summary>Registers the scenes; genAllMidiData is the map's checkbox (the start's --gen-all-midi).</summary>
+    public static void Register(bool genAllMidiData)
     {
         SceneManager.RegisterScene(0, "Splash", BuildSplash);
-        SceneManager.RegisterScene(1, "Main", Build);
+        SceneManager.RegisterScene(1, "Main", () => Build(genAllMidiData));
     }
 
     static void BuildSplash()
@@ -36,7 +34,7 @@ static class MainScene
         target.GetType().GetField(field, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Public).SetValue(target, value);
     }
 
-    static void Build()
+    static void Build(bool genAllMidiData)
     {
         var managers = new GameObject("Managers").transform;
         Ui.Add<LocalizationHelper>("Localization", managers);
@@ -88,7 +86,7 @@ static class MainScene
 
         var map = Ui.Add<MapRegenaration>("Map", null);
         map.player = player;
-        map.genAllMidiData = GenAllMidiData;
+        map.genAllMidiData = genAllMidiData;
         map.mapPrefabs = new[] { MapPrefab("Map_01", new Color(0.1f, 0.1f, 0.3f), new Color(1f, 0.8f, 0.3f)), MapPrefab("Map_02", new Color(0.3f, 0.1f, 0.1f), new Color(0.3f, 0.9f, 1f)) };
         map.starEfxPrefab = Prefabs.Circle("StarEfx");
         map.objMoveEfxPrefab = Prefabs.MoveEfx();

@@ -31,7 +31,7 @@ public class MenuTests
             Game.Boot();
             for (int run = 0; run < 15; run++)
             {
-                Play.Miss("First Steps");
+                Play.Through("First Steps");
             }
             Assert.Equal(0, Play.Saved.currentLife);
             Play.Open("First Steps");
@@ -64,7 +64,7 @@ public class MenuTests
             Assert.Equal(13, GameUIManager.UserData.currentLife);
             Assert.StartsWith("Lives/Text: 13/15 | 02:5", Game.Screen.Split('\n').First(l => l.StartsWith("Lives")));
 
-            Play.Miss("First Steps");
+            Play.Through("First Steps");
             Assert.Equal(12, GameUIManager.UserData.currentLife);
             Host.Wait(181);
             Assert.Equal(13, GameUIManager.UserData.currentLife);
@@ -154,10 +154,6 @@ public class MenuTests
     {
         Host.Click("Settings");
         Host.Click("AutoPlay");
-        Play.Open("First Steps");
-        Play.Start();
-        Play.UntilGameOver();
-        Host.Click("Home");
-        Host.Wait(1);
+        Play.Through("First Steps");
     }
 }

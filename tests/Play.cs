@@ -23,8 +23,11 @@ static class Play
         Host.Wait(0.5f);
     }
 
-    /// <summary>Plays a stage without tapping, so the first turn is missed, and goes Home.</summary>
-    public static void Miss(string title)
+    /// <summary>
+    /// Plays a stage through without tapping (so the first turn is missed, unless auto-play taps)
+    /// and goes Home.
+    /// </summary>
+    public static void Through(string title)
     {
         Open(title);
         Start();
