@@ -224,10 +224,12 @@ public class GameUIManager : MonoBehaviour
         }
     }
 
+    /// <summary>
+    /// The tracks in index order; each caller goes on with UpdateStageList, which saves.
+    /// </summary>
     public static void UpdateTrackList()
     {
         UserData.tracks = UserData.tracks.OrderBy(x => x.index).ToList();
-        SaveUserData(false, false);
     }
 
     /// <summary>
