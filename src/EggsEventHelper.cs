@@ -22,7 +22,7 @@ public class EggsEventHelper : MonoBehaviour
 
     public static bool IsStageValid(string currStageId)
     {
-        return instance.currentProgress <= 1000 && !instance.eggsStage.Contains(currStageId);
+        return instance.currentProgress < 1000 && !instance.eggsStage.Split('|').Contains(currStageId);
     }
 
     public static int TakeEgg(string currStageId)
@@ -45,7 +45,8 @@ public class EggsEventHelper : MonoBehaviour
         instance.eggsStage = "";
         instance.currentProgressIndex = 0;
         instance.currentProgress = instance.eggsProgress[instance.currentProgressIndex];
-        PlayerPrefs.DeleteAll();
+        PlayerPrefs.SetString(EATER_STAGE, instance.eggsStage);
+        PlayerPrefs.Save();
     }
 
     private void Awake()

@@ -25,11 +25,11 @@ public class GiftHelper : MonoBehaviour
         {
             if (_giftData == null)
             {
-                long timeClamp = (long)PlayerPrefs.GetFloat("giftDataTimeClamp", 0);
+                long.TryParse(PlayerPrefs.GetString("giftDataTimeClamp", "0"), out long timeClamp);
                 int timeValue = PlayerPrefs.GetInt("giftDataValue", 15);
                 _giftData = new GiftData(NotiId.HappyTime, NotiRewardType.LiveInfinite, timeValue, timeClamp);
 
-                PlayerPrefs.SetFloat("giftDataTimeClamp", _giftData.timeClamp);
+                PlayerPrefs.SetString("giftDataTimeClamp", _giftData.timeClamp.ToString());
                 PlayerPrefs.SetInt("giftDataValue", _giftData.value);
                 PlayerPrefs.Save();
             }
@@ -192,7 +192,7 @@ public class GiftHelper : MonoBehaviour
     {
         if (resetTimeClamp)
         {
-            PlayerPrefs.SetFloat("giftDataTimeClamp", 0);
+            PlayerPrefs.SetString("giftDataTimeClamp", "0");
             PlayerPrefs.SetInt("giftDataValue", 0);
             PlayerPrefs.Save();
         }

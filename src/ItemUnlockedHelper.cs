@@ -13,15 +13,23 @@ public class ItemUnlockedHelper : MonoBehaviour
     private Button button = null;
 
     private Sprite defaultSprite;
+    private bool hasDefaultSprite;
 
     private void Awake()
     {
-        // Restores the original sprite when a later call passes no icon.
-        defaultSprite = icon.sprite;
+        // Restores the original sprite when a later call passes no icon. A popup that starts
+        // inactive runs Awake only when the first Show enables it, so Show keeps it first.
+        if (!hasDefaultSprite)
+        {
+            defaultSprite = icon.sprite;
+            hasDefaultSprite = true;
+        }
     }
 
     public void Show(string _title, string _description = null, Sprite _icon = null, Action onClick = null, Action onGetRewarded = null)
     {
+        Awake();
+
         // Off then on, so an already showing popup is enabled again.
         gameObject.SetActive(false);
 
@@ -46,12 +54,17 @@ public class ItemUnlockedHelper : MonoBehaviour
             icon.sprite = defaultSprite;
         }
 
-        // Drops the previous call's action; a null onClick leaves the button inert.
+        // Drops the previous call's actions; with neither onClick nor onGetRewarded the button is inert.
         button.onClick.RemoveAllListeners();
 
         if (onClick != null)
         {
             button.onClick.AddListener(delegate { onClick(); });
+        }
+
+        if (onGetRewarded != null)
+        {
+            button.onClick.AddListener(delegate { onGetRewarded(); });
         }
 
         UIManager.SoundEfx("sfx_unlock");

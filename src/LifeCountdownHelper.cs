@@ -69,12 +69,19 @@ public class LifeCountdownHelper : MonoBehaviour
             }
 
             var reGet = timeDiff / livesBySeconds;
+            var countDown = GameUIManager.UserData.currentLifeCountDown - (timeDiff % livesBySeconds);
+            if (GameUIManager.UserData.currentLifeCountDown > 0 && countDown <= 0)
+            {
+                // The countdown ended while away: its life comes, and the next countdown goes on.
+                reGet++;
+                countDown += livesBySeconds;
+            }
             if (GameUIManager.UserData.currentLife <= maxLives)
             {
                 GameUIManager.UserData.currentLife = Mathf.Clamp(GameUIManager.UserData.currentLife + reGet, 0, maxLives);
             }
 
-            GameUIManager.UserData.currentLifeCountDown = GameUIManager.UserData.currentLife >= maxLives ? 0 : Mathf.Clamp(GameUIManager.UserData.currentLifeCountDown - (timeDiff % livesBySeconds), 0, livesBySeconds);
+            GameUIManager.UserData.currentLifeCountDown = GameUIManager.UserData.currentLife >= maxLives ? 0 : Mathf.Clamp(countDown, 0, livesBySeconds);
 
             if (GameUIManager.UserData.currentLife == 0 && GameUIManager.UserData.currentLifeCountDown == 0)
             {

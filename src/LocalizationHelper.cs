@@ -99,6 +99,7 @@ public class LocalizationHelper : MonoBehaviour
             case SystemLanguage.Chinese: fileName = ""; break;
 			default: fileName = "en-UK"; break;
 		}
+            stringCode = PlayerPrefs.GetString("localize", fileName);
 #else
             string systemLanguage = "en-UK";
             switch (Application.systemLanguage)
@@ -233,7 +234,7 @@ public class LocalizationHelper : MonoBehaviour
         {
             if (localizedData.ContainsKey(key))
             {
-                str = localizedData[key.Trim()];
+                str = localizedData[key];
             }
             else
             {

@@ -1,6 +1,8 @@
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System;
+using System.Linq;
+using System.Runtime.Serialization;
 using System.Runtime.Serialization.Formatters.Binary;
 using System.IO;
 
@@ -32,7 +34,7 @@ public class SongData
 
         using (FileStream stream = new FileStream(path, FileMode.Open, FileAccess.Read, FileShare.Read)) {
             
-            object obj = new BinaryFormatter().Deserialize(stream);
+            object obj = new BinaryFormatter { Binder = new SongDataBinder() }.Deserialize(stream);
 
             return (SongData)obj;
         }
@@ -42,6 +44,32 @@ public class SongData
         using (FileStream stream = new FileStream(path, FileMode.Create, FileAccess.Write, FileShare.None)) {
 
             new BinaryFormatter().Serialize(stream, songData);
+        }
+    }
+
+    /// <summary>
+    /// Lets Load build only the types a SongData is made of, so a replaced file can't make others.
+    /// </summary>
+    sealed class SongDataBinder : SerializationBinder
+    {
+        static readonly Type[] types = { typeof(SongData), typeof(AnalysisData), typeof(Onset), typeof(Beat), typeof(int), typeof(float) };
+        static readonly Type[] generics = { typeof(List<>), typeof(Dictionary<,>), typeof(ReadOnlyDictionary<,>), typeof(KeyValuePair<,>), EqualityComparer<int>.Default.GetType().GetGenericTypeDefinition() };
+
+        public override Type BindToType(string assemblyName, string typeName)
+        {
+            Type type = Type.GetType(typeName + ", " + assemblyName);
+            if (!IsSongDataType(type))
+            {
+                throw new SerializationException("Not a type of song data: " + typeName);
+            }
+            return type;
+        }
+
+        static bool IsSongDataType(Type type)
+        {
+            return type != null && (types.Contains(type)
+                || type.IsArray && IsSongDataType(type.GetElementType())
+                || type.IsGenericType && generics.Contains(type.GetGenericTypeDefinition()) && type.GetGenericArguments().All(IsSongDataType));
         }
     }
 }

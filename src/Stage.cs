@@ -25,14 +25,21 @@ public class Stage
     {
         return new Stage()
         {
+            numb = this.numb,
             id = this.id,
             index = this.index,
             perfect = this.perfect,
             process = this.process,
             rank = this.rank,
             totalPlay = this.totalPlay,
+            totalPlayPass = this.totalPlayPass,
+            totalPlayEnd = this.totalPlayEnd,
+            totalTime = this.totalTime,
             unlock = this.unlock,
-            unlockTemp = this.unlockTemp
+            unlockCost = this.unlockCost,
+            unlockType = this.unlockType,
+            unlockTemp = this.unlockTemp,
+            bestScore = this.bestScore
         };
     }
 }

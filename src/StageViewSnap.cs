@@ -338,7 +338,7 @@ public class StageViewSnap : MonoBehaviour {
 			} else { //Open track by current stage's unlockType/unlockCost
 				
 				//Get previous stage
-				Stage prevStage = GameUIManager.UserData.stages.FirstOrDefault (x => x.index == stage.index - 1 && !string.IsNullOrEmpty (stage.id));
+				Stage prevStage = GameUIManager.UserData.stages.FirstOrDefault (x => x.index == stage.index - 1 && !string.IsNullOrEmpty (x.id));
 				if (prevStage != null) {
 					
 					//Get previous track
@@ -348,7 +348,7 @@ public class StageViewSnap : MonoBehaviour {
 					// running, the track two indices back is named instead.
 					if (prevStage.unlockType == 1) {
 						if (prevStage.unlockTemp >= DateTime.Now.Ticks) {
-							prevTrack = GameUIManager.UserData.tracks.FirstOrDefault (x => x.index == track.index - 2 && !string.IsNullOrEmpty (track.id));
+							prevTrack = GameUIManager.UserData.tracks.FirstOrDefault (x => x.index == track.index - 2 && !string.IsNullOrEmpty (x.id));
 						}
 					}
 

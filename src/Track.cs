@@ -26,9 +26,18 @@ public class Track : TrackBase
             index = this.index,
             name = this.name,
             artist = this.artist,
+            status = this.status,
+            source = this.source,
+            note = this.note,
+            sourceUrl = this.sourceUrl,
             level = this.level,
             urlAudio = this.urlAudio,
             urlMidi = this.urlMidi,
+            midiType = this.midiType,
+            isPublished = this.isPublished,
+            speed = this.speed,
+            smoothCam = this.smoothCam,
+            zoomCam = this.zoomCam,
             updateTime = this.updateTime
         };
     }

@@ -47,6 +47,7 @@ public class UIImageFromWeb : MonoBehaviour
                     image = GetComponent<Image>();
                 image.sprite = sprite;
             }
+            request.Dispose();
         }
     }
 }

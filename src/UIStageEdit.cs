@@ -235,6 +235,13 @@ public class UIStageEdit : MonoBehaviour
         MidiHelper.OnProcessChanged += OnProcessChanged;
     }
 
+    void OnDestroy()
+    {
+        PickerHelper.OnPickCompleted -= OnPickerCompleted;
+        PickerHelper.OnPickFailed -= OnPickerFailed;
+        MidiHelper.OnProcessChanged -= OnProcessChanged;
+    }
+
     void OnPickerFailed(string data)
     {
         SetStatusInfo(data);
@@ -355,6 +362,7 @@ public class UIStageEdit : MonoBehaviour
                 return false;
             }
             track.urlAudio = mp3Url.text;
+            audioFile = FileUtils.Convert(track.urlAudio);
 
             if (string.IsNullOrEmpty(title.text))
             {
@@ -422,9 +430,9 @@ public class UIStageEdit : MonoBehaviour
             {
                 if (!GameUIManager.UserData.tracks.Any(x => x.id == track.id))
                 {
-                    GameUIManager.UserData.tracks.Insert(track.index, track);
                     if (!GameUIManager.UserData.stages.Any(x => x.id == track.id))
                     {
+                        GameUIManager.UserData.tracks.Insert(track.index, track);
                         GameUIManager.UserData.stages.Add(stage);
 
                         GameUIManager.UpdateTrackList();
@@ -449,6 +457,7 @@ public class UIStageEdit : MonoBehaviour
         }
         catch (Exception ex)
         {
+            SetStatusInfo(TAG + "Save: " + ex.Message);
             UILog.LogError(TAG + "Save: " + ex.Message + "\n" + ex.StackTrace);
         }
     }
@@ -465,16 +474,16 @@ public class UIStageEdit : MonoBehaviour
                 {
                     try
                     {
-                        if (checkTrack.urlAudio.Contains("http://"))
+                        if (checkTrack.urlAudio.Contains("http"))
                         {
-                            if (System.IO.File.Exists(checkTrack.id + ".mp3"))
+                            if (System.IO.File.Exists(Application.persistentDataPath + "/" + checkTrack.id + ".mp3"))
                             {
-                                System.IO.File.Delete(checkTrack.id + ".mp3");
+                                System.IO.File.Delete(Application.persistentDataPath + "/" + checkTrack.id + ".mp3");
                             }
 
-                            if (System.IO.File.Exists(checkTrack.id + ".mid"))
+                            if (System.IO.File.Exists(Application.persistentDataPath + "/" + checkTrack.id + ".mid"))
                             {
-                                System.IO.File.Delete(checkTrack.id + ".mid");
+                                System.IO.File.Delete(Application.persistentDataPath + "/" + checkTrack.id + ".mid");
                             }
                         }
                         else
@@ -491,6 +500,7 @@ public class UIStageEdit : MonoBehaviour
                         }
 
                         GameUIManager.UserData.tracks.Remove(checkTrack);
+                        GameUIManager.UserData.stages.RemoveAll(x => x.id == checkTrack.id);
                         GameUIManager.SaveUserData(false, false);
                         GameUIManager.ReloadStageListView();
 

@@ -7,12 +7,12 @@ using Xunit;
 
 public class EditorTests
 {
-    /// <summary>A click train: eight clicks every half second from 1 s, 22.05 kHz mono.</summary>
-    static string ClickTrain(string name)
+    /// <summary>A click train: eight (or that many) clicks every half second from 1 s, 22.05 kHz mono.</summary>
+    static string ClickTrain(string name, int clicks = 8)
     {
         const int rate = 22050;
         var samples = new short[rate * 5];
-        for (int k = 0; k < 8; k++)
+        for (int k = 0; k < clicks; k++)
         {
             int at = (int)((1.0 + 0.5 * k) * rate);
             for (int i = 0; i < 100; i++)
@@ -89,6 +89,49 @@ public class EditorTests
 
             Assert.DoesNotContain("title left: Clicks", Game.Screen);
             Assert.DoesNotContain(Play.Saved.tracks, t => t.id == "clicks");
+            Assert.DoesNotContain(Play.Saved.stages, s => s.id == "clicks");
+        });
+    }
+
+    [Fact]
+    public void ATrackSavedUnderANewIdIsACopyWithItsRecordButNotUnderAnIdAStageWasLeftWith()
+    {
+        Game.Run(() =>
+        {
+            Game.Prefs(() =>
+            {
+                PlayerPrefs.SetInt("debugStage", 1);
+                var left = new UserData();
+                left.tracks.AddRange(JsonUtility.FromJson<GameContentData>(Resources.Load<TextAsset>("content").text).tracks);
+                left.stages.Add(new Stage { id = "gone" });
+                PlayerPrefs.SetString("UserData", JsonUtility.ToJson(left));
+            });
+            Game.Boot();
+            Host.Click("Settings");
+            Host.Click("AutoPlay");
+            Play.Through("First Steps");
+            Host.Click("EditStage");
+            Host.Wait(1);
+            Host.Set("Audio", "copy.wav");
+            Host.Set("Midi", "copy.mid");
+            Host.Set("Id", "copy");
+            Host.Click("Save");
+            Host.Wait(1);
+
+            var saved = Play.Saved;
+            Assert.Equal(3, saved.tracks.First(t => t.id == "copy").smoothCam);
+            var (stage, copy) = (saved.stages.First(x => x.id == "firststeps"), saved.stages.First(x => x.id == "copy"));
+            Assert.True(stage.bestScore > 0);
+            Assert.Equal((stage.bestScore, stage.totalPlayEnd), (copy.bestScore, copy.totalPlayEnd));
+
+            OpenEditor("Get more songs");
+            Host.Set("Audio", "gone.wav");
+            Host.Set("Midi", "gone.mid");
+            Host.Set("Title", "Gone");
+            Host.Set("Id", "gone");
+            Host.Click("Save");
+            Assert.Contains("Toast/Message: gone stage id is exit", Game.Screen);
+            Assert.DoesNotContain(GameUIManager.UserData.tracks, t => t.id == "gone");
         });
     }
 
@@ -129,6 +172,17 @@ public class EditorTests
                 Host.Click("Home");
                 Host.Wait(1);
             }
+
+            // A path typed after another track's audio was picked: the MIDI is made from it.
+            OpenEditor("Get more songs");
+            Host.Set("Audio", ClickTrain("Four - Band.wav", 4));
+            Host.Set("Title", "Four");
+            Host.Set("Id", "four");
+            Host.Click("CreateMidi");
+            Host.Wait(3);
+            List<NoteData> four = null;
+            MidiHelper.GetNotesDefault(n => four = n, -1, File.ReadAllBytes(Path.Combine(Application.persistentDataPath, "four.mid")));
+            Assert.Equal(4, four.Count);
         });
     }
 

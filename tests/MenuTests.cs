@@ -56,40 +56,43 @@ public class MenuTests
         {
             Game.Prefs(() =>
             {
-                var away = new UserData { currentLife = 10, currentLifeCountDown = 60, updateTime = DateTime.Now.AddMinutes(-10).ToString() };
+                var away = new UserData { currentLife = 10, currentLifeCountDown = 30, updateTime = DateTime.Now.AddMinutes(-10).ToString() };
                 away.tracks.AddRange(JsonUtility.FromJson<GameContentData>(Resources.Load<TextAsset>("content").text).tracks);
                 PlayerPrefs.SetString("UserData", JsonUtility.ToJson(away));
             });
             Game.Boot();
-            Assert.Equal(13, GameUIManager.UserData.currentLife);
-            Assert.StartsWith("Lives/Text: 13/15 | 02:5", Game.Screen.Split('\n').First(l => l.StartsWith("Lives")));
+            Assert.Equal(14, GameUIManager.UserData.currentLife);
+            Assert.StartsWith("Lives/Text: 14/15 | 02:", Game.Screen.Split('\n').First(l => l.StartsWith("Lives")));
+            Assert.InRange(GameUIManager.UserData.currentLifeCountDown, 140, 150);
 
             Play.Through("First Steps");
-            Assert.Equal(12, GameUIManager.UserData.currentLife);
-            Host.Wait(181);
             Assert.Equal(13, GameUIManager.UserData.currentLife);
-            Assert.StartsWith("Lives/Text: 13/15 | 02:", Game.Screen.Split('\n').First(l => l.StartsWith("Lives")));
+            Host.Wait(181);
+            Assert.Equal(14, GameUIManager.UserData.currentLife);
+            Assert.StartsWith("Lives/Text: 14/15 | 02:", Game.Screen.Split('\n').First(l => l.StartsWith("Lives")));
         });
     }
 
     [Fact]
     public void TheDailyGiftWaitsForItsTimeThenGivesInfiniteLives()
     {
-        Game.Run(() =>
+        string data = Game.NewDataFolder();
+        Game.Run(data, () =>
         {
             Game.Boot();
-            Host.Click("GiftButton");
-            Host.Wait(1);
-            var due = DateTime.Today.AddHours(DateTime.Now.Hour < 20 ? 20 : 44) - DateTime.Now;
-            var shown = TimeSpan.Parse(Game.Screen.Split('\n').First(l => l.StartsWith("Claim/Status: HAPPY TIME")).Split('|')[1]);
-            Assert.InRange((due - shown).TotalSeconds, -5, 5);
+            AssertTheGiftIsDueAtEight();
             Host.Click("Claim");
             Host.Wait(1);
             Assert.Equal(0, GameUIManager.UserData.infinityLifeCountDown);
         });
+        Game.Run(data, () =>
+        {
+            Game.Boot();
+            AssertTheGiftIsDueAtEight();
+        });
         Game.Run(() =>
         {
-            Game.Prefs(() => PlayerPrefs.SetFloat("giftDataTimeClamp", 1));
+            Game.Prefs(() => PlayerPrefs.SetString("giftDataTimeClamp", "1"));
             Game.Boot();
             Assert.Contains("GiftButton/Status: HAPPY TIME | Get free lives", Game.Screen);
 
@@ -100,6 +103,16 @@ public class MenuTests
             Assert.InRange(GameUIManager.UserData.infinityLifeCountDown, 15 * 60 - 3, 15 * 60);
             Assert.Contains("Lives/Text: 999+ | 00:14:5", Game.Screen);
         });
+    }
+
+    /// <summary>A new gift is due at the next 20:00, after a restart too.</summary>
+    static void AssertTheGiftIsDueAtEight()
+    {
+        Host.Click("GiftButton");
+        Host.Wait(1);
+        var due = DateTime.Today.AddHours(DateTime.Now.Hour < 20 ? 20 : 44) - DateTime.Now;
+        var shown = TimeSpan.Parse(Game.Screen.Split('\n').First(l => l.StartsWith("Claim/Status: HAPPY TIME")).Split('|')[1]);
+        Assert.InRange((due - shown).TotalSeconds, -5, 5);
     }
 
     [Fact]

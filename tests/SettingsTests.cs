@@ -107,6 +107,7 @@ public class SettingsTests
         string data = Game.NewDataFolder();
         Game.Run(data, () =>
         {
+            Game.Prefs(() => PlayerPrefs.SetString("EATER_STAGE", "firststeps2|"));
             Game.Boot();
             Host.Click("Settings");
             Host.Click("AutoPlay");
@@ -115,7 +116,7 @@ public class SettingsTests
                 Play.Open("First Steps");
                 Play.Start();
                 Play.UntilGameOver();
-                Assert.Contains(run == 0 ? "GameOver/Egg: E" : "GameOver/Score", Game.Screen);
+                Assert.Contains(run == 0 ? "GameOver/Egg: A" : "GameOver/Score", Game.Screen);
                 Host.Click("Home");
                 Host.Wait(1);
             }
@@ -124,7 +125,7 @@ public class SettingsTests
         Game.Run(data, () =>
         {
             Game.Boot();
-            Assert.Equal(40, EggsEventHelper.CurrentProgress);
+            Assert.Equal(55, EggsEventHelper.CurrentProgress);
             Assert.False(EggsEventHelper.IsStageValid("firststeps"));
             Assert.Equal("A", EggsEventHelper.GetEventContent(1));
         });
