@@ -27,7 +27,7 @@ public class AnalyticsHelper : MonoBehaviour
     }
     public static void LogTrack(string _event, int _rank = 0, int _process = 0, int _perfect = 0)
     {
-        if (instance == null && GameUIManager.curStage != null && UILog.isDebugMode) return;
+        if (instance == null || GameUIManager.curStage == null || UILog.isDebugMode) return;
 
         Dictionary<string, object> eventData = new Dictionary<string, object> {
             { "event", _event },
@@ -68,7 +68,7 @@ public class AnalyticsHelper : MonoBehaviour
 
     public static void MostHardTrack(int count = 0)
     {
-        if (instance == null && GameUIManager.curStage != null && GameUIManager.curTrack != null) return;
+        if (instance == null || GameUIManager.curStage == null || GameUIManager.curTrack == null) return;
 
         Dictionary<string, object> eventData = new Dictionary<string, object> {
             { "id", GameUIManager.curTrack.id },
@@ -186,7 +186,7 @@ public class AnalyticsHelper : MonoBehaviour
     {
         // The shared ad event is sent first, before the check below.
         ShowAd("ShowAd_Rewarded", placementName);
-        if (instance == null && GameUIManager.UserData != null && GameUIManager.curTrack != null) return;
+        if (instance == null || GameUIManager.UserData == null) return;
 
         Dictionary<string, object> eventData = new Dictionary<string, object> {
             { "action", placementName },
@@ -221,7 +221,7 @@ public class AnalyticsHelper : MonoBehaviour
 
     public static void ShowAd(string eventName, string _action)
     {
-        if (instance == null && GameUIManager.UserData != null && GameUIManager.curTrack != null) return;
+        if (instance == null || GameUIManager.UserData == null) return;
 
         Dictionary<string, object> eventData = new Dictionary<string, object> {
             { "testingAB", GameUIManager.UserData.ABtesting},
@@ -300,7 +300,7 @@ public class AnalyticsHelper : MonoBehaviour
 
     public static void LevelProgression(LevelProcess process)
     {
-        if (instance == null && GameUIManager.UserData != null && GameUIManager.UserData.stages != null && GameUIManager.UserData.tracks != null && UILog.isDebugMode) return;
+        if (instance == null || GameUIManager.UserData == null || GameUIManager.UserData.stages == null || GameUIManager.UserData.tracks == null || GameUIManager.curStage == null || UILog.isDebugMode) return;
 
         Dictionary<string, object> eventData = new Dictionary<string, object> {
             { "level_index", GameUIManager.curStage.index },
