@@ -98,9 +98,9 @@ public class FirebaseHelper : MonoBehaviour
             {
                 Status = FirebaseStatus.Checking;
                 Debug.Log("[Firebase] CheckDependencies start: " + FirebaseHelper.DependencyStatus);
-                FirebaseApp.CheckAndFixDependenciesAsync().ContinueWith(task =>
+                FirebaseApp.CheckAndFixDependenciesAsync().ContinueWith(task => UnityMainThreadDispatcher.Instance().Enqueue(() =>
                 {
-                    if (task == null)
+                    if (task == null || task.IsFaulted || task.IsCanceled)
                     {
                         Debug.LogError("[Firebase] CheckDependencies: " + FirebaseHelper.DependencyStatus);
                         if (actionOnDone != null) actionOnDone(FirebaseStatus.Faulted);
@@ -122,7 +122,7 @@ public class FirebaseHelper : MonoBehaviour
                         }
                     }
                     TimeUtils.LogTime(false, "[Firebase] CheckDependencies: " + FirebaseHelper.DependencyStatus);
-                });
+                }));
             }
             catch (FirebaseException ex)
             {
@@ -299,6 +299,10 @@ public class FirebaseHelper : MonoBehaviour
                 actionOnDone(onRemoteDone);
                 TimeUtils.LogTime(false, "[Firebase] DoFetchRemoteData");
             }
+        }
+        else
+        {
+            actionOnDone(Status);
         }
     }
 
@@ -582,7 +586,7 @@ public class FirebaseHelper : MonoBehaviour
             if (e.Message.Data.ContainsKey("infinityLife"))
             {
                 infinityLifeGift = 1;
-                int.TryParse(e.Message.Data["infinityLife"], out infinityLifeGift);
+                if (int.TryParse(e.Message.Data["infinityLife"], out int gift)) infinityLifeGift = gift;
                 if (GameUIManager.UserData != null && LifeCountdownHelper.instance != null && GameUIManager.instance.menuTop.state == UIAnimation.State.IsShow)
                 {
                     LifeCountdownHelper.InfiniteLife(infinityLifeGift * 60, true);
