@@ -113,7 +113,8 @@ public class GooglePlayGamesHelper : MonoBehaviour
                         }
 #endif
                     }
-                    authenticatedToggle.isOn = Social.localUser.authenticated;
+                    if (authenticatedToggle != null)
+                        authenticatedToggle.isOn = Social.localUser.authenticated;
                     PlayerPrefs.SetInt("authenticated", success ? 1 : 0);
                     PlayerPrefs.Save();
                     if (actionOnDone != null)
@@ -125,7 +126,8 @@ public class GooglePlayGamesHelper : MonoBehaviour
             else
             {
                 {
-                    authenticatedToggle.isOn = Social.localUser.authenticated;
+                    if (authenticatedToggle != null)
+                        authenticatedToggle.isOn = Social.localUser.authenticated;
                     PlayerPrefs.SetInt("authenticated", Social.localUser.authenticated ? 1 : 0);
                     PlayerPrefs.Save();
                     if (actionOnDone != null)
@@ -137,7 +139,8 @@ public class GooglePlayGamesHelper : MonoBehaviour
         }
         catch (Exception e)
         {
-            authenticatedToggle.isOn = Social.localUser.authenticated;
+            if (authenticatedToggle != null)
+                authenticatedToggle.isOn = Social.localUser.authenticated;
             UILog.LogError("[GPGHelper] Authenticate: " + e.Message);
 
             PlayerPrefs.SetInt("authenticated", Social.localUser.authenticated ? 1 : 0);
@@ -205,7 +208,15 @@ public class GooglePlayGamesHelper : MonoBehaviour
                             }
                         });
                     }
+                    else if (actionOnDone != null)
+                    {
+                        actionOnDone.Invoke(false);
+                    }
                 });
+            }
+            else if (actionOnDone != null)
+            {
+                actionOnDone.Invoke(false);
             }
         }
         catch (Exception)
@@ -313,13 +324,7 @@ public class GooglePlayGamesHelper : MonoBehaviour
                 {
                     if (onDone)
                     {
-                        PlayGamesPlatform.Instance.IncrementAchievement(id, step, (bool success) =>
-                        {
-                            if (actionOnDone != null)
-                            {
-                                actionOnDone.Invoke(success);
-                            }
-                        });
+                        AchievementIncrementing(actionOnDone, id, step);
                     }
                 });
             }
@@ -458,8 +463,8 @@ public class GooglePlayGamesHelper : MonoBehaviour
         }
 
         // both are there, can do a comparison now.
-        string originalStr = System.Text.Encoding.ASCII.GetString(originalData);
-        string unmergedStr = System.Text.Encoding.ASCII.GetString(unmergedData);
+        string originalStr = System.Text.Encoding.UTF8.GetString(originalData);
+        string unmergedStr = System.Text.Encoding.UTF8.GetString(unmergedData);
 
         if (original.LastModifiedTimestamp > unmerged.LastModifiedTimestamp)
         {// most recent based on cloud time
@@ -505,7 +510,7 @@ public class GooglePlayGamesHelper : MonoBehaviour
     {
         if (data != null && game != null)
         {// convert json string to byte data
-            byte[] savedData = System.Text.Encoding.ASCII.GetBytes(ToString<T>(data));
+            byte[] savedData = System.Text.Encoding.UTF8.GetBytes(ToString<T>(data));
             if (savedData != null && savedData.Length > 0)
             {
 #if UNITY_ANDROID
@@ -540,7 +545,7 @@ public class GooglePlayGamesHelper : MonoBehaviour
         {
             if (status == SavedGameRequestStatus.Success && savedData.Length > 0)
             {
-                string json = System.Text.Encoding.ASCII.GetString(savedData);
+                string json = System.Text.Encoding.UTF8.GetString(savedData);
                 var data = (T)ToObject<T>(json);
                 actionOnDone((int)status, data);
             }
