@@ -95,7 +95,7 @@ public class GameHelper : MonoBehaviour
         string body = "";
         if (!string.IsNullOrEmpty(data))
         {
-            body += "LOG GAME:\n" + data + "\n\n\n";
+            body += this.escapeURL("LOG GAME:\n" + data + "\n\n\n");
         }
 
         body += this.escapeURL("Please enter your message here\n\n\n\n\n!!! Please DO NOT modify this: \n" +
@@ -110,8 +110,8 @@ public class GameHelper : MonoBehaviour
 
         if (GameUIManager.UserData != null)
         {
-            body += "\n" + "User type: " + GameUIManager.UserData.ABtesting
-                + "\n" + "User Content: " + GameUIManager.UserData.gameConfig.contentVerion + "\n\n";
+            body += this.escapeURL("\n" + "User type: " + GameUIManager.UserData.ABtesting
+                + "\n" + "User Content: " + GameUIManager.UserData.gameConfig.contentVerion + "\n\n");
         }
 
         UILog.Log(body, false);

@@ -72,6 +72,9 @@ public class SettingsTests
             Host.Click("ShowLog");
             UILog.Log("a message for the log");
             Assert.Contains("a message for the log", Game.Screen.Split('\n').First(l => l.StartsWith("LogPanel/Text")));
+            Host.Click("Send log");
+            Assert.Contains("a%20message%20for%20the%20log", Application.LastOpenedURL);
+            Assert.DoesNotContain("\n", Application.LastOpenedURL);
         });
     }
 
