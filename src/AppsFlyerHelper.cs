@@ -50,7 +50,7 @@ public class AppsFlyerHelper : MonoBehaviour
 
     public static void Log(eventId id)
     {
-        if (instance == null && eventDic == null) return;
+        if (instance == null || eventDic == null) return;
         try
         {
             int count = SetEvent(id);

@@ -29,7 +29,7 @@ public class NotifiHelper : MonoBehaviour {
         {
             if (Ajc != null) {
                 Ajc.CallStatic("SetCallbackObject", "NotifiHelper");
-                Ajc.CallStatic("SetCallbackMethodSuccess", "OnNotifiReceice");
+                Ajc.CallStatic("SetCallbackMethodSuccess", "OnReceive");
             }
         }
     }

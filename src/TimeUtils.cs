@@ -31,6 +31,7 @@ public static class TimeUtils
             }
             logMes = $"[TIMER - {lastEventName.ToUpper()}] - {(endTime - startTime).TotalSeconds.ToString("0.000")} - {timeSpan.TotalSeconds.ToString("0.000")}s  - {endTime.ToString("HH:mm:ss dd/MM/yyyy")}";
         }
+        Debug.Log(logMes);
     }
     public static TimeSpan TimeSpan { get => endTime - startTime; }
 }
