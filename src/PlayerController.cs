@@ -200,7 +200,7 @@ public class PlayerController : MonoBehaviour
         if(!isAutoPlay)
         {
             PlayerActionInTouch();
-        } else if(!isStart)
+        } else if(!isStart && isCanTouch)
         {
             StartCoroutine(StartGameAfterMusic());
             
@@ -537,6 +537,7 @@ public class PlayerController : MonoBehaviour
             });
         }
 
+        PlayerState dieAction = currAction;
         MusicController.Stop(() =>
         {
             UIToast.Hide();
@@ -550,15 +551,15 @@ public class PlayerController : MonoBehaviour
                 float totalTimePlay = MusicController.TimeReal;
                 string waysOfPlay = "normal";
 
-                if (currAction.isSmall)
+                if (dieAction.isSmall)
                 {
                     waysOfPlay = "small";
                 }
-                else if (currAction.isJump)
+                else if (dieAction.isJump)
                 {
                     waysOfPlay = "jump";
                 }
-                else if (currAction.isCamera)
+                else if (dieAction.isCamera)
                 {
                     waysOfPlay = "camera";
                 }
@@ -915,6 +916,10 @@ public class PlayerController : MonoBehaviour
             if (transform.GetScaleX() <= 1 && !onRoad)
             {
                 break;
+            }
+            if (!onRoad)
+            {
+                yield return null;
             }
         }
 

@@ -39,11 +39,15 @@ public class PlayTests
             Host.Click("Settings");
             Host.Click("AutoPlay");
             Play.Open("First Steps");
+            // More taps while the music leads in start the run once.
+            Host.Tap();
+            Host.Tap();
             Play.Start();
             Play.UntilGameOver();
 
             Assert.Contains("Rank/Star 3: *", Game.Screen);
-            Assert.Equal(3, Play.Saved.stages.First(x => x.id == "firststeps").rank);
+            var stage = Play.Saved.stages.First(x => x.id == "firststeps");
+            Assert.Equal((3, 1, 14), (stage.rank, stage.totalPlay, Play.Saved.currentLife));
             Assert.Equal(1, Play.Saved.stages.First(x => x.id == "nightrun").unlock);
             Host.Click("Home");
             Host.Wait(1);
