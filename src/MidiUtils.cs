@@ -110,7 +110,7 @@ public class MidiUtils
 
             // FileMode.Create truncates an existing file.
             var file = File.Open(pathFile, FileMode.Create);
-            MidiFileWriter.WriteSMF(new MidiFile(MidiFormat.Single, tracks, _ticksPerQn), file, isDone);
+            MidiFileWriter.WriteSMF(new MidiFile(MidiFormat.MultiTrack, tracks, _ticksPerQn), file, isDone);
             file.Close();
             file.Dispose();
         }
@@ -218,9 +218,8 @@ public class MidiUtils
 
         float lastTime = 2.5f;
 
-        var tns = new List<double>() { stepNotesList[0] };
+        var tns = new List<double>() { stepNotesList.FirstOrDefault() };
 
-        // GetNoteChains reads stepNotesList[0], so at least one counted step is required.
         var noteChains = GetNoteChains(stepNotesList, msPerNote);
         List<double> accurate = new List<double>();
         for (int i = 0; i < noteChains.Count; i++)
@@ -262,12 +261,12 @@ public class MidiUtils
     }
 
     /// <summary>
-    /// A chain breaks at any gap wider than 2*msPerNote. Chains shorter than 2 are dropped. A
-    /// single-step list returns no chains.
+    /// A chain breaks at any gap wider than 2*msPerNote. Chains shorter than 2 are dropped. An
+    /// empty or single-step list returns no chains.
     /// </summary>
     public static List<List<double>> GetNoteChains(List<double> stepNotesList, float msPerNote)
     {
-        var noteChain = new List<double>() { stepNotesList[0] };
+        var noteChain = new List<double>() { stepNotesList.FirstOrDefault() };
         var noteChains = new List<List<double>>();
         for (int i = 1; i < stepNotesList.Count; i++)
         {

@@ -249,5 +249,7 @@ public class EditorTests
         string line = MidiToGame.MidiAnalysisRawData(notes, new Track { index = 7, id = "mytrack" });
 
         Assert.Equal("7\tmytrack\t5.125\t0.125\t3\t0\t0\t0\t0\t0\t0\t0\t0\t1\t0\t1\t0\t2\t2\t0\t0\t0\t0\t0\t0\t2\t0\t0\t0\t2\t1", line);
+        string empty = MidiUtils.MidiAnalysis("empty", MidiUtils.NoteDataToMidiTrack(new List<NoteData>()), 1);
+        Assert.Equal("empty\t0\t100\t" + string.Join("\t", Enumerable.Repeat("0", 25)), empty);
     }
 }

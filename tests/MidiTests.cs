@@ -15,10 +15,13 @@ public class MidiTests
 
         MidiUtils.NoteDataToFileMidi(done => written = done, path, notes);
         List<NoteData> read = null;
-        MidiHelper.GetNotesDefault(n => read = n, (int)MidiHelper.MidiType.Default, File.ReadAllBytes(path));
+        byte[] file = File.ReadAllBytes(path);
+        MidiHelper.GetNotesDefault(n => read = n, (int)MidiHelper.MidiType.Default, file);
         File.Delete(path);
 
         Assert.True(written);
+        // Format 1 with its two tracks: the tempo's and the notes'.
+        Assert.Equal(new byte[] { 0, 1, 0, 2 }, file.Skip(8).Take(4));
         Assert.Equal(times, read.Select(n => n.atTime).ToArray());
         Assert.Equal(notes.Select(n => n.noteKey), read.Select(n => n.noteKey));
     }
