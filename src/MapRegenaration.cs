@@ -217,7 +217,7 @@ public class MapRegenaration : MonoBehaviour
             }
             else
             {
-                if (track.urlAudio.Contains("http"))
+                if (track.urlMidi.Contains("http"))
                 {
                     yield return WWWHelper.DoLoadFile<byte[]>((status, stream) =>
                     {
@@ -303,6 +303,7 @@ public class MapRegenaration : MonoBehaviour
     public static IEnumerator Loading(List<NoteData> notes, System.Action<bool> actionOnDone)
     {
         var onLoadDone = false;
+        var onLoadReported = false;
         if (notes == null || notes.Count<= 0)
         {
             actionOnDone(false);
@@ -319,8 +320,9 @@ public class MapRegenaration : MonoBehaviour
             {
                 onLoadDone = false;
             }
+            onLoadReported = true;
         });
-        while (!onLoadDone)
+        while (!onLoadReported)
         {
             yield return null;
         }
@@ -380,7 +382,7 @@ public class MapRegenaration : MonoBehaviour
             {
                 UILog.LogError(e.Message + " at " + e.StackTrace);
                 actionOnDone?.Invoke(false);
-                break;
+                yield break;
             }
         }
         totalActions = playerActionQueue.Count;

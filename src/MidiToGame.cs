@@ -188,11 +188,11 @@ public class MidiToGame
                 }
                 else if (stepNotes[i] < secondStarPoint * prevNote)
                 {
-                    jumpMax = GameUIManager.GameConfig.jumpRatePerStar[1];
+                    jumpMax = GameUIManager.GameConfig.jumpRatePerStar[Mathf.Min(1, GameUIManager.GameConfig.jumpRatePerStar.Length - 1)];
                 }
                 else
                 {
-                    jumpMax = GameUIManager.GameConfig.jumpRatePerStar[2];
+                    jumpMax = GameUIManager.GameConfig.jumpRatePerStar[Mathf.Min(2, GameUIManager.GameConfig.jumpRatePerStar.Length - 1)];
                 }
             }
             else
@@ -263,6 +263,11 @@ public class MidiToGame
                 continue;
             }
             Debug.LogWarning("Note: " + notes.Count() + " - " + currentNote.ToString("#0.000") + " - " + currentStep.ToString("#0.000") + "\ndefault: " + defaultStep.ToString("0.000") + "   current: " + maxSpeed.ToString("0.000"));
+        }
+        if (notes.Count == 0)
+        {
+            // No note to step on: the map's thread reports the load as failed.
+            return null;
         }
         List<double> stepNotes = notes;
         stepNotes.Insert(0, stepNotes[0] - 1.0);

@@ -64,8 +64,12 @@ public class EditorTests
             Host.Click("Save");
             Assert.Contains("StageEdit/Info: Please fill mp3 source...", Game.Screen);
 
-            Host.Set("Audio", ClickTrain("clicks.wav"));
-            Host.Set("Midi", "clicks.mid");
+            string audio = ClickTrain("clicks.wav");
+            string midi = Path.ChangeExtension(audio, ".mid");
+            // Its notes all lie in the first second, where no step is made of them.
+            MidiUtils.NoteDataToFileMidi(null, midi, new[] { 0.25f, 0.5f, 0.75f }.Select(t => new NoteData { atTime = t, noteKey = 60 }).ToList());
+            Host.Set("Audio", audio);
+            Host.Set("Midi", midi);
             Host.Set("Title", "Clicks");
             Host.Set("Id", "clicks");
             Host.Click("Save");
@@ -75,6 +79,9 @@ public class EditorTests
             Host.Set("Title", "Clicks Two");
             Host.Click("Save");
             Host.Wait(1);
+            Play.Open("Clicks Two");
+            Assert.Equal(GameStatus.MENU, GameUIManager.GameStatus);
+            Assert.Contains("The song could not be loaded", Game.Screen);
             EngineHost.ApplicationPause(true);
         });
         Game.Run(data, () =>

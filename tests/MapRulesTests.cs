@@ -67,4 +67,21 @@ public class MapRulesTests
             Assert.All(jumps, n => Assert.True(notes[notes.IndexOf(n) + 1] - n >= 0.45));
         });
     }
+
+    [Fact]
+    public void TheOldRulesTakeTheLastJumpRateForStarsPastAShortList()
+    {
+        Game.Run(() =>
+        {
+            GameUIManager.UserData = new UserData();
+            GameUIManager.GameConfig.jumpRatePerStar = new[] { 1 };
+            GameUIManager.curTrack = new Track { level = 1 };
+            GameUIManager.curStage = new Stage();
+            var notes = Enumerable.Range(0, 40).Select(i => new NoteData { atTime = 2 + i }).ToList();
+
+            var map = MidiToGame.MidiToStepsCode(notes, 0.15f, 0.1f);
+
+            Assert.Contains(map, s => s.isJump && s.atTime > 0.7 * 41);
+        });
+    }
 }
