@@ -168,7 +168,8 @@ public class BGColorHelper : MonoBehaviour
         int indexColor = nextIndexColor % bgColors.Length;
 
         particleMain.startLifetime = instance.animateTime;
-        particleMain.startColor = lightColors[indexColor];
+        int indexLight = nextIndexColor % lightColors.Length;
+        particleMain.startColor = lightColors[indexLight];
         DOVirtual.DelayedCall(0.01f, () =>
         {
             instance.particleColor.Emit(instance.particleColorEmit);
@@ -184,11 +185,11 @@ public class BGColorHelper : MonoBehaviour
                 }
                 if (targetLight)
                 {
-                    targetLight.LightMaterial.DOColor(GetColor(indexColor), instance.animateTime);
+                    targetLight.LightMaterial.DOColor(GetColor(indexLight), instance.animateTime);
                 }
                 if (instance.targetLightFake)
                 {
-                    instance.targetLightFake.DOColor(GetColor(indexColor), instance.animateTime);
+                    instance.targetLightFake.DOColor(GetColor(indexLight), instance.animateTime);
                 }
             });
         });

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
 using Xunit;
@@ -157,8 +158,22 @@ public class MenuTests
             PlayToThreeStars();
             Host.Click("Map_02");
             Assert.Equal(1, GameUIManager.UserData.currentMap);
+            // A map may have fewer light colours than backgrounds.
+            MapRegenaration.instance.mapPrefabs[1].lightColors = new[] { Color.white };
+            var exceptions = new List<string>();
+            EngineHost.MessageLogged += message =>
+            {
+                if (message.StartsWith("Exception: "))
+                {
+                    exceptions.Add(message);
+                }
+            };
             Play.Open("First Steps");
             Assert.Equal("Map_02", MapChild.currentSpriteName);
+            Play.Start();
+            Play.UntilGameOver();
+            Assert.Contains("Rank/Star 3: *", Game.Screen);
+            Assert.Empty(exceptions);
         });
     }
 
