@@ -27,8 +27,8 @@ public class LatencyHelper : MonoBehaviour
     //==========================================================================================
     private IEnumerator StartGameAfterMusic()
     {
-        // Reset here; Update adds Time.deltaTime every frame, so waits are measured from this
-        // call.
+        // Reset here; Update adds Time.deltaTime once the game has started, so elapsedTime stays 0
+        // while the music leads in.
         elapsedTime = 0;
         isStart = false;
 
@@ -71,7 +71,10 @@ public class LatencyHelper : MonoBehaviour
     //==========================================================================================
     private void Update()
     {
-        elapsedTime += Time.deltaTime;
+        if (isStart)
+        {
+            elapsedTime += Time.deltaTime;
+        }
     }
 
     //==========================================================================================

@@ -335,11 +335,12 @@ public class MapChild : MonoBehaviour
 
     public float GetRotateByType()
     {
-        if (childrenDic["normal"].activeSelf)
+        // SetType and SetScale destroy the children left inactive, so each is tested for life first.
+        if (childrenDic["normal"] && childrenDic["normal"].activeSelf)
         {
             return transform.GetRotation2D(Space.World);
         }
-        else if (childrenDic["leftup"].activeSelf || childrenDic["upleft"].activeSelf)
+        else if ((childrenDic["leftup"] && childrenDic["leftup"].activeSelf) || (childrenDic["upleft"] && childrenDic["upleft"].activeSelf))
         {
             return 22.5f;
         }

@@ -23,15 +23,17 @@ public class MapPrefab
     public bool isLoaded;
     public void Load()
     {
-        Resources.Load<Sprite>("Map_02/map_02_action_normal");
-        var sprs = Resources.LoadAll<Sprite>("Map_02");
+        Resources.Load<Sprite>(path + "/" + path.ToLower() + "_action_normal");
+        var sprs = Resources.LoadAll<Sprite>(path);
         Debug.Log(sprs.Length);
+        isLoaded = true;
         DOVirtual.DelayedCall(10f, delegate {
             foreach (var item in sprs)
             {
                 Resources.UnloadAsset(item);
             }
             Resources.UnloadUnusedAssets();
+            isLoaded = false;
             }, true);
     }
 }

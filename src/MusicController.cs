@@ -38,8 +38,6 @@ public class MusicController : MonoBehaviour
         {
             if (instance != null && instance.rhythmTool != null)
             {
-                // Caches the state that LateUpdate reads for the play/stop icon, so the icon
-                // follows only the last read of this property.
                 isFakePlaying = instance.rhythmTool.audioSourceFake.isPlaying;
                 return isFakePlaying;
             }
@@ -177,9 +175,9 @@ public class MusicController : MonoBehaviour
 
     private void LateUpdate()
     {
-        if (controlsToggle.isOn && playOrStopIcon)
+        if (controlsToggle && controlsToggle.isOn && playOrStopIcon)
         {
-            if (isFakePlaying)
+            if (IsFakePlaying)
             {
                 playOrStopIcon.text = "\uE102";
 

@@ -70,6 +70,7 @@ public class ObjectMoveEfx : MonoBehaviour
             {
                 star.SetAlpha(0);
                 circle.SetAlpha(0);
+                t += Time.deltaTime;
             }
 
             yield return null;
