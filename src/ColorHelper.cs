@@ -62,7 +62,7 @@ public class ColorHelper : MonoBehaviour
 
     [SerializeField] Gradient accentGradient = new Gradient()
     {
-        colorKeys = new GradientColorKey[] { new GradientColorKey(new Color(165, 0, 75), 0f), new GradientColorKey(new Color(200, 25, 25), 1f) }
+        colorKeys = new GradientColorKey[] { new GradientColorKey(new Color32(165, 0, 75, 255), 0f), new GradientColorKey(new Color32(200, 25, 25, 255), 1f) }
     };
 
     public static Gradient AccentGradient
@@ -73,7 +73,7 @@ public class ColorHelper : MonoBehaviour
 
             return new Gradient()
             {
-                colorKeys = new GradientColorKey[] { new GradientColorKey(new Color(165, 0, 75), 0f), new GradientColorKey(new Color(200, 25, 25), 1f) }
+                colorKeys = new GradientColorKey[] { new GradientColorKey(new Color32(165, 0, 75, 255), 0f), new GradientColorKey(new Color32(200, 25, 25, 255), 1f) }
             };
         }
         set

@@ -141,7 +141,10 @@ public class DefaultCharacter : ZenCharacter
                 transform.position = mapEnd.transform.position;
             }
         }
-        moveParticle.Stop();
+        if (moveParticle)
+        {
+            moveParticle.Stop();
+        }
     }
 
     public void DeadParticleEmit()
@@ -172,8 +175,11 @@ public class DefaultCharacter : ZenCharacter
 
     public override void SetMoveParticleCollisionEnable(bool enable)
     {
-        var col = jumpParticle.collision;
-        col.enabled = enable;
+        if (moveParticle)
+        {
+            var col = moveParticle.collision;
+            col.enabled = enable;
+        }
     }
 
     public override void SetAnimationSpeed(float speed)

@@ -234,13 +234,13 @@ public class MidiHelper : MonoBehaviour
         //Load Midi
         NoteGeneration.LoadFileContent(data, (Difficulty)midiType, (result) =>
         {
-            if (result.Count > 0)
+            if (result != null && result.Count > 0)
             {
                 UILog.Log("[GetNotesByAma]: Total: " + result.Count + " Difficulty: " + (MidiHelper.MidiType)midiType + " MultiCount: " + result.Count(x => x.type == NoteDataType.Special));
             }
             else
             {
-                UILog.LogError("[GetNotesByAma]: Total: " + result.Count + " Difficulty: " + (MidiHelper.MidiType)midiType);
+                UILog.LogError("[GetNotesByAma]: Total: " + result?.Count + " Difficulty: " + (MidiHelper.MidiType)midiType);
             }
             if (result != null && result.Any())
             {

@@ -30,9 +30,9 @@ public class RankAnimation : MonoBehaviour
                 break;
             case 2:
                 star_0.SetActive(false);
-                star_1.SetActive(false);
+                star_1.SetActive(true);
                 star_2.SetActive(true);
-                star_3.SetActive(true);
+                star_3.SetActive(false);
                 break;
             case 3:
                 star_0.SetActive(false);

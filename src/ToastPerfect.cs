@@ -75,7 +75,9 @@ public class ToastPerfect : MonoBehaviour {
 		if (!isActive) {
 			var _toastPerfect = prefab.Spawn();
             _toastPerfect.Show(value, autoHide, hasPrevious);
-			allToast.Add(_toastPerfect);
+			if (!allToast.Contains(_toastPerfect)) {
+				allToast.Add(_toastPerfect);
+			}
 		}
     }
 
