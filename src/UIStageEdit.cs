@@ -476,14 +476,14 @@ public class UIStageEdit : MonoBehaviour
                     {
                         if (checkTrack.urlAudio.Contains("http"))
                         {
-                            if (System.IO.File.Exists(Application.persistentDataPath + "/" + checkTrack.id + ".mp3"))
+                            if (WWWHelper.IsExit(checkTrack.id + ".mp3"))
                             {
-                                System.IO.File.Delete(Application.persistentDataPath + "/" + checkTrack.id + ".mp3");
+                                System.IO.File.Delete(WWWHelper.CachePath(checkTrack.id + ".mp3"));
                             }
 
-                            if (System.IO.File.Exists(Application.persistentDataPath + "/" + checkTrack.id + ".mid"))
+                            if (WWWHelper.IsExit(checkTrack.id + ".mid"))
                             {
-                                System.IO.File.Delete(Application.persistentDataPath + "/" + checkTrack.id + ".mid");
+                                System.IO.File.Delete(WWWHelper.CachePath(checkTrack.id + ".mid"));
                             }
                         }
                         else

@@ -24,7 +24,7 @@ public static class WWWHelper
         return !string.IsNullOrEmpty(fileName) && File.Exists(CachePath(fileName));
     }
 
-    static string CachePath(string fileName)
+    public static string CachePath(string fileName)
     {
         return Path.Combine(Application.persistentDataPath, fileName);
     }
