@@ -44,12 +44,12 @@ public static class GameLevelHelper
     }
 
     /// <summary>
-    /// maxSpeed is the time the player takes over one unit of road: the narrow road's corner
+    /// playerStep is the time the player takes over one unit of road: the narrow road's corner
     /// needs it on top of maxSmallRespect.
     /// </summary>
-    public static List<double> GetSmallAtChainValid(List<double> notes, int trackIndex, float maxSmallRespect, float defaultStep, float maxSpeed)
+    public static List<double> GetSmallAtChainValid(List<double> notes, int trackIndex, float maxSmallRespect, float defaultStep, float playerStep)
     {
-        return SelectSmallAtChain(notes, trackIndex, maxSmallRespect + maxSpeed, defaultStep, 0f, 6f * Level);
+        return SelectSmallAtChain(notes, trackIndex, maxSmallRespect + playerStep, defaultStep, 0f, 6f * Level);
     }
 
     /// <summary>

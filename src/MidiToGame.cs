@@ -41,39 +41,38 @@ public class MidiToGame
         List<PlayerState> targetMap = new List<PlayerState>();
         float totalTime = noteData.LastOrDefault().atTime;
         System.Random random = new System.Random();
-        float maxSpeed2 = 1f / (60f * playerSpeed);
-        float minSpeed2 = 1f / (60f * minSpeed);
-        List<double> notes = new List<double>();
+        float playerStep = 1f / (60f * playerSpeed);
+        float minSpeedStep = 1f / (60f * minSpeed);
+        List<double> stepNotes = new List<double>();
         double prevNote = 0.0;
         double minStep = 100.0;
         foreach (NoteData item in noteData)
         {
-            if (notes.Count > 0)
+            if (stepNotes.Count > 0)
             {
-                prevNote = notes[notes.Count - 1];
+                prevNote = stepNotes[stepNotes.Count - 1];
             }
             float currentNote = item.atTime;
             double currentStep = (double)currentNote - prevNote;
             float progress = 100f * currentNote / totalTime;
             float timePerNotePercent = GameUIManager.GetTimeLevelPerStarPoint(progress);
-            float msPerNote = minSpeed2 + (maxSpeed2 - minSpeed2) * timePerNotePercent * 0.01f;
+            float msPerNote = minSpeedStep + (playerStep - minSpeedStep) * timePerNotePercent * 0.01f;
             if (currentStep > (double)msPerNote && currentNote > noteTimeBegin)
             {
                 if (currentStep < minStep)
                 {
                     minStep = currentStep;
                 }
-                notes.Add(currentNote);
+                stepNotes.Add(currentNote);
                 continue;
             }
-            Debug.LogWarning("Note: " + notes.Count() + " - " + currentNote.ToString("#0.000") + " - " + currentStep.ToString("#0.000") + "\nmax: " + maxSpeed2.ToString("0.000") + "   min: " + minSpeed2.ToString("0.000") + "   msPerNote: " + msPerNote.ToString("0.000") + " progress: " + progress.ToString("0.0") + "   timePerNotePercent: " + timePerNotePercent);
+            Debug.LogWarning("Note: " + stepNotes.Count() + " - " + currentNote.ToString("#0.000") + " - " + currentStep.ToString("#0.000") + "\nmax: " + playerStep.ToString("0.000") + "   min: " + minSpeedStep.ToString("0.000") + "   msPerNote: " + msPerNote.ToString("0.000") + " progress: " + progress.ToString("0.0") + "   timePerNotePercent: " + timePerNotePercent);
         }
-        List<double> stepNotes = notes;
-        Debug.Log(string.Join("\t", stepNotes.Select((double x) => x.ToString()).ToArray()));
+        Debug.Log(string.Join("\t", stepNotes.Select(x => x.ToString()).ToArray()));
         stepNotes.Insert(0, stepNotes[0] - 1.0);
         stepNotes.Add(stepNotes[stepNotes.Count - 1] + 2.0);
-        Debug.Log("[Stage " + GameUIManager.curStage.numb.ToString("#00") + "] minStep: " + minStep.ToString("#0.000") + " - msPerNote: " + maxSpeed2.ToString("#0.000") + " - playerSpeed: " + playerSpeed.ToString("#0.000") + " - stepNotes: " + stepNotes.Count + " - " + GameUIManager.curTrack.name);
-        int xOffset = 0;
+        Debug.Log("[Stage " + GameUIManager.curStage.numb.ToString("#00") + "] minStep: " + minStep.ToString("#0.000") + " - msPerNote: " + playerStep.ToString("#0.000") + " - playerSpeed: " + playerSpeed.ToString("#0.000") + " - stepNotes: " + stepNotes.Count + " - " + GameUIManager.curTrack.name);
+        int stepsSinceJump = 0;
         int jumpMax = GameUIManager.GameConfig.jumpRatePerStar[0];
         bool isSmall = false;
         int smallOffset = 0;
@@ -86,12 +85,12 @@ public class MidiToGame
         for (int i = 0; i < stepNotes.Count; i++)
         {
             double nextNote = ((i + 1 >= stepNotes.Count) ? 10000.0 : stepNotes[i + 1]);
-            PlayerState lastRealStep = targetMap.LastOrDefault((PlayerState c) => (int)c.mapType >= 2);
-            MapType prevTargetStep = (MapType)(lastRealStep != null ? (int)lastRealStep.mapType : 2);
-            bool isBlock2 = !isSmall && i < stepNotes.Count - 1 && lastRealStep != null && !lastRealStep.isJump && GameUIManager.GameConfig.minDistanceForSmallRoad * maxSpeed2 <= stepNotes[i] - lastRealStep.atTime;
+            PlayerState lastRealStep = targetMap.LastOrDefault(c => c.mapType >= MapType.UP);
+            MapType prevTargetStep = lastRealStep != null ? lastRealStep.mapType : MapType.UP;
+            bool canBeSmall = !isSmall && i < stepNotes.Count - 1 && lastRealStep != null && !lastRealStep.isJump && GameUIManager.GameConfig.minDistanceForSmallRoad * playerStep <= stepNotes[i] - lastRealStep.atTime;
             if (stepNotes[i] < firstStarPoint * prevNote)
             {
-                if (isBlock2 && (smallTreeCount < smallTreeMax || !GameUIManager.easyMode) && smallOffset >= GameUIManager.GameConfig.smallRoadRatePerStar[0])
+                if (canBeSmall && (smallTreeCount < smallTreeMax || !GameUIManager.easyMode) && smallOffset >= GameUIManager.GameConfig.smallRoadRatePerStar[0])
                 {
                     smallOffset = 0;
                     isSmall = true;
@@ -107,7 +106,7 @@ public class MidiToGame
                     combo = 0f;
                     trackType = 1;
                 }
-                if (isBlock2 && (smallTreeCount < smallTreeMax || !GameUIManager.easyMode) && smallOffset >= GameUIManager.GameConfig.smallRoadRatePerStar[Mathf.Min(1, GameUIManager.GameConfig.smallRoadRatePerStar.Length - 1)])
+                if (canBeSmall && (smallTreeCount < smallTreeMax || !GameUIManager.easyMode) && smallOffset >= GameUIManager.GameConfig.smallRoadRatePerStar[Mathf.Min(1, GameUIManager.GameConfig.smallRoadRatePerStar.Length - 1)])
                 {
                     smallOffset = 0;
                     isSmall = true;
@@ -123,7 +122,7 @@ public class MidiToGame
                     combo = 0f;
                     trackType = 2;
                 }
-                if (isBlock2 && (smallTreeCount < smallTreeMax || !GameUIManager.easyMode) && smallOffset >= GameUIManager.GameConfig.smallRoadRatePerStar[Mathf.Min(2, GameUIManager.GameConfig.smallRoadRatePerStar.Length - 1)])
+                if (canBeSmall && (smallTreeCount < smallTreeMax || !GameUIManager.easyMode) && smallOffset >= GameUIManager.GameConfig.smallRoadRatePerStar[Mathf.Min(2, GameUIManager.GameConfig.smallRoadRatePerStar.Length - 1)])
                 {
                     smallOffset = 0;
                     isSmall = true;
@@ -152,12 +151,12 @@ public class MidiToGame
                 allSteps.Remove(MapType.LEFT);
                 allSteps.Remove(MapType.LEFTUP);
             }
-            if ((combo >= treeLevel && GameUIManager.easyMode) || lastRealStep == null || ((jumpDistance + 1f) / (playerSpeed * 60f) >= nextNote - stepNotes[i]) || xOffset < jumpMax)
+            if ((combo >= treeLevel && GameUIManager.easyMode) || lastRealStep == null || ((jumpDistance + 1f) / (playerSpeed * 60f) >= nextNote - stepNotes[i]) || stepsSinceJump < jumpMax)
             {
                 allSteps.Remove(prevTargetStep);
             }
             MapType nextTargetStep = allSteps[random.Next(0, allSteps.Count)];
-            if (xOffset >= jumpMax && allSteps.Contains(prevTargetStep))
+            if (stepsSinceJump >= jumpMax && allSteps.Contains(prevTargetStep))
             {
                 nextTargetStep = prevTargetStep;
                 combo += 1f;
@@ -181,7 +180,7 @@ public class MidiToGame
             });
             if (nextTargetStep == prevTargetStep)
             {
-                xOffset = 0;
+                stepsSinceJump = 0;
                 if (stepNotes[i] < firstStarPoint * prevNote)
                 {
                     jumpMax = GameUIManager.GameConfig.jumpRatePerStar[0];
@@ -197,14 +196,14 @@ public class MidiToGame
             }
             else
             {
-                xOffset++;
+                stepsSinceJump++;
                 smallOffset++;
             }
         }
         int removeOffset = 0;
         for (int j = 0; j < 10; j++)
         {
-            if ((int)targetMap[j].mapType >= 2)
+            if (targetMap[j].mapType >= MapType.UP)
             {
                 break;
             }
@@ -226,7 +225,7 @@ public class MidiToGame
             }
             targetMap.RemoveAt(targetMap.Count - 1);
         }
-        Debug.Log("[Game Level] OLD Version: " + GameUIManager.curTrack.level + "  SMALL count: " + targetMap.Count((PlayerState x) => x.isSmall) + "  JUMP count: " + targetMap.Count((PlayerState x) => x.isJump));
+        Debug.Log("[Game Level] OLD Version: " + GameUIManager.curTrack.level + "  SMALL count: " + targetMap.Count(x => x.isSmall) + "  JUMP count: " + targetMap.Count(x => x.isJump));
         return targetMap;
     }
 
@@ -238,55 +237,54 @@ public class MidiToGame
         System.Random random = new System.Random();
         float totalTime = noteData.LastOrDefault().atTime;
         float defaultStep = 1f / (60f * defaultSpeed);
-        float maxSpeed = 1f / (60f * playerSpeed);
-        float minSpeed2 = 1f / (60f * minSpeed);
-        List<double> notes = new List<double>();
+        float playerStep = 1f / (60f * playerSpeed);
+        float minSpeedStep = 1f / (60f * minSpeed);
+        List<double> stepNotes = new List<double>();
         double prevNote = 0.0;
         double minStep = 100.0;
         foreach (NoteData item in noteData)
         {
-            if (notes.Count > 0)
+            if (stepNotes.Count > 0)
             {
-                prevNote = notes[notes.Count - 1];
+                prevNote = stepNotes[stepNotes.Count - 1];
             }
             float currentNote = item.atTime;
             double currentStep = (double)currentNote - prevNote;
             float timePerNotePercent = GameUIManager.GetTimeLevelPerStarPoint(100f * currentNote / totalTime);
-            float msPerNote = minSpeed2 + (maxSpeed - minSpeed2) * timePerNotePercent * 0.01f;
+            float msPerNote = minSpeedStep + (playerStep - minSpeedStep) * timePerNotePercent * 0.01f;
             if (currentStep > (double)msPerNote && currentNote > noteTimeBegin)
             {
                 if (currentStep < minStep)
                 {
                     minStep = currentStep;
                 }
-                notes.Add(currentNote);
+                stepNotes.Add(currentNote);
                 continue;
             }
-            Debug.LogWarning("Note: " + notes.Count() + " - " + currentNote.ToString("#0.000") + " - " + currentStep.ToString("#0.000") + "\ndefault: " + defaultStep.ToString("0.000") + "   current: " + maxSpeed.ToString("0.000"));
+            Debug.LogWarning("Note: " + stepNotes.Count() + " - " + currentNote.ToString("#0.000") + " - " + currentStep.ToString("#0.000") + "\ndefault: " + defaultStep.ToString("0.000") + "   current: " + playerStep.ToString("0.000"));
         }
-        if (notes.Count == 0)
+        if (stepNotes.Count == 0)
         {
             // No note to step on: the map's thread reports the load as failed.
             return null;
         }
-        List<double> stepNotes = notes;
         stepNotes.Insert(0, stepNotes[0] - 1.0);
         stepNotes.Add(stepNotes[stepNotes.Count - 1] + 2.0);
-        Debug.Log("[Stage " + GameUIManager.curStage.numb.ToString("#00") + "] minStep: " + minStep.ToString("#0.000") + " - msPerNote: " + maxSpeed.ToString("#0.000") + " - playerSpeed: " + playerSpeed.ToString("#0.000") + " - stepNotes: " + stepNotes.Count + " - " + GameUIManager.curTrack.name);
+        Debug.Log("[Stage " + GameUIManager.curStage.numb.ToString("#00") + "] minStep: " + minStep.ToString("#0.000") + " - msPerNote: " + playerStep.ToString("#0.000") + " - playerSpeed: " + playerSpeed.ToString("#0.000") + " - stepNotes: " + stepNotes.Count + " - " + GameUIManager.curTrack.name);
         bool isSmall = false;
         GameUIManager.GameConfig.minDistanceForSmallRoad = 3f;
         float minJumpRespect = (jumpDistance + 1f) / ((float)playerSpeed * 60f);
         float maxSmallRespect = GameUIManager.GameConfig.minDistanceForSmallRoad / ((float)defaultSpeed * 60f);
-        List<double> camValids = GameLevelHelper.GetCameraValid(notes, trackIndex);
-        List<double> smallChains = GameLevelHelper.GetSmallAtChainValid(notes, trackIndex, maxSmallRespect, defaultStep, maxSpeed);
-        List<double> smallValids = GameLevelHelper.GetSmallValid(notes, smallChains, trackIndex, maxSmallRespect, out _, out _);
-        List<double> jumpValids = GameLevelHelper.GetJumpValid(notes, smallChains.Concat(smallValids).ToList(), trackIndex, minJumpRespect, out _, out _);
+        List<double> camValids = GameLevelHelper.GetCameraValid(stepNotes, trackIndex);
+        List<double> smallChains = GameLevelHelper.GetSmallAtChainValid(stepNotes, trackIndex, maxSmallRespect, defaultStep, playerStep);
+        List<double> smallValids = GameLevelHelper.GetSmallValid(stepNotes, smallChains, trackIndex, maxSmallRespect, out _, out _);
+        List<double> jumpValids = GameLevelHelper.GetJumpValid(stepNotes, smallChains.Concat(smallValids).ToList(), trackIndex, minJumpRespect, out _, out _);
         for (int i = 0; i < stepNotes.Count; i++)
         {
-            PlayerState lastRealStep = targetMap.LastOrDefault((PlayerState c) => (int)c.mapType >= 2);
-            MapType prevTargetStep = (MapType)(lastRealStep != null ? (int)lastRealStep.mapType : 2);
-            double currentNote2 = stepNotes[i];
-            isSmall = smallValids.Contains(currentNote2) || smallChains.Contains(currentNote2);
+            PlayerState lastRealStep = targetMap.LastOrDefault(c => c.mapType >= MapType.UP);
+            MapType prevTargetStep = lastRealStep != null ? lastRealStep.mapType : MapType.UP;
+            double stepNote = stepNotes[i];
+            isSmall = smallValids.Contains(stepNote) || smallChains.Contains(stepNote);
             List<MapType> allSteps = new List<MapType>
             {
                 MapType.UP,
@@ -307,12 +305,12 @@ public class MidiToGame
                 allSteps.Remove(MapType.LEFT);
                 allSteps.Remove(MapType.LEFTUP);
             }
-            if (!jumpValids.Contains(currentNote2))
+            if (!jumpValids.Contains(stepNote))
             {
                 allSteps.Remove(prevTargetStep);
             }
             MapType nextTargetStep = allSteps[random.Next(0, allSteps.Count)];
-            if (jumpValids.Contains(currentNote2))
+            if (jumpValids.Contains(stepNote))
             {
                 nextTargetStep = prevTargetStep;
             }
@@ -321,7 +319,7 @@ public class MidiToGame
                 targetMap.Add(new PlayerState
                 {
                     mapType = MapType.NORMAL,
-                    atTime = (float)currentNote2,
+                    atTime = (float)stepNote,
                     isSmall = isSmall
                 });
                 isSmall = false;
@@ -329,16 +327,16 @@ public class MidiToGame
             targetMap.Add(new PlayerState
             {
                 mapType = ((i != 0) ? nextTargetStep : MapType.NORMAL),
-                atTime = (float)currentNote2,
+                atTime = (float)stepNote,
                 isJump = (nextTargetStep == prevTargetStep),
                 isSmall = isSmall,
-                isCamera = camValids.Contains(currentNote2)
+                isCamera = camValids.Contains(stepNote)
             });
         }
         int removeOffset = 0;
         for (int j = 0; j < 10; j++)
         {
-            if ((int)targetMap[j].mapType >= 2)
+            if (targetMap[j].mapType >= MapType.UP)
             {
                 break;
             }
@@ -360,7 +358,7 @@ public class MidiToGame
             }
             targetMap.RemoveAt(targetMap.Count - 1);
         }
-        Debug.Log("----[Game Level] NEWEST Level: " + GameUIManager.curTrack.level + "  SMALL count: " + targetMap.Count((PlayerState x) => x.isSmall) + "  JUMP count: " + targetMap.Count((PlayerState x) => x.isJump) + "  CAM count: " + targetMap.Count((PlayerState x) => x.isCamera));
+        Debug.Log("----[Game Level] NEWEST Level: " + GameUIManager.curTrack.level + "  SMALL count: " + targetMap.Count(x => x.isSmall) + "  JUMP count: " + targetMap.Count(x => x.isJump) + "  CAM count: " + targetMap.Count(x => x.isCamera));
         return targetMap;
     }
 
@@ -373,50 +371,49 @@ public class MidiToGame
         System.Random random = new System.Random();
         float totalTime = noteData.LastOrDefault().atTime;
         float defaultStep = 1f / (60f * defaultSpeed);
-        float maxSpeed = 1f / (60f * playerSpeed);
-        float minSpeed2 = 1f / (60f * minSpeed);
-        List<double> notes = new List<double>();
+        float playerStep = 1f / (60f * playerSpeed);
+        float minSpeedStep = 1f / (60f * minSpeed);
+        List<double> stepNotes = new List<double>();
         double prevNote = 0.0;
         double minStep = 100.0;
         foreach (NoteData item in noteData)
         {
-            if (notes.Count > 0)
+            if (stepNotes.Count > 0)
             {
-                prevNote = notes[notes.Count - 1];
+                prevNote = stepNotes[stepNotes.Count - 1];
             }
             float currentNote = item.atTime;
             double currentStep = (double)currentNote - prevNote;
             float timePerNotePercent = GameUIManager.GetTimeLevelPerStarPoint(100f * currentNote / totalTime);
-            float msPerNote = minSpeed2 + (maxSpeed - minSpeed2) * timePerNotePercent * 0.01f;
+            float msPerNote = minSpeedStep + (playerStep - minSpeedStep) * timePerNotePercent * 0.01f;
             if (currentStep > (double)msPerNote && currentNote > noteTimeBegin)
             {
                 if (currentStep < minStep)
                 {
                     minStep = currentStep;
                 }
-                notes.Add(currentNote);
+                stepNotes.Add(currentNote);
                 continue;
             }
-            Debug.LogWarning("Note: " + notes.Count() + " - " + currentNote.ToString("#0.000") + " - " + currentStep.ToString("#0.000") + "\ndefault: " + defaultStep.ToString("0.000") + "   current: " + maxSpeed.ToString("0.000"));
+            Debug.LogWarning("Note: " + stepNotes.Count() + " - " + currentNote.ToString("#0.000") + " - " + currentStep.ToString("#0.000") + "\ndefault: " + defaultStep.ToString("0.000") + "   current: " + playerStep.ToString("0.000"));
         }
-        List<double> stepNotes = notes;
         stepNotes.Insert(0, stepNotes[0] - 1.0);
         stepNotes.Add(stepNotes[stepNotes.Count - 1] + 2.0);
-        Debug.Log("[Stage " + GameUIManager.curStage.numb.ToString("#00") + "] minStep: " + minStep.ToString("#0.000") + " - msPerNote: " + maxSpeed.ToString("#0.000") + " - playerSpeed: " + playerSpeed.ToString("#0.000") + " - stepNotes: " + stepNotes.Count + " - " + GameUIManager.curTrack.name);
+        Debug.Log("[Stage " + GameUIManager.curStage.numb.ToString("#00") + "] minStep: " + minStep.ToString("#0.000") + " - msPerNote: " + playerStep.ToString("#0.000") + " - playerSpeed: " + playerSpeed.ToString("#0.000") + " - stepNotes: " + stepNotes.Count + " - " + GameUIManager.curTrack.name);
         bool isSmall = false;
         GameUIManager.GameConfig.minDistanceForSmallRoad = 3f;
         float minJumpRespect = (jumpDistance + 1f) / ((float)playerSpeed * 60f);
         float maxSmallRespect = GameUIManager.GameConfig.minDistanceForSmallRoad / ((float)defaultSpeed * 60f);
-        List<double> list = GameLevelHelperv2.GetCameraValid(notes, trackIndex, 12f, 24f);
-        List<double> smallChains = GameLevelHelperv2.GetSmallAtChainValid(notes, trackIndex, maxSmallRespect, defaultStep, 0f, 72f / 3f);
-        List<double> smallValids = GameLevelHelperv2.GetSmallValid(notes, smallChains, trackIndex, maxSmallRespect, 0f, 108f / 3f);
-        List<double> jumpValids = GameLevelHelperv2.GetJumpValid(notes, smallChains.Concat(smallValids).ToList(), trackIndex, minJumpRespect, 9f, 144f / 3f);
+        List<double> camValids = GameLevelHelperv2.GetCameraValid(stepNotes, trackIndex, 12f, 24f);
+        List<double> smallChains = GameLevelHelperv2.GetSmallAtChainValid(stepNotes, trackIndex, maxSmallRespect, defaultStep, 0f, 72f / 3f);
+        List<double> smallValids = GameLevelHelperv2.GetSmallValid(stepNotes, smallChains, trackIndex, maxSmallRespect, 0f, 108f / 3f);
+        List<double> jumpValids = GameLevelHelperv2.GetJumpValid(stepNotes, smallChains.Concat(smallValids).ToList(), trackIndex, minJumpRespect, 9f, 144f / 3f);
         for (int i = 0; i < stepNotes.Count; i++)
         {
-            PlayerState lastRealStep = targetMap.LastOrDefault((PlayerState c) => (int)c.mapType >= 2);
-            MapType prevTargetStep = (MapType)(lastRealStep != null ? (int)lastRealStep.mapType : 2);
-            double currentNote2 = stepNotes[i];
-            isSmall = smallValids.Contains(currentNote2) || smallChains.Contains(currentNote2);
+            PlayerState lastRealStep = targetMap.LastOrDefault(c => c.mapType >= MapType.UP);
+            MapType prevTargetStep = lastRealStep != null ? lastRealStep.mapType : MapType.UP;
+            double stepNote = stepNotes[i];
+            isSmall = smallValids.Contains(stepNote) || smallChains.Contains(stepNote);
             List<MapType> allSteps = new List<MapType>
             {
                 MapType.UP,
@@ -437,12 +434,12 @@ public class MidiToGame
                 allSteps.Remove(MapType.LEFT);
                 allSteps.Remove(MapType.LEFTUP);
             }
-            if (!jumpValids.Contains(currentNote2))
+            if (!jumpValids.Contains(stepNote))
             {
                 allSteps.Remove(prevTargetStep);
             }
             MapType nextTargetStep = allSteps[random.Next(0, allSteps.Count)];
-            if (jumpValids.Contains(currentNote2))
+            if (jumpValids.Contains(stepNote))
             {
                 nextTargetStep = prevTargetStep;
             }
@@ -451,7 +448,7 @@ public class MidiToGame
                 targetMap.Add(new PlayerState
                 {
                     mapType = MapType.NORMAL,
-                    atTime = (float)currentNote2,
+                    atTime = (float)stepNote,
                     isSmall = isSmall
                 });
                 isSmall = false;
@@ -459,16 +456,16 @@ public class MidiToGame
             targetMap.Add(new PlayerState
             {
                 mapType = ((i != 0) ? nextTargetStep : MapType.NORMAL),
-                atTime = (float)currentNote2,
+                atTime = (float)stepNote,
                 isJump = (nextTargetStep == prevTargetStep),
                 isSmall = isSmall,
-                isCamera = list.Contains(currentNote2)
+                isCamera = camValids.Contains(stepNote)
             });
         }
         int removeOffset = 0;
         for (int j = 0; j < 10; j++)
         {
-            if ((int)targetMap[j].mapType >= 2)
+            if (targetMap[j].mapType >= MapType.UP)
             {
                 break;
             }
@@ -490,7 +487,7 @@ public class MidiToGame
             }
             targetMap.RemoveAt(targetMap.Count - 1);
         }
-        Debug.Log("----[Game Level] NEWEST Level: " + GameUIManager.curTrack.level + "  SMALL count: " + targetMap.Count((PlayerState x) => x.isSmall) + "  JUMP count: " + targetMap.Count((PlayerState x) => x.isJump) + "  CAM count: " + targetMap.Count((PlayerState x) => x.isCamera));
+        Debug.Log("----[Game Level] NEWEST Level: " + GameUIManager.curTrack.level + "  SMALL count: " + targetMap.Count(x => x.isSmall) + "  JUMP count: " + targetMap.Count(x => x.isJump) + "  CAM count: " + targetMap.Count(x => x.isCamera));
         return targetMap;
     }
 
@@ -500,15 +497,15 @@ public class MidiToGame
         System.Random random = new System.Random();
         float defaultSpeed = 0.145f;
         float defaultStep = 1f / (60f * defaultSpeed);
-        float maxSpeed = 1f / (60f * playerSpeed);
-        List<double> notes = new List<double>();
+        float playerStep = 1f / (60f * playerSpeed);
+        List<double> stepNotes = new List<double>();
         double prevNote = 0.0;
         double minStep = 100.0;
         foreach (NoteData item in noteData)
         {
-            if (notes.Count > 0)
+            if (stepNotes.Count > 0)
             {
-                prevNote = notes[notes.Count - 1];
+                prevNote = stepNotes[stepNotes.Count - 1];
             }
             float currentNote = item.atTime;
             double currentStep = (double)currentNote - prevNote;
@@ -518,37 +515,36 @@ public class MidiToGame
                 {
                     minStep = currentStep;
                 }
-                notes.Add(currentNote);
+                stepNotes.Add(currentNote);
             }
             else
             {
-                Debug.LogWarning("Note: " + notes.Count() + " - " + currentNote.ToString("#0.000") + " - " + currentStep.ToString("#0.000") + "\ndefault: " + defaultStep.ToString("0.000") + "   current: " + maxSpeed.ToString("0.000"));
+                Debug.LogWarning("Note: " + stepNotes.Count() + " - " + currentNote.ToString("#0.000") + " - " + currentStep.ToString("#0.000") + "\ndefault: " + defaultStep.ToString("0.000") + "   current: " + playerStep.ToString("0.000"));
             }
         }
-        List<double> stepNotes = notes;
         stepNotes.Insert(0, stepNotes[0] - 1.0);
         stepNotes.Add(stepNotes[stepNotes.Count - 1] + 2.0);
         bool isSmall = false;
         GameUIManager.GameConfig.minDistanceForSmallRoad = 3f;
         float minJumpRespect = (jumpDistance + 1f) / ((float)playerSpeed * 60f);
         float maxSmallRespect = GameUIManager.GameConfig.minDistanceForSmallRoad / (defaultSpeed * 60f);
-        List<double> camValids = GameLevelHelper.GetCameraValid(notes, track.index);
-        List<double> smallChains = GameLevelHelper.GetSmallAtChainValid(notes, track.index, maxSmallRespect, defaultStep, maxSpeed);
-        List<double> smallValids = GameLevelHelper.GetSmallValid(notes, smallChains, track.index, maxSmallRespect, out _, out _);
-        List<double> jumpValids = GameLevelHelper.GetJumpValid(notes, smallChains.Concat(smallValids).ToList(), track.index, minJumpRespect, out _, out _);
+        List<double> camValids = GameLevelHelper.GetCameraValid(stepNotes, track.index);
+        List<double> smallChains = GameLevelHelper.GetSmallAtChainValid(stepNotes, track.index, maxSmallRespect, defaultStep, playerStep);
+        List<double> smallValids = GameLevelHelper.GetSmallValid(stepNotes, smallChains, track.index, maxSmallRespect, out _, out _);
+        List<double> jumpValids = GameLevelHelper.GetJumpValid(stepNotes, smallChains.Concat(smallValids).ToList(), track.index, minJumpRespect, out _, out _);
         int countSmall = 0;
         int countChain = 0;
         for (int i = 0; i < stepNotes.Count; i++)
         {
-            PlayerState lastRealStep = targetMap.LastOrDefault((PlayerState c) => (int)c.mapType >= 2);
-            MapType prevTargetStep = (MapType)(lastRealStep != null ? (int)lastRealStep.mapType : 2);
-            double currentNote2 = stepNotes[i];
-            isSmall = smallValids.Contains(currentNote2) || smallChains.Contains(currentNote2);
-            if (smallValids.Contains(currentNote2))
+            PlayerState lastRealStep = targetMap.LastOrDefault(c => c.mapType >= MapType.UP);
+            MapType prevTargetStep = lastRealStep != null ? lastRealStep.mapType : MapType.UP;
+            double stepNote = stepNotes[i];
+            isSmall = smallValids.Contains(stepNote) || smallChains.Contains(stepNote);
+            if (smallValids.Contains(stepNote))
             {
                 countSmall++;
             }
-            if (smallChains.Contains(currentNote2))
+            if (smallChains.Contains(stepNote))
             {
                 countChain++;
             }
@@ -572,12 +568,12 @@ public class MidiToGame
                 allSteps.Remove(MapType.LEFT);
                 allSteps.Remove(MapType.LEFTUP);
             }
-            if (!jumpValids.Contains(currentNote2))
+            if (!jumpValids.Contains(stepNote))
             {
                 allSteps.Remove(prevTargetStep);
             }
             MapType nextTargetStep = allSteps[random.Next(0, allSteps.Count)];
-            if (jumpValids.Contains(currentNote2))
+            if (jumpValids.Contains(stepNote))
             {
                 nextTargetStep = prevTargetStep;
             }
@@ -586,7 +582,7 @@ public class MidiToGame
                 targetMap.Add(new PlayerState
                 {
                     mapType = MapType.NORMAL,
-                    atTime = (float)currentNote2,
+                    atTime = (float)stepNote,
                     isSmall = isSmall
                 });
                 isSmall = false;
@@ -594,16 +590,16 @@ public class MidiToGame
             targetMap.Add(new PlayerState
             {
                 mapType = ((i != 0) ? nextTargetStep : MapType.NORMAL),
-                atTime = (float)currentNote2,
+                atTime = (float)stepNote,
                 isJump = (nextTargetStep == prevTargetStep),
                 isSmall = isSmall,
-                isCamera = camValids.Contains(currentNote2)
+                isCamera = camValids.Contains(stepNote)
             });
         }
         int removeOffset = 0;
         for (int j = 0; j < 10; j++)
         {
-            if ((int)targetMap[j].mapType >= 2)
+            if (targetMap[j].mapType >= MapType.UP)
             {
                 break;
             }
@@ -632,7 +628,7 @@ public class MidiToGame
         List<double> notes = new List<double>();
         double prevNote = 0.0;
         float minStep = 100f;
-        float defaultSpeed = 1f / (60f * MidiToGame.defaultSpeed);
+        float defaultStep = 1f / (60f * MidiToGame.defaultSpeed);
         foreach (NoteData item in noteData)
         {
             if (notes.Count > 0)
@@ -641,7 +637,7 @@ public class MidiToGame
             }
             float currentNote = item.atTime;
             double currentStep = (double)currentNote - prevNote;
-            if (currentStep > (double)defaultSpeed)
+            if (currentStep > (double)defaultStep)
             {
                 if (currentStep < minStep)
                 {
@@ -654,10 +650,10 @@ public class MidiToGame
         List<List<double>> nextChunks = new List<List<double>>();
         for (int chunk = 0; chunk < 20; chunk++)
         {
-            List<double> item2 = notes.Where((double x) => x > (float)chunk * 0.05f * totalTime && x < (float)(chunk + 1) * 0.05f * totalTime).ToList();
-            nextChunks.Add(item2);
+            List<double> chunkNotes = notes.Where(x => x > (float)chunk * 0.05f * totalTime && x < (float)(chunk + 1) * 0.05f * totalTime).ToList();
+            nextChunks.Add(chunkNotes);
         }
-        List<List<double>> noteChains = MidiUtils.GetNoteChains(notes, defaultSpeed);
+        List<List<double>> noteChains = MidiUtils.GetNoteChains(notes, defaultStep);
         List<double> endChains = new List<double>();
         float maxSmallRespect = 3f / (MidiToGame.defaultSpeed * 60f);
         int countSmall = 0;
@@ -675,24 +671,24 @@ public class MidiToGame
         int countNear = 0;
         for (int index = 1; index < notes.Count; index++)
         {
-            double currentNote2 = notes[index];
-            double prevNote2 = notes[index - 1];
-            double step = currentNote2 - prevNote2;
-            if (currentNote2 - prevNote2 < 0.195f)
+            double note = notes[index];
+            double previousNote = notes[index - 1];
+            double step = note - previousNote;
+            if (note - previousNote < 0.195f)
             {
                 countNear++;
             }
-            if (step >= maxSmallRespect && endChains.Contains(prevNote2))
+            if (step >= maxSmallRespect && endChains.Contains(previousNote))
             {
-                smallAtChains.Add(currentNote2);
+                smallAtChains.Add(note);
             }
-            if (step >= maxSmallRespect && !smallAtChains.Contains(currentNote2))
+            if (step >= maxSmallRespect && !smallAtChains.Contains(note))
             {
-                smallNotes.Add(currentNote2);
+                smallNotes.Add(note);
             }
         }
         string data = "";
-        data = data + track.index + "\t" + track.id + "\t" + totalTime + "\t" + minStep + "\t" + countNear + "\t" + string.Join("\t", nextChunks.Select((List<double> x) => x.Count.ToString()).ToArray()) + "\t" + countSmall + "\t" + noteChains.Count((List<double> x) => x.Count >= 5) + "\t" + noteChains.Count((List<double> x) => x.Count >= 9) + "\t" + noteChains.Count((List<double> x) => x.Count >= 15) + "\t" + smallNotes.Count + "\t" + smallAtChains.Count;
+        data = data + track.index + "\t" + track.id + "\t" + totalTime + "\t" + minStep + "\t" + countNear + "\t" + string.Join("\t", nextChunks.Select(x => x.Count.ToString()).ToArray()) + "\t" + countSmall + "\t" + noteChains.Count(x => x.Count >= 5) + "\t" + noteChains.Count(x => x.Count >= 9) + "\t" + noteChains.Count(x => x.Count >= 15) + "\t" + smallNotes.Count + "\t" + smallAtChains.Count;
         return data;
     }
 }
