@@ -32,14 +32,14 @@ public class LatencyHelper : MonoBehaviour
         elapsedTime = 0;
         isStart = false;
 
-        float timePerFrame = latencySlider.value;
+        float latency = latencySlider.value;
         // A negative slider value starts the game first and delays the music, e.g. -0.2 plays it
         // once 0.2 s have elapsed.
-        if (timePerFrame < 0)
+        if (latency < 0)
         {
             isStart = true;
             StartGame();
-            while (elapsedTime + timePerFrame < 0)
+            while (elapsedTime + latency < 0)
             { yield return null; }
             musicAudioSource.pitch = 1f;
             musicAudioSource.Play();
@@ -48,7 +48,7 @@ public class LatencyHelper : MonoBehaviour
         {
             musicAudioSource.pitch = 1f;
             musicAudioSource.Play();
-            while (musicAudioSource.time < elapsedTime + timePerFrame)
+            while (musicAudioSource.time < elapsedTime + latency)
             {
                 // Music that stops before the threshold ends the coroutine without starting the
                 // game.

@@ -233,7 +233,7 @@ public class MapRegenaration : MonoBehaviour
                                         {
                                             debugCodeMap += MidiToGame.MidiAnalysisRawData(notes, track) + "\n";
                                         }
-                                    }, (int)track.midiType, stream);
+                                    }, track.midiType, stream);
                                 }
                                 else
                                 {
@@ -243,7 +243,7 @@ public class MapRegenaration : MonoBehaviour
                                         {
                                             debugCodeMap += MidiToGame.MidiAnalysisRawData(notes, track) + "\n";
                                         }
-                                    }, (int)track.midiType, stream);
+                                    }, track.midiType, stream);
                                 }
                             }
                         }
@@ -490,10 +490,10 @@ public class MapRegenaration : MonoBehaviour
         }
         if (GameUIManager.GameConfig != null && GameUIManager.GameConfig.pointStar != null)
         {
-            for (int a = 0; a < GameUIManager.GameConfig.pointStar.Length; a++)
+            for (int starIndex = 0; starIndex < GameUIManager.GameConfig.pointStar.Length; starIndex++)
             {
                 var mapIndex = 0;
-                var pointStar = GameUIManager.GameConfig.pointStar[a];
+                var pointStar = GameUIManager.GameConfig.pointStar[starIndex];
                 GetMapAtProcess(pointStar * 0.01f, out mapIndex);
                 if (mapIndex == 0)
                 {
@@ -507,10 +507,10 @@ public class MapRegenaration : MonoBehaviour
                     map.playerState.isStar = true;
                     var mapPoint = (float)(map.playerState.atTime / midiDuration);
                     var vect2Anchor = new Vector2(0.5f, mapPoint);
-                    if (a < checkPoints.Count)
+                    if (starIndex < checkPoints.Count)
                     {
-                        checkPoints[a].rectTransform.anchorMax = vect2Anchor;
-                        checkPoints[a].rectTransform.anchoredPosition = Vector2.zero;
+                        checkPoints[starIndex].rectTransform.anchorMax = vect2Anchor;
+                        checkPoints[starIndex].rectTransform.anchoredPosition = Vector2.zero;
                     }
                     realCheckpointProcess.Add(mapPoint * 100);
                 }
@@ -556,7 +556,7 @@ public class MapRegenaration : MonoBehaviour
         mapChildIndex = 0;
         int offset = GameUIManager.GetMapOffsetAppear();
         int i = 0;
-        var oneSecond = new WaitForSeconds(0.7f);
+        var waitAfterUpdate = new WaitForSeconds(0.7f);
         var waitForMoment = new WaitForSeconds(0.2f);
         var waitToRefreshState = new WaitForSeconds(1f);
         while (true)
@@ -577,7 +577,7 @@ public class MapRegenaration : MonoBehaviour
                         }
                     }
 
-                    yield return oneSecond;
+                    yield return waitAfterUpdate;
                 }
                 else
                 {
@@ -737,14 +737,14 @@ public class MapRegenaration : MonoBehaviour
     }
     [HideInInspector]
     public int trashCount = 0;
-    private void SpawnTrash(MapChild tf, int size, bool isActive)
+    private void SpawnTrash(MapChild mapChild, int size, bool isActive)
     {
         if (!onTrash || size == 0) return;
-        int featureT = trashCount % 2 == 0 ? 1 : -1;
+        int flip = trashCount % 2 == 0 ? 1 : -1;
         if (allTrashes.Count > 0)
         {
             var preTrash = allTrashes[allTrashes.Count - 1];
-            if (tf.transform.position.y - preTrash.transform.position.y < 6 - (int)UIManager.graphicQuality * 0.4)
+            if (mapChild.transform.position.y - preTrash.transform.position.y < 6 - (int)UIManager.graphicQuality * 0.4)
             {
                 return;
             }
@@ -752,20 +752,20 @@ public class MapRegenaration : MonoBehaviour
         int rand = Random.Range(0, currentMap.trashObjPrefabs.Length);
         var child = currentMap.trashObjPrefabs[rand].Spawn();
 
-        var rot = tf.GetRotateByType();
+        var rot = mapChild.GetRotateByType();
         child.transform.SetParent(transform, false);
         size = Mathf.Min(size, (int)UIManager.graphicQuality);
         child.SetSize(size);
         child.transform.SetRotation2D(rot);
-        child.SetChildRotate(-(rot * featureT));
-        child.SetFlip(featureT);
-        child.SetChildPositionOffset((tf.transform.GetScaleY() - 1) * Vector3.up * 0.25f);
-        var pos = tf.transform.position;
+        child.SetChildRotate(-(rot * flip));
+        child.SetFlip(flip);
+        child.SetChildPositionOffset((mapChild.transform.GetScaleY() - 1) * Vector3.up * 0.25f);
+        var pos = mapChild.transform.position;
         pos.z = player.dynLightPoint.z;
         child.transform.SetPosition(pos);
         child.SetActive(isActive);
         if (rand == 1) trashCount++;
-        tf.trash = child;
+        mapChild.trash = child;
         allTrashes.Add(child);
     }
     #endregion
@@ -824,10 +824,10 @@ public class MapRegenaration : MonoBehaviour
             if (i >= 0)
             {
                 var nextPointSec = i >= allMaps.Count - 2 ? 99999f : allMaps[i + 1].playerState.atTime;
-                var mapChild = allMaps[i].playerState;
-                if (mapChild.atTime >= minPos * midiDuration && mapChild.mapType > MapType.NORMAL && !mapChild.isJump)
+                var state = allMaps[i].playerState;
+                if (state.atTime >= minPos * midiDuration && state.mapType > MapType.NORMAL && !state.isJump)
                 {
-                    if ((nextPointSec - mapChild.atTime >= scalePerAction || mapChild.atTime >= maxPos * midiDuration))
+                    if ((nextPointSec - state.atTime >= scalePerAction || state.atTime >= maxPos * midiDuration))
                     {
                         index = i;
                         return allMaps[i];

@@ -27,14 +27,14 @@ public class MidiUtils
         List<NoteData> noteDatas = new List<NoteData>();
         try
         {
-            var ns = from m in midi.Messages where m is NoteOnEvent select new { name = (float)(m as NoteOnEvent).atTime, note = (m as NoteOnEvent) };
+            var ns = from m in midi.Messages where m is NoteOnEvent select new { time = (m as NoteOnEvent).atTime, note = (m as NoteOnEvent) };
             // Notes sharing a start time form one group. Special keys sort first, so index 0 below
             // is a special note when the group has one. OrderBy is stable, so the other notes keep
             // their order.
-            var notesAt = ns.GroupBy(n => n.name)
-                .Select(n => new { name = n.Key, notes = n.Select(note=> note.note).ToList() })
-                .Select(n => new { n.name, notes = n.notes.OrderBy(note => specialNotes.Contains(note.Key) ? 0 : 1).ToList() })
-                .ToDictionary(n => n.name, n => n.notes);
+            var notesAt = ns.GroupBy(n => n.time)
+                .Select(n => new { time = n.Key, notes = n.Select(note=> note.note).ToList() })
+                .Select(n => new { n.time, notes = n.notes.OrderBy(note => specialNotes.Contains(note.Key) ? 0 : 1).ToList() })
+                .ToDictionary(n => n.time, n => n.notes);
             foreach (var key in notesAt.Keys)
             {
                 int numOfAppear = notesAt[key].Count;
@@ -61,7 +61,7 @@ public class MidiUtils
         return noteDatas;
     }
 
-    public static List<NoteData> MidiToNoteData(List<global::Evvezo.Data.NoteData> midi)
+    public static List<NoteData> MidiToNoteData(List<Evvezo.Data.NoteData> midi)
     {
         List<NoteData> noteDatas = new List<NoteData>();
         foreach(var m in midi)
@@ -82,7 +82,7 @@ public class MidiUtils
             // gives 480 ticks.
             var note = new NoteOnEvent(
                        (uint)((((i == 0 ? noteDatas[i].atTime : (noteDatas[i].atTime - noteDatas[i - 1].atTime)))*1000d * 1000) / _microsPerQn * _ticksPerQn),
-                       (byte)0,
+                       0,
                        100,
                        1
             );
@@ -93,7 +93,7 @@ public class MidiUtils
         return track1;
     }
 
-    public static void NoteDataToFileMidi(Action<bool> isDone, string pathFile, List<NoteData> noteDatas, ushort _ticksPerQn = 480, uint _microsPerQn = 500000)
+    public static void NoteDataToFileMidi(Action<bool> onDone, string pathFile, List<NoteData> noteDatas, ushort _ticksPerQn = 480, uint _microsPerQn = 500000)
     {
         try
         {
@@ -110,7 +110,7 @@ public class MidiUtils
 
             // FileMode.Create truncates an existing file.
             var file = File.Open(pathFile, FileMode.Create);
-            MidiFileWriter.WriteSMF(new MidiFile(MidiFormat.MultiTrack, tracks, _ticksPerQn), file, isDone);
+            MidiFileWriter.WriteSMF(new MidiFile(MidiFormat.MultiTrack, tracks, _ticksPerQn), file, onDone);
             file.Close();
             file.Dispose();
         }
@@ -118,8 +118,8 @@ public class MidiUtils
         {
             // The callback receives false and the exception is still rethrown, so callers see
             // both.
-            if (isDone != null)
-                isDone(false);
+            if (onDone != null)
+                onDone(false);
             UnityEngine.Debug.LogException(e);
             throw;
         }
@@ -171,15 +171,15 @@ public class MidiUtils
 
         var notesAt = midi.Messages
             .Where(x => x is NoteOnEvent)
-            .Select(x => new { name = (float)(x as NoteOnEvent).atTime, note = (x as NoteOnEvent) })
-            .GroupBy(n => n.name)
-            .Select(n => new { name = n.Key, notes = n.Select(note => note.note) })
+            .Select(x => new { time = (x as NoteOnEvent).atTime, note = (x as NoteOnEvent) })
+            .GroupBy(n => n.time)
+            .Select(n => new { time = n.Key, notes = n.Select(note => note.note) })
             .Select(n => {
                 // Each chord is reduced to key 76 if present, otherwise to its first note.
-                var or = n.notes.FirstOrDefault(nn => nn.Key == specialNoteKey) ?? n.notes.FirstOrDefault();
-                return new { name = (n.name), note = or };
+                var chosen = n.notes.FirstOrDefault(nn => nn.Key == specialNoteKey) ?? n.notes.FirstOrDefault();
+                return new { time = (n.time), note = chosen };
             })
-            .ToDictionary(n => n.name, n => n.note);
+            .ToDictionary(n => n.time, n => n.note);
 
         List<double> stepNotesList = new List<double>();
         // Because lastStep starts at 0, a first note earlier than msPerNote is not counted.
@@ -201,7 +201,7 @@ public class MidiUtils
                 {
                     minDelta = dur;
                 }
-                stepNotesList.Add((double)atTime);
+                stepNotesList.Add(atTime);
             }
         }
 
@@ -216,7 +216,7 @@ public class MidiUtils
             noteInChapters.Add(notesInChapter);
         }
 
-        float lastTime = 2.5f;
+        float missedGapSteps = 2.5f;
 
         var tns = new List<double>() { stepNotesList.FirstOrDefault() };
 
@@ -238,7 +238,7 @@ public class MidiUtils
             var pre = stepNotesList[i - 1];
             // A gap of at least 2.5 steps right after a note in a chain of 3 or more counts as
             // missed.
-            if ((atTime - pre) >= msPerNote * lastTime && accurate.Contains(pre))
+            if ((atTime - pre) >= msPerNote * missedGapSteps && accurate.Contains(pre))
             {
                 missed.Add(atTime);
             }

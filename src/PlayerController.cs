@@ -267,8 +267,7 @@ public class PlayerController : MonoBehaviour
                     scoreSaving = currentScore;
                     if (nextPoint.y - transform.position.y > -1)
                     {
-                        int currentStar = star;
-                        MapRegenaration.SpawnObjMoveEfx(delayEfxSpawn, currentStar);
+                        MapRegenaration.SpawnObjMoveEfx(delayEfxSpawn, star);
                         star++;
 
                         float secondsBeforeCorrect = maxTimeToCorrect - maxTimeToCorrect * deltaLevels[Mathf.Clamp(star, 0, deltaLevels.Length-1)] * 0.001f;
@@ -383,17 +382,17 @@ public class PlayerController : MonoBehaviour
 
         isCanTouch = false;
 
-        float timePerFrame = MusicController.latency + MusicController.latencyExtend + autoLatencyForUser;        
+        float totalLatency = MusicController.latency + MusicController.latencyExtend + autoLatencyForUser;        
         var wait0dot1s = new WaitForSeconds(0.1f);
 
         character.Move();        
 
-        if(timePerFrame < 0)
+        if(totalLatency < 0)
         {
             isStart = true;
             isCanTouch = true;
             StartGame();
-            while (elapsedTime + timePerFrame < 0)
+            while (elapsedTime + totalLatency < 0)
             {
                 yield return wait0dot1s;
             }
@@ -403,7 +402,7 @@ public class PlayerController : MonoBehaviour
         {
             MusicController.Play(elapsedTime);
 
-            while (MusicController.TimeReal < elapsedTime + timePerFrame)
+            while (MusicController.TimeReal < elapsedTime + totalLatency)
             {
                 if (!MusicController.IsRealPlaying)
                 {
@@ -496,7 +495,7 @@ public class PlayerController : MonoBehaviour
 
         try
         {
-            processTemp = starCount <= 0 ? process : Mathf.Max((float)GameUIManager.GameConfig.pointStar[starCount - 1], process);
+            processTemp = starCount <= 0 ? process : Mathf.Max(GameUIManager.GameConfig.pointStar[starCount - 1], process);
         }
         catch (System.Exception ex)
         {
@@ -546,7 +545,7 @@ public class PlayerController : MonoBehaviour
                 GameUIManager.instance.gamePlayCanvas.transform.localPosition = Vector3.zero;
                 
 
-                int incrementPoint = (int)((perfectRate * processTemp) / 100);
+                int perfectPercent = (int)((perfectRate * processTemp) / 100);
                 int gamePointInt = Mathf.FloorToInt(processTemp);
                 float totalTimePlay = MusicController.TimeReal;
                 string waysOfPlay = "normal";
@@ -587,9 +586,9 @@ public class PlayerController : MonoBehaviour
                     GameUIManager.UserData.totalEnd++;
 
                     AnalyticsHelper.LevelProgression(AnalyticsHelper.LevelProcess.level_end);
-                    AnalyticsHelper.LogTrack("End", starCount, gamePointInt, incrementPoint);
+                    AnalyticsHelper.LogTrack("End", starCount, gamePointInt, perfectPercent);
 
-                    FirebaseHelper.LogSong("song_end", starCount, gamePointInt, incrementPoint, currentScore, totalTimePlay);
+                    FirebaseHelper.LogSong("song_end", starCount, gamePointInt, perfectPercent, currentScore, totalTimePlay);
                 }
                 else if (starCount == 2)
                 {
@@ -602,9 +601,9 @@ public class PlayerController : MonoBehaviour
                     GameUIManager.UserData.totalPass++;
 
                     AnalyticsHelper.LevelProgression(AnalyticsHelper.LevelProcess.level_complete);
-                    AnalyticsHelper.LogTrack("Pass", starCount, gamePointInt, incrementPoint);
+                    AnalyticsHelper.LogTrack("Pass", starCount, gamePointInt, perfectPercent);
 
-                    FirebaseHelper.LogSong("song_success", starCount, gamePointInt, incrementPoint, currentScore, totalTimePlay, waysOfPlay);
+                    FirebaseHelper.LogSong("song_success", starCount, gamePointInt, perfectPercent, currentScore, totalTimePlay, waysOfPlay);
                 }
                 else
                 {
@@ -613,7 +612,7 @@ public class PlayerController : MonoBehaviour
                         //first fail
                         AnalyticsHelper.LevelProgression(AnalyticsHelper.LevelProcess.level_fail);
                         AnalyticsHelper.LogTrack("Fail", starCount, (int)processTemp, (int)(perfectRate * processTemp / 100));
-                        FirebaseHelper.LogSong("song_fail", starCount, gamePointInt, incrementPoint, currentScore, totalTimePlay, waysOfPlay);
+                        FirebaseHelper.LogSong("song_fail", starCount, gamePointInt, perfectPercent, currentScore, totalTimePlay, waysOfPlay);
                         //Most Hard Stage
                         if (GameUIManager.curStage.totalPlay > 100) {
                             AnalyticsHelper.MostHardTrack(100);
@@ -651,7 +650,7 @@ public class PlayerController : MonoBehaviour
                 GameUIManager.instance.popupGameOver.totalPlayTime += this.elapsedTime;
 
                 //show gameover
-                GameUIManager.instance.popupGameOver.Show(currentScore, incrementPoint, starCount, gamePointInt, totalTimePlay);
+                GameUIManager.instance.popupGameOver.Show(currentScore, perfectPercent, starCount, gamePointInt, totalTimePlay);
             });
         }, true, timeDelayDie);
 
@@ -757,8 +756,7 @@ public class PlayerController : MonoBehaviour
         }
         else
         {
-            var s = star - 1;
-            MapRegenaration.SpawnObjMoveEfx(0.001f, s);
+            MapRegenaration.SpawnObjMoveEfx(0.001f, star - 1);
 
         }
         perfectCount = perfectCountSaving;
@@ -892,8 +890,8 @@ public class PlayerController : MonoBehaviour
                 {
                     onRoad = true;
                     Vector3 hitPos = hitInfo.transform.position;
-                    float transformHit = transform.position.y;
-                    if (hitPos.y - transformHit < 0.25f && elapsedTime > 5)
+                    float playerY = transform.position.y;
+                    if (hitPos.y - playerY < 0.25f && elapsedTime > 5)
                     {
                         MapRegenaration.instance.completedEfx.gameObject.SetActive(true);
 
@@ -1001,7 +999,7 @@ public class PlayerController : MonoBehaviour
 
     public void CheckParticleCollision()
     {
-        character.SetMoveParticleCollisionEnable((int)UIManager.graphicQuality > 1);
+        character.SetMoveParticleCollisionEnable(UIManager.graphicQuality > GraphicQuality.Low);
     }
 
     public void ToggleOnToastPerfect(Toggle toggle)
@@ -1082,12 +1080,12 @@ public class PlayerController : MonoBehaviour
                 }
                 else
                 {
-                    int rankString = Mathf.Min(i - 1, 5);
-                    if (maxPerfectRanksInGame < rankString)
+                    int rankIndex = Mathf.Min(i - 1, 5);
+                    if (maxPerfectRanksInGame < rankIndex)
                     {
-                        maxPerfectRanksInGame = rankString;
+                        maxPerfectRanksInGame = rankIndex;
                     }
-                    string s = LocalizationHelper.Key("perfectMesList_" + rankString).ToUpper();
+                    string s = LocalizationHelper.Key("perfectMesList_" + rankIndex).ToUpper();
                     if (currentRank != i)
                     {
                         ToastPerfect.Show(s, 1.5f);

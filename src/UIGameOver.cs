@@ -25,13 +25,13 @@ public class UIGameOver : MonoBehaviour
         anim = GetComponent<UIAnimation>();
     }
 
-    public void Show(int score, int increment, int stars, int process, float time)
+    public void Show(int score, int perfect, int stars, int process, float time)
     {
         GameUIManager.GameStatus = GameStatus.GAMEOVER;
         var stage = GameUIManager.curStage;
         stage.rank = Mathf.Max(stage.rank, stars);
         stage.process = Mathf.Max(stage.process, process);
-        stage.perfect = Mathf.Max(stage.perfect, increment);
+        stage.perfect = Mathf.Max(stage.perfect, perfect);
         stage.bestScore = Mathf.Max(stage.bestScore, score);
         stage.totalTime += time;
 
@@ -50,7 +50,7 @@ public class UIGameOver : MonoBehaviour
 
         scoreText.text = score.ToString();
         processText.text = process + "%";
-        perfectText.text = increment + "% " + LocalizationHelper.Key("perfect");
+        perfectText.text = perfect + "% " + LocalizationHelper.Key("perfect");
         eggText.text = "";
         if (EggsEventHelper.IsStageValid(stage.id) && process >= EggsEventHelper.CurrentProgress)
         {
