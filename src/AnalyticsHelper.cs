@@ -52,12 +52,12 @@ public class AnalyticsHelper : MonoBehaviour
     {
         if (instance == null) return;
         // finishIn is whole minutes since first open, truncated: 2 h 30.9 min gives 150.
-        long dayClamp = (long)GameUIManager.timeSpanFromFirstOpen.TotalMinutes;
+        long minutesSinceFirstOpen = (long)GameUIManager.timeSpanFromFirstOpen.TotalMinutes;
 
         Dictionary<string, object> eventData = new Dictionary<string, object> {
             { "id", GameUIManager.curTrack.id},
             {"index",GameUIManager.curTrack.index},
-            { "finishIn", dayClamp},
+            { "finishIn", minutesSinceFirstOpen},
             { "trackRank",stars},
             { "totalPlayPass", GameUIManager.curStage.totalPlayPass},
             { "totalPlayEnd", GameUIManager.curStage.totalPlayEnd},

@@ -235,9 +235,9 @@ public class FirebaseHelper : MonoBehaviour
     {
         if (FirebaseHelper.DependencyStatus == Firebase.DependencyStatus.Available && Status == FirebaseStatus.Initialized)
         {
-            bool process = true;
+            bool fetching = true;
             float elapsedTime = 0f;
-            FirebaseStatus onRemoteDone = FirebaseStatus.Faulted;
+            FirebaseStatus fetchResult = FirebaseStatus.Faulted;
             if (UILog.isDebugMode)
             {
                 cacheExpiration = TimeSpan.Zero;
@@ -246,13 +246,13 @@ public class FirebaseHelper : MonoBehaviour
             {
                 if (fetchTask.IsCanceled)
                 {
-                    onRemoteDone = FirebaseStatus.Canceled;
-                    process = false;
+                    fetchResult = FirebaseStatus.Canceled;
+                    fetching = false;
                 }
                 else if (fetchTask.IsFaulted)
                 {
-                    onRemoteDone = FirebaseStatus.UnkownError;
-                    process = false;
+                    fetchResult = FirebaseStatus.UnkownError;
+                    fetching = false;
                 }
                 else if (fetchTask.IsCompleted)
                 {
@@ -261,42 +261,42 @@ public class FirebaseHelper : MonoBehaviour
                     {
                         case LastFetchStatus.Success:
                             FirebaseRemoteConfig.ActivateFetched();
-                            if (process) onRemoteDone = FirebaseStatus.Completed;
+                            if (fetching) fetchResult = FirebaseStatus.Completed;
                             break;
                         case LastFetchStatus.Failure:
                             switch (info.LastFetchFailureReason)
                             {
                                 case FetchFailureReason.Error:
-                                    onRemoteDone = FirebaseStatus.UnkownError;
+                                    fetchResult = FirebaseStatus.UnkownError;
                                     break;
                                 case FetchFailureReason.Throttled:
-                                    onRemoteDone = FirebaseStatus.TimeOut;
+                                    fetchResult = FirebaseStatus.TimeOut;
                                     break;
                             }
                             break;
                         case LastFetchStatus.Pending:
-                            onRemoteDone = FirebaseStatus.Getting;
+                            fetchResult = FirebaseStatus.Getting;
                             break;
                     }
                 }
-                process = false;
+                fetching = false;
             });
-            while (elapsedTime < timeOut && process)
+            while (elapsedTime < timeOut && fetching)
             {
                 Debug.LogWarning("TimeOut: " + elapsedTime.ToString("0.0"));
                 elapsedTime += Time.deltaTime;
                 yield return waitTime;
             }
-            if (process)
+            if (fetching)
             {
-                process = false;
+                fetching = false;
                 actionOnDone(FirebaseStatus.TimeOut);
                 Debug.LogWarning("[Firebase] DoFetchRemoteData TimeOut " + elapsedTime.ToString("0.0"));
                 yield break;
             }
             else
             {
-                actionOnDone(onRemoteDone);
+                actionOnDone(fetchResult);
                 TimeUtils.LogTime(false, "[Firebase] DoFetchRemoteData");
             }
         }
@@ -511,7 +511,7 @@ public class FirebaseHelper : MonoBehaviour
         }
     }
 
-    public static void LogSong(string event_name, int star, float process = -1, float pefect = -1, int score = -1, float play_time = -1, string obstacle = "")
+    public static void LogSong(string event_name, int star, float process = -1, float perfect = -1, int score = -1, float play_time = -1, string obstacle = "")
     {
         if (instance == null || FirebaseHelper.DependencyStatus != Firebase.DependencyStatus.Available) return;
         if (string.IsNullOrEmpty(event_name))  return;
@@ -527,7 +527,7 @@ public class FirebaseHelper : MonoBehaviour
             if (play_time > 0)
                 parameters.Add(new Parameter("process", process));
             if (play_time > 0)
-                parameters.Add(new Parameter("pefect", pefect));
+                parameters.Add(new Parameter("pefect", perfect));
             if (play_time > 0)
                 parameters.Add(new Parameter("play_time", play_time));
             if (score > 0)

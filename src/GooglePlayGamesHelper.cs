@@ -98,7 +98,7 @@ public class GooglePlayGamesHelper : MonoBehaviour
             Initialize();
             if (!Social.localUser.authenticated)
             {
-                Social.localUser.Authenticate((bool success) =>
+                Social.localUser.Authenticate(success =>
                 {
                     if (success)
                     {
@@ -164,7 +164,7 @@ public class GooglePlayGamesHelper : MonoBehaviour
 
     public void GetStats()
     {
-        SignIn(onDone =>
+        SignIn(isSigned =>
         {
 #if (UNITY_ANDROID) && UNITY_EDITOR == false
 				(Social.localUser as PlayGamesLocalUser).GetStats((status, stats) =>
@@ -186,7 +186,7 @@ public class GooglePlayGamesHelper : MonoBehaviour
         {
             if (Social.localUser.authenticated)
             {
-                Social.ReportScore(score, id, (bool success) =>
+                Social.ReportScore(score, id, success =>
                 {
                     if (actionOnDone != null)
                     {
@@ -196,11 +196,11 @@ public class GooglePlayGamesHelper : MonoBehaviour
             }
             else if (requireSignIn)
             {
-                SignIn(onDone =>
+                SignIn(isSigned =>
                 {
-                    if (onDone)
+                    if (isSigned)
                     {// score for the leaderboard with the given ID
-                        Social.ReportScore(score, id, (bool success) =>
+                        Social.ReportScore(score, id, success =>
                         {
                             if (actionOnDone != null)
                             {
@@ -257,9 +257,9 @@ public class GooglePlayGamesHelper : MonoBehaviour
         lb.id = id;
 
         // load some stuff before showing a leaderboard
-        lb.LoadScores((onDone) =>
+        lb.LoadScores(loaded =>
         {
-            if (onDone)
+            if (loaded)
             {
                 LeaderBoardLoadUsersAndDisplay(lb);
             }
@@ -298,17 +298,17 @@ public class GooglePlayGamesHelper : MonoBehaviour
                 {
                     if (achievement.IsIncremental)
                     {
-                        PlayGamesPlatform.Instance.IncrementAchievement(id, step, (bool status) =>
+                        PlayGamesPlatform.Instance.IncrementAchievement(id, step, success =>
                         {
                             if (actionOnDone != null)
                             {
-                                actionOnDone.Invoke(status);
+                                actionOnDone.Invoke(success);
                             }
                         });
                     }
                     else
                     {
-                        PlayGamesPlatform.Instance.UnlockAchievement(id, (bool success) =>
+                        PlayGamesPlatform.Instance.UnlockAchievement(id, success =>
                         {
                             if (actionOnDone != null)
                             {
@@ -320,9 +320,9 @@ public class GooglePlayGamesHelper : MonoBehaviour
             }
             else if (requireSignIn)
             {
-                SignIn(onDone =>
+                SignIn(isSigned =>
                 {
-                    if (onDone)
+                    if (isSigned)
                     {
                         AchievementIncrementing(actionOnDone, id, step);
                     }
@@ -341,9 +341,9 @@ public class GooglePlayGamesHelper : MonoBehaviour
 
     public void AchievementsShow()
     {
-        SignIn(onDone =>
+        SignIn(isSigned =>
         {
-            if (onDone)
+            if (isSigned)
             {
                 Social.ShowAchievementsUI();
             }
@@ -362,9 +362,9 @@ public class GooglePlayGamesHelper : MonoBehaviour
         }
         else
         {
-            SignIn(onDone =>
+            SignIn(isSigned =>
             {
-                if (onDone)
+                if (isSigned)
                 {
                     SaveCloud<T>(actionOnDone, data);
                 }
@@ -386,9 +386,9 @@ public class GooglePlayGamesHelper : MonoBehaviour
         }
         else
         {
-            SignIn(onDone =>
+            SignIn(isSigned =>
             {
-                if (onDone)
+                if (isSigned)
                 {
                     LoadCloud<T>(actionOnDone);
                 }

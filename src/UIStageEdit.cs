@@ -170,7 +170,7 @@ public class UIStageEdit : MonoBehaviour
         {
             levelSlider.slider.minValue = minLevel;
             levelSlider.slider.maxValue = maxLevel;
-            levelSlider.slider.onValueChanged.AddListener((float s) =>
+            levelSlider.slider.onValueChanged.AddListener(s =>
             {
                 track.level = Mathf.FloorToInt(s);
             });
@@ -476,12 +476,12 @@ public class UIStageEdit : MonoBehaviour
                     {
                         if (checkTrack.urlAudio.Contains("http"))
                         {
-                            if (WWWHelper.IsExit(checkTrack.id + ".mp3"))
+                            if (WWWHelper.IsCached(checkTrack.id + ".mp3"))
                             {
                                 System.IO.File.Delete(WWWHelper.CachePath(checkTrack.id + ".mp3"));
                             }
 
-                            if (WWWHelper.IsExit(checkTrack.id + ".mid"))
+                            if (WWWHelper.IsCached(checkTrack.id + ".mid"))
                             {
                                 System.IO.File.Delete(WWWHelper.CachePath(checkTrack.id + ".mid"));
                             }
@@ -533,7 +533,7 @@ public class UIStageEdit : MonoBehaviour
     //MIDI CREATER
     void CreateMidiClick()
     {
-        CreatMidi((string midiPath) => {
+        CreatMidi(midiPath => {
             if (!string.IsNullOrEmpty(midiPath))
             {
                 midUrl.text = midiPath;
@@ -551,18 +551,18 @@ public class UIStageEdit : MonoBehaviour
         if (instance != null)
         {
             UIToast.ShowLoading("Creating...", 15f);
-            instance.StartCoroutine(DoLoadAudio((AudioClip audioClip) =>
+            instance.StartCoroutine(DoLoadAudio(audioClip =>
             {
                 if (audioClip != null)
                 {
-                    string oPath = Application.persistentDataPath + "/" + fileName;
+                    string midiPath = Application.persistentDataPath + "/" + fileName;
 
-                    instance.SetStatusInfo("Creating midi file...\n" + oPath);
-                    MidiHelper.AudioClipToMidiFile((bool onCreateDone) =>
+                    instance.SetStatusInfo("Creating midi file...\n" + midiPath);
+                    MidiHelper.AudioClipToMidiFile(created =>
                     {
-                        if (onCreateDone)
+                        if (created)
                         {
-                            onDone?.Invoke(oPath);
+                            onDone?.Invoke(midiPath);
 
                             string timeBeatInfo = fileName + " is created!" +
                                                     "\nbpm " + MidiHelper.bpm + " - firstBeat: " + MidiHelper.firstBeat.index +
@@ -579,7 +579,7 @@ public class UIStageEdit : MonoBehaviour
                             onDone?.Invoke(null);
                         }
                         UIToast.Hide(true);
-                    }, audioClip, oPath, minRankOnSet, minStrengthOnSet, maxStrengthOnSet, 0.5f);
+                    }, audioClip, midiPath, minRankOnSet, minStrengthOnSet, maxStrengthOnSet, 0.5f);
                 }
                 else
                 {
@@ -595,59 +595,58 @@ public class UIStageEdit : MonoBehaviour
         }
     }
 
-    static IEnumerator DoLoadAudio(System.Action<AudioClip> status)
+    static IEnumerator DoLoadAudio(System.Action<AudioClip> onLoaded)
     {
         if (string.IsNullOrEmpty(audioFile.filePath))
         {
-            yield return instance.StartCoroutine(WWWHelper.DoLoadResourceAsync<AudioClip>((int s, AudioClip e) => {
-                if (s == 1 && e != null)
+            yield return instance.StartCoroutine(WWWHelper.DoLoadResourceAsync<AudioClip>((status, clip) => {
+                if (status == (int)LoadStatus.Success && clip != null)
                 {
-                    e.name = audioFile.id;
-                    status?.Invoke(e);
+                    clip.name = audioFile.id;
+                    onLoaded?.Invoke(clip);
                 }
                 else
                 {
-                    status?.Invoke(null);
+                    onLoaded?.Invoke(null);
                 }
             }, audioFile.id));
         }
         else if (audioFile.filePath.Contains("http"))
         {
             string fileName = audioFile.id + ".mp3";
-            if (!WWWHelper.IsExit(fileName) && !WWWHelper.IsConnected)
+            if (!WWWHelper.IsCached(fileName) && !WWWHelper.IsConnected)
             {
                 UIToast.ShowError("Please connect to the internet...");
-                status?.Invoke(null);
+                onLoaded?.Invoke(null);
             }
             else
             {
-                yield return instance.StartCoroutine(WWWHelper.DoLoadFile<AudioClip>((int s, AudioClip e) => {
-                    if (s == 1 && e != null)
+                yield return instance.StartCoroutine(WWWHelper.DoLoadFile<AudioClip>((status, clip) => {
+                    if (status == (int)LoadStatus.Success && clip != null)
                     {
-                        e.name = audioFile.id;
-                        status?.Invoke(e);
+                        clip.name = audioFile.id;
+                        onLoaded?.Invoke(clip);
                     }
                     else
                     {
-                        status?.Invoke(null);
+                        onLoaded?.Invoke(null);
                     }
                 }, audioFile.filePath, fileName, 1000));
             }
         }
         else
         {
-            var url = audioFile.filePath;
-            yield return instance.StartCoroutine(WWWHelper.DoLoadFile<AudioClip>((int s, AudioClip e) => {
-                if (s == 1 && e != null)
+            yield return instance.StartCoroutine(WWWHelper.DoLoadFile<AudioClip>((status, clip) => {
+                if (status == (int)LoadStatus.Success && clip != null)
                 {
-                    e.name = audioFile.id;
-                    status?.Invoke(e);
+                    clip.name = audioFile.id;
+                    onLoaded?.Invoke(clip);
                 }
                 else
                 {
-                    status?.Invoke(null);
+                    onLoaded?.Invoke(null);
                 }
-            }, url, "", 1000));
+            }, audioFile.filePath, "", 1000));
         }
     }
     #endregion

@@ -19,7 +19,7 @@ public static class WWWHelper
 {
     public static bool IsConnected => ConnectionHelper.IsConnected;
 
-    public static bool IsExit(string fileName)
+    public static bool IsCached(string fileName)
     {
         return !string.IsNullOrEmpty(fileName) && File.Exists(CachePath(fileName));
     }
