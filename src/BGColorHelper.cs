@@ -197,21 +197,21 @@ public class BGColorHelper : MonoBehaviour
 
     public static Color[] GetColor()
     {
-        Color[] colorBg = new Color[2];
+        Color[] colors = new Color[2];
         if (instance.targetCamera)
         {
-            colorBg[0] = instance.targetCamera.backgroundColor;
+            colors[0] = instance.targetCamera.backgroundColor;
         }
         else if (instance.targetSprite)
         {
-            colorBg[0] = instance.targetSprite.color;
+            colors[0] = instance.targetSprite.color;
         }
         else
         {
-            colorBg[0] = new Color();
+            colors[0] = new Color();
         }
-        colorBg[1] = targetLight.LightMaterial.color;
-        return colorBg;
+        colors[1] = targetLight.LightMaterial.color;
+        return colors;
     }
 
     public static Color GetColor(int index = 0)

@@ -118,14 +118,14 @@ public class CharacterListView : MonoBehaviour
 
     public void SuggestChar()
     {
-        var listchar = characterViewList.Where(x => x.data.index > 0 && !x.data.isUnlocked).ToList();
-        if (listchar != null && listchar.Count > 2)
+        var lockedChars = characterViewList.Where(x => x.data.index > 0 && !x.data.isUnlocked).ToList();
+        if (lockedChars != null && lockedChars.Count > 2)
         {
-            int k = Random.Range(0, listchar.Count);
-            listchar[k].notice.text = "\uE8B2";
-            listchar[k].notice.gameObject.SetActive(true);
-            suggestTransform = listchar[k].notice.transform;
-            var current = listchar[k];
+            int pick = Random.Range(0, lockedChars.Count);
+            lockedChars[pick].notice.text = "\uE8B2";
+            lockedChars[pick].notice.gameObject.SetActive(true);
+            suggestTransform = lockedChars[pick].notice.transform;
+            var current = lockedChars[pick];
             if (current != null)
             {
                 current.characterToggle.isOn = true;
@@ -154,8 +154,8 @@ public class CharacterListView : MonoBehaviour
                 try
                 {
 
-                    var k = UnityEngine.Random.Range(0, GameUIManager.UserData.chars.Where(x => x.index >= 0 && x.isUnlocked).Count());
-                    var current = GameUIManager.UserData.chars.Where(x => x.index >= 0 && x.isUnlocked).ToList()[k];
+                    var pick = UnityEngine.Random.Range(0, GameUIManager.UserData.chars.Where(x => x.index >= 0 && x.isUnlocked).Count());
+                    var current = GameUIManager.UserData.chars.Where(x => x.index >= 0 && x.isUnlocked).ToList()[pick];
                     index = GameUIManager.UserData.chars.IndexOf(current) - 1;
                 }
                 catch (System.Exception ex)

@@ -12,18 +12,18 @@ public class ColorData
     public int alpha;
     public UIGradient gradient;
 
-    public ColorData(Image i, int a, UIGradient g)
+    public ColorData(Image image, int alpha, UIGradient gradient)
     {
-        image = i;
-        alpha = a;
-        gradient = g;
+        this.image = image;
+        this.alpha = alpha;
+        this.gradient = gradient;
     }
 
-    public ColorData(Text t, int a, UIGradient g)
+    public ColorData(Text text, int alpha, UIGradient gradient)
     {
-        text = t;
-        alpha = a;
-        gradient = g;
+        this.text = text;
+        this.alpha = alpha;
+        this.gradient = gradient;
     }
 }
 

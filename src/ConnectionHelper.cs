@@ -2,7 +2,7 @@ using UnityEngine;
 
 public class ConnectionHelper
 {
-    public static NetworkReachability stage;
+    public static NetworkReachability reachability;
 
     private static bool isConnected;
 
@@ -10,11 +10,11 @@ public class ConnectionHelper
     {
         get
         {
-            // Reachability is read again on every get and kept in stage, so stage always holds the
+            // Reachability is read again on every get and kept, so reachability always holds the
             // result of the latest check.
-            stage = Application.internetReachability;
+            reachability = Application.internetReachability;
 
-            switch (stage)
+            switch (reachability)
             {
                 case NetworkReachability.NotReachable: //không có nguồn Internet 
                     isConnected = false;

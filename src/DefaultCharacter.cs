@@ -187,9 +187,9 @@ public class DefaultCharacter : ZenCharacter
         animator.speed = speed;
     }
 
-    void LookAt2D(Transform face, Transform taget, float speed, FaceDirection direction)
+    void LookAt2D(Transform face, Transform target, float speed, FaceDirection direction)
     {
-        Vector3 vectorToTarget = taget.position - face.position;
+        Vector3 vectorToTarget = target.position - face.position;
         Quaternion q = Quaternion.AngleAxis(Mathf.Atan2(vectorToTarget.y, vectorToTarget.x) * Mathf.Rad2Deg - (int)direction, Vector3.forward);
         face.rotation = Quaternion.Slerp(face.rotation, q, Time.deltaTime * speed);
     }

@@ -8,24 +8,24 @@ public class DefaultTrail : PlayerTrail
 
 public class PlayerTrail : MonoBehaviour
 {
-    Gradient g;
-    GradientColorKey[] gck;
-    GradientAlphaKey[] gak;
+    Gradient gradient;
+    GradientColorKey[] colorKeys;
+    GradientAlphaKey[] alphaKeys;
 
     public TrailRenderer trail;
 
     private void Awake()
     {
-        g = new Gradient();
-        gck = new GradientColorKey[2];
-        gck[0].time = 0;
-        gck[1].time = 1;
+        gradient = new Gradient();
+        colorKeys = new GradientColorKey[2];
+        colorKeys[0].time = 0;
+        colorKeys[1].time = 1;
 
-        gak = new GradientAlphaKey[2];
-        gak[0].alpha = 1;
-        gak[0].time = 0;
-        gak[1].alpha = 0;
-        gak[1].time = 1;
+        alphaKeys = new GradientAlphaKey[2];
+        alphaKeys[0].alpha = 1;
+        alphaKeys[0].time = 0;
+        alphaKeys[1].alpha = 0;
+        alphaKeys[1].time = 1;
     }
 
     bool isKilled;
@@ -64,12 +64,12 @@ public class PlayerTrail : MonoBehaviour
         isKilled = false;
     }
 
-    public void SetColor(Color[] col)
+    public void SetColor(Color[] colors)
     {
-        gck[0].color = col[0];
-        gck[1].color = col[1];
-        g.SetKeys(gck, gak);
-        trail.colorGradient = g;
+        colorKeys[0].color = colors[0];
+        colorKeys[1].color = colors[1];
+        gradient.SetKeys(colorKeys, alphaKeys);
+        trail.colorGradient = gradient;
     }
 
     private void OnDestroy()

@@ -206,13 +206,13 @@ public class GameHelper : MonoBehaviour
                 intentObject.Call<AndroidJavaObject>("putExtra", intentClass.GetStatic<string>("EXTRA_TEXT"), shareText);
             }
 
-            AndroidJavaObject jChooser = new AndroidJavaClass("com.unity3d.player.UnityPlayer").GetStatic<AndroidJavaObject>("currentActivity");
-            AndroidJavaObject jIntent = null;
+            AndroidJavaObject currentActivity = new AndroidJavaClass("com.unity3d.player.UnityPlayer").GetStatic<AndroidJavaObject>("currentActivity");
+            AndroidJavaObject chooserIntent = null;
             // The chooser title is built as "subject - text".
             if (!string.IsNullOrEmpty(subject))
             {
-                jIntent = intentClass.CallStatic<AndroidJavaObject>("createChooser", intentObject, subject + " - " + shareText);
-                jChooser.Call("startActivity", jIntent);
+                chooserIntent = intentClass.CallStatic<AndroidJavaObject>("createChooser", intentObject, subject + " - " + shareText);
+                currentActivity.Call("startActivity", chooserIntent);
             }
 
         }

@@ -399,7 +399,7 @@ public class GameUIManager : MonoBehaviour
     /// <summary>
     /// Loads more songs through the content service; new ones go after the last song.
     /// </summary>
-    public void ResetGameData()
+    public void LoadMoreTracks()
     {
         AmaContentTools.Init((tracks, info) =>
         {

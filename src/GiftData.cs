@@ -82,8 +82,8 @@ public class GiftData
         return timeClamp.Ticks;
     }
 
-    public static long DelayToTicks(int hours = 12, int minutes = 0, int secords = 0)
+    public static long DelayToTicks(int hours = 12, int minutes = 0, int seconds = 0)
     {
-        return DateTime.Now.AddHours(hours).AddMinutes(minutes).AddSeconds(secords).Ticks;
+        return DateTime.Now.AddHours(hours).AddMinutes(minutes).AddSeconds(seconds).Ticks;
     }
 }

@@ -45,7 +45,7 @@ public class GiftHelper : MonoBehaviour
     static System.Action actionOnAnimationDone { get; set; }
     static public bool clampToClose { get; set; }
 
-    static public UIAnimation.State stage { get; set; }
+    static public UIAnimation.State state { get; set; }
     static public UIAnimation anim { get; set; }
     static GiftHelper instance { get; set; }
     private void Awake()
@@ -55,7 +55,7 @@ public class GiftHelper : MonoBehaviour
         showButton.onClick.RemoveAllListeners();
         showButton.onClick.AddListener(delegate ()
         {
-            if (stage != UIAnimation.State.IsAnimation)
+            if (state != UIAnimation.State.IsAnimation)
                 ShowGift(null, onClamp: delegate ()
                 {
                     ResetGiftData(true);
@@ -64,12 +64,12 @@ public class GiftHelper : MonoBehaviour
         hideButton.onClick.RemoveAllListeners();
         hideButton.onClick.AddListener(delegate ()
         {
-            if (!clampToClose && stage != UIAnimation.State.IsAnimation)
+            if (!clampToClose && state != UIAnimation.State.IsAnimation)
                 HideGift();
         });
         closeButton.onClick.RemoveAllListeners();
         closeButton.onClick.AddListener(delegate () {
-            if (stage != UIAnimation.State.IsAnimation)
+            if (state != UIAnimation.State.IsAnimation)
                 HideGift();
         }
 );
@@ -89,7 +89,7 @@ public class GiftHelper : MonoBehaviour
         fadeImage.DOFade(0, 0);
         giftGameObject.transform.DOScale(0, 0);
         giftGroup.SetActive(false);
-        stage = UIAnimation.State.IsHide;
+        state = UIAnimation.State.IsHide;
     }
 
     public void CheckToShow()
@@ -104,7 +104,7 @@ public class GiftHelper : MonoBehaviour
     {
         if (instance != null)
         {
-            stage = UIAnimation.State.IsAnimation;
+            state = UIAnimation.State.IsAnimation;
             if (gift != null)
             {
                 GiftData = gift;
@@ -120,7 +120,7 @@ public class GiftHelper : MonoBehaviour
             instance.giftGameObject.transform.DOKill(false);
             instance.giftGameObject.transform.DOScale(1, timeAnimation).OnComplete(delegate ()
             {
-                stage = UIAnimation.State.IsShow;
+                state = UIAnimation.State.IsShow;
                 onDone?.Invoke();
             });
             instance.UpdateText();
@@ -131,13 +131,13 @@ public class GiftHelper : MonoBehaviour
 
     static public void HideGift(float timeAnimation = .25f, System.Action onHide = null)
     {
-        stage = UIAnimation.State.IsAnimation;
+        state = UIAnimation.State.IsAnimation;
         instance.fadeImage.transform.DOKill(false);
         instance.fadeImage.DOFade(0, timeAnimation);
         instance.giftGameObject.transform.DOKill(false);
         instance.giftGameObject.transform.DOScale(0, timeAnimation).OnComplete(delegate ()
         {
-            stage = UIAnimation.State.IsHide;
+            state = UIAnimation.State.IsHide;
             instance.giftGroup.SetActive(false);
             onHide?.Invoke();
         });

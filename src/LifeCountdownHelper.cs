@@ -8,7 +8,7 @@ using UnityEngine.UI;
 public class LifeCountdownHelper : MonoBehaviour
 {
     private static int maxLives;
-    private static int livesBySeconds;
+    private static int secondsPerLife;
     public static readonly string lifeFormat = "{0}/{1}";
     public Text lifeText;
     public static LifeCountdownHelper instance;
@@ -23,7 +23,7 @@ public class LifeCountdownHelper : MonoBehaviour
         {
             if (GameUIManager.UserData != null && maxLives > GameUIManager.UserData.currentLife)
             {
-                return (maxLives - GameUIManager.UserData.currentLife) * livesBySeconds;
+                return (maxLives - GameUIManager.UserData.currentLife) * secondsPerLife;
             }
 
             return 0;
@@ -60,7 +60,7 @@ public class LifeCountdownHelper : MonoBehaviour
         if (GameUIManager.instance != null && GameUIManager.UserData != null)
         {
             maxLives = GameUIManager.GameConfig.lifeMax;
-            livesBySeconds = GameUIManager.GameConfig.lifeBySeconds;
+            secondsPerLife = GameUIManager.GameConfig.lifeBySeconds;
             var last = DateTime.Parse(GameUIManager.UserData.updateTime);
             var timeDiff = (int)(DateTime.Now - last).TotalSeconds;
             if (timeDiff < 0)
@@ -68,24 +68,24 @@ public class LifeCountdownHelper : MonoBehaviour
                 timeDiff = 0;
             }
 
-            var reGet = timeDiff / livesBySeconds;
-            var countDown = GameUIManager.UserData.currentLifeCountDown - (timeDiff % livesBySeconds);
+            var livesRegained = timeDiff / secondsPerLife;
+            var countDown = GameUIManager.UserData.currentLifeCountDown - (timeDiff % secondsPerLife);
             if (GameUIManager.UserData.currentLifeCountDown > 0 && countDown <= 0)
             {
                 // The countdown ended while away: its life comes, and the next countdown goes on.
-                reGet++;
-                countDown += livesBySeconds;
+                livesRegained++;
+                countDown += secondsPerLife;
             }
             if (GameUIManager.UserData.currentLife <= maxLives)
             {
-                GameUIManager.UserData.currentLife = Mathf.Clamp(GameUIManager.UserData.currentLife + reGet, 0, maxLives);
+                GameUIManager.UserData.currentLife = Mathf.Clamp(GameUIManager.UserData.currentLife + livesRegained, 0, maxLives);
             }
 
-            GameUIManager.UserData.currentLifeCountDown = GameUIManager.UserData.currentLife >= maxLives ? 0 : Mathf.Clamp(countDown, 0, livesBySeconds);
+            GameUIManager.UserData.currentLifeCountDown = GameUIManager.UserData.currentLife >= maxLives ? 0 : Mathf.Clamp(countDown, 0, secondsPerLife);
 
             if (GameUIManager.UserData.currentLife == 0 && GameUIManager.UserData.currentLifeCountDown == 0)
             {
-                GameUIManager.UserData.currentLifeCountDown = livesBySeconds;
+                GameUIManager.UserData.currentLifeCountDown = secondsPerLife;
             }
 
             if (!isFirstOpen)
@@ -122,7 +122,7 @@ public class LifeCountdownHelper : MonoBehaviour
                     ss = ((GameUIManager.UserData.infinityLifeCountDown) % 60).ToString("00");
                     if (GameUIManager.UserData.vip)
                     {
-                        lifeText.text = "999+\n" + "<size=16>" + $"VIP" + "</size>";
+                        lifeText.text = "999+\n" + "<size=16>" + "VIP" + "</size>";
                     }else
                     {
                         lifeText.text = "999+\n" + "<size=16>" + hh + ":" + mm + ":" + ss + "</size>";
@@ -183,7 +183,7 @@ public class LifeCountdownHelper : MonoBehaviour
             GameUIManager.UserData.currentLife--;
             if (GameUIManager.UserData.currentLifeCountDown == 0 && GameUIManager.UserData.currentLife < GameUIManager.GameConfig.lifeMax)
             {
-                GameUIManager.UserData.currentLifeCountDown = livesBySeconds;
+                GameUIManager.UserData.currentLifeCountDown = secondsPerLife;
             }
         }
 
@@ -225,7 +225,7 @@ public class LifeCountdownHelper : MonoBehaviour
                             GameUIManager.UserData.currentLifeCountDown = 0;
                             if (GameUIManager.UserData.currentLife < maxLives)
                             {
-                                GameUIManager.UserData.currentLifeCountDown = livesBySeconds;
+                                GameUIManager.UserData.currentLifeCountDown = secondsPerLife;
                             }
                             yield return null;
                         }

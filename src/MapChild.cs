@@ -432,13 +432,11 @@ public class MapChild : MonoBehaviour
         {
             
             case MapType.NORMAL:
-                var sortedNormalSprites = normalSprites;
-
-                int normalType = NORMAL_ROAD_COUNT % sortedNormalSprites.Length;
-                childrenDic["normal"].transform.GetChild(1).GetComponent<SpriteRenderer>().sprite = sortedNormalSprites.ElementAt(normalType);
+                int normalIndex = NORMAL_ROAD_COUNT % normalSprites.Length;
+                childrenDic["normal"].transform.GetChild(1).GetComponent<SpriteRenderer>().sprite = normalSprites.ElementAt(normalIndex);
                 if (childrenDic["normal"].transform.childCount >= 3)
                 {
-                    childrenDic["normal"].transform.GetChild(2).GetComponent<SpriteRenderer>().sprite = sortedNormalSprites.ElementAt(normalType);
+                    childrenDic["normal"].transform.GetChild(2).GetComponent<SpriteRenderer>().sprite = normalSprites.ElementAt(normalIndex);
                 }
 
                 NORMAL_ROAD_COUNT++;

@@ -8,7 +8,7 @@ public class MapJumpBorder : MonoBehaviour
     {
        child.GetComponent<SpriteRenderer>().sprite = MapChild.jumpEndSprites;
        // Size becomes the child's local Y position.
-       TransformExtensions.SetLocalY(child, size);
+       child.SetLocalY(size);
     }
 
 }

@@ -39,15 +39,15 @@ public class MapListView : MonoBehaviour
 
     public void Seclect()
     {
-        var slected = mapViewList.FirstOrDefault(x => x.mapToggle.isOn);
-        if (slected && slected.mapToggle.isOn && slected.mapToggle.interactable)
+        var selected = mapViewList.FirstOrDefault(x => x.mapToggle.isOn);
+        if (selected && selected.mapToggle.isOn && selected.mapToggle.interactable)
         {
-            GameUIManager.UserData.currentMap = instance.mapViewList.IndexOf(slected);
-            GameUIManager.curMapView = slected;
-            if (slected.isActiveAndEnabled)
+            GameUIManager.UserData.currentMap = instance.mapViewList.IndexOf(selected);
+            GameUIManager.curMapView = selected;
+            if (selected.isActiveAndEnabled)
             {
                 UIManager.SoundEfx("sfx_eyepop");
-                AnalyticsHelper.MapClick(slected.data.id);
+                AnalyticsHelper.MapClick(selected.data.id);
             }
         }
     }

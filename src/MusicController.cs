@@ -414,7 +414,7 @@ public class MusicController : MonoBehaviour
         if (musicToggle)
         {
             // With no saved value, music defaults to on.
-            musicToggle.isOn = (PlayerPrefs.GetInt("musicToggle", 1) == 1 ? true : false);
+            musicToggle.isOn = PlayerPrefs.GetInt("musicToggle", 1) == 1;
         }
     }
 

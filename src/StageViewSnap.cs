@@ -386,7 +386,7 @@ public class StageViewSnap : MonoBehaviour {
                 if (FirebaseHelper.DependencyStatus == Firebase.DependencyStatus.Available)
                 {
                     UIToast.ShowLoading(LocalizationHelper.Key("LoadingPleaseWait"), 5f);
-                    GameUIManager.instance.ResetGameData();
+                    GameUIManager.instance.LoadMoreTracks();
                 }
             }
             else

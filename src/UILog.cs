@@ -73,12 +73,12 @@ class UILog : MonoBehaviour
             if (instance != null)
             {
 
-                string log2 = "";
+                string message = "";
 
 
                 var stackFrame = new StackFrame(1, true);
 
-                log2 += log.ToString();
+                message += log.ToString();
 
                 // Console output is limited to debug mode, but the buffer and panel are always
                 // updated.
@@ -86,11 +86,11 @@ class UILog : MonoBehaviour
                 {
                     if (isError)
                     {
-                        Debug.LogError(log2);
+                        Debug.LogError(message);
                     }
                     else
                     {
-                        Debug.Log(log2);
+                        Debug.Log(message);
                     }
 
                 }
@@ -109,7 +109,7 @@ class UILog : MonoBehaviour
                     // Each Insert(0) lands above the previous one, so the error line sits between
                     // its two separators with the newest entries first.
                     events.Insert(0, "--------------------" + "\n");
-                    events.Insert(0, currentTime + " - " + "[ERROR] " + " - " + log2 + "\n");
+                    events.Insert(0, currentTime + " - " + "[ERROR] " + " - " + message + "\n");
                     events.Insert(0, "--------------------" + "\n");
 
                     instance.debugIcon.color = instance.errorColor;
@@ -118,7 +118,7 @@ class UILog : MonoBehaviour
                 }
                 else
                 {
-                    events.Insert(0, currentTime + " - " + log2 + "\n");
+                    events.Insert(0, currentTime + " - " + message + "\n");
                 }
                 instance.SetLog();
             }

@@ -18,7 +18,7 @@ public class UITextLocalized : MonoBehaviour
 		{
 			// The comparison uses the value before ToLower, so with toLower set, mixed-case text
 			// is reassigned every time.
-			if ((bool)uiText && value != uiText.text)
+			if (uiText && value != uiText.text)
 			{
 				if (toLower)
 				{
