@@ -300,11 +300,11 @@ static class MainScene
         UnityEventTools.AddBoolPersistentListener(Ui.Button("CloseEditor", t, null, "X").onClick, popup.gameObject.SetActive, false);
     }
 
-    static void Characters(Transform canvas)
+    static void Characters(Transform menu)
     {
-        var panel = Ui.Panel("Characters", canvas);
+        var panel = Ui.Panel("Characters", menu);
         var list = panel.gameObject.AddComponent<CharacterListView>();
-        Set(list, "notice", Ui.Label("New", canvas, "!").gameObject);
+        Set(list, "notice", Ui.Label("New", menu, "!").gameObject);
         var info = Ui.Panel("Info", panel);
         Set(list, "infoGroup", info.gameObject);
         Set(list, "infoStatus", Ui.Label("Status", info));
@@ -339,11 +339,11 @@ static class MainScene
         return view;
     }
 
-    static void Maps(Transform canvas)
+    static void Maps(Transform menu)
     {
-        var panel = Ui.Panel("Maps", canvas);
+        var panel = Ui.Panel("Maps", menu);
         var list = panel.gameObject.AddComponent<MapListView>();
-        list.notice = Ui.Label("New", canvas, "!").gameObject;
+        list.notice = Ui.Label("New", menu, "!").gameObject;
         var group = panel.gameObject.AddComponent<ToggleGroup>();
         list.mapViewList = new List<MapView> { MapView(panel, group, list, "Map_01", 0), MapView(panel, group, list, "Map_02", 3) };
     }
@@ -377,10 +377,10 @@ static class MainScene
         gameHelper.version = Ui.Label("Text", version.transform);
     }
 
-    static void Settings(Transform canvas, MusicController music, PlayerController player, MapRegenaration map, GameUIManager manager, GameHelper gameHelper, GooglePlayGamesHelper playGames)
+    static void Settings(Transform menu, MusicController music, PlayerController player, MapRegenaration map, GameUIManager manager, GameHelper gameHelper, GooglePlayGamesHelper playGames)
     {
-        var panel = Ui.Panel("SettingsPanel", canvas, false);
-        UnityEventTools.AddPersistentListener(Ui.Toggle("Settings", canvas, false, "Settings", "Settings").onValueChanged, panel.gameObject.SetActive);
+        var panel = Ui.Panel("SettingsPanel", menu, false);
+        UnityEventTools.AddPersistentListener(Ui.Toggle("Settings", menu, false, "Settings", "Settings").onValueChanged, panel.gameObject.SetActive);
         var musicToggle = Ui.Toggle("Music", panel, true, music.ToggleMusic, null);
         music.musicToggle = musicToggle;
         Set(music, "controlsToggle", Ui.Toggle("Controls", panel, false, music.CheckShowHideControls, "Controls"));

@@ -53,7 +53,7 @@ public class AppsFlyerHelper : MonoBehaviour
         if (instance == null || eventDic == null) return;
         try
         {
-            int count = SetEvent(id);
+            int count = IncrementEvent(id);
             
             if (id == eventId.banner_ad ||
                 id == eventId.banner_ad_click ||
@@ -147,10 +147,10 @@ public class AppsFlyerHelper : MonoBehaviour
     {
         eventDic = new System.Collections.Generic.Dictionary<eventId, int>();
         var array = System.Enum.GetValues(typeof(eventId));
-        foreach (eventId a in array)
+        foreach (eventId id in array)
         {
-            int countEvent = PlayerPrefs.GetInt(a.ToString(), 0);
-            eventDic.Add(a, countEvent);
+            int countEvent = PlayerPrefs.GetInt(id.ToString(), 0);
+            eventDic.Add(id, countEvent);
         }
     }
 
@@ -158,15 +158,15 @@ public class AppsFlyerHelper : MonoBehaviour
     {
         if (eventDic != null)
         {
-            foreach (var key in eventDic)
+            foreach (var entry in eventDic)
             {
-                PlayerPrefs.SetInt(key.Key.ToString(), key.Value);
+                PlayerPrefs.SetInt(entry.Key.ToString(), entry.Value);
             }
             PlayerPrefs.Save();
         }
     }
 
-    static int SetEvent(eventId id, bool autoSave = true)
+    static int IncrementEvent(eventId id, bool autoSave = true)
     {
         if (eventDic != null && eventDic.ContainsKey(id))
         {

@@ -59,9 +59,9 @@ public class CameraFollow : MonoBehaviour
 
     void LateUpdate()
     {
-        Vector3 targetPos = transform.position;
+        Vector3 currentPos = transform.position;
         Vector3 destination = target.transform.position + offset;
-        transform.position = Vector3.SmoothDamp(targetPos, destination, ref velocity, Time.deltaTime);
+        transform.position = Vector3.SmoothDamp(currentPos, destination, ref velocity, Time.deltaTime);
 
         if (elapsedTimeRotate < totalTimeRotate && Mathf.Abs(currRotate - newRotate) > 2)
         {

@@ -17,7 +17,7 @@ public class CharacterView : MonoBehaviour
     private void Awake()
     {
         characterToggle.onValueChanged.RemoveAllListeners();
-        characterToggle.onValueChanged.AddListener(a => OnSelect());
+        characterToggle.onValueChanged.AddListener(isOn => OnSelect());
 
         if (anim == null) anim = GetComponent<Animator>();
     }

@@ -16,43 +16,43 @@ public class MapDataJSONHelper
         }
     }
 
-    public void GenarationMapDataToJSON(Queue<PlayerState> paq)
+    public void GenarationMapDataToJSON(Queue<PlayerState> playerStates)
     {
-        // Empty input would break the p[p.Length - 1] read below.
-        if(paq == null || paq.Count <= 0)
+        // Empty input would break the states[states.Length - 1] read below.
+        if(playerStates == null || playerStates.Count <= 0)
         {
             throw new NullReferenceException("Player State Queue is empty!");
         }
 
-        PlayerState[] p = paq.ToArray();
+        PlayerState[] states = playerStates.ToArray();
         // The last state's time is the total run length used to scale camera positions.
-        float lastTime = p[p.Length - 1].atTime;
+        float lastTime = states[states.Length - 1].atTime;
 
-        StageDataJSON s = new StageDataJSON();
-        List<MapDataJSON> l = new List<MapDataJSON>();
+        StageDataJSON stageData = new StageDataJSON();
+        List<MapDataJSON> maps = new List<MapDataJSON>();
 
-        for(int i = 0; i < p.Length; i++)
+        for(int i = 0; i < states.Length; i++)
         {
             MapDataJSON json = new MapDataJSON();
-            json.time = p[i].atTime;
-            json.type = p[i].isSmall ? 1 : 0;
-            json.camera = GetCameraValue(p[i], lastTime);
+            json.time = states[i].atTime;
+            json.type = states[i].isSmall ? 1 : 0;
+            json.camera = GetCameraValue(states[i], lastTime);
             // With no predecessor, the first state counts as following NORMAL.
-            json.action = GetActionValue(p[i], i == 0 ? MapType.NORMAL : p[i - 1].mapType);
-            l.Add(json);
+            json.action = GetActionValue(states[i], i == 0 ? MapType.NORMAL : states[i - 1].mapType);
+            maps.Add(json);
         }
-        s.id = GameUIManager.curStage.id;
-        s.map = l;
-        Debug.Log(JsonUtility.ToJson(s));
+        stageData.id = GameUIManager.curStage.id;
+        stageData.map = maps;
+        Debug.Log(JsonUtility.ToJson(stageData));
     }
 
-    private float GetCameraValue(PlayerState p, float totalTime)
+    private float GetCameraValue(PlayerState state, float totalTime)
     {
-       if(p.isCamera)
+       if(state.isCamera)
        {
             float angle = 5f;
             // Buckets the run from 0 to 7: atTime 3 of total 7 gives 3.
-            float atID = Mathf.FloorToInt(p.atTime * 7f / totalTime);
+            float atID = Mathf.FloorToInt(state.atTime * 7f / totalTime);
             // Equals 1.5 here, so buckets 0 and 1 turn 45 degrees, later ones 90.
             float cameraLeftCount = (8 - angle) / 2f ;
             float value = angle == 1 ? 1 : 2;
@@ -61,23 +61,23 @@ public class MapDataJSONHelper
             return 0;
     }
     
-    private int GetActionValue(PlayerState p,MapType pre)
+    private int GetActionValue(PlayerState state,MapType previousType)
     {
-        if(p.isJump)
+        if(state.isJump)
             return 3;
 
-        if(p.mapType == MapType.RIGHTUP)
+        if(state.mapType == MapType.RIGHTUP)
             return 2;
 
-        if(p.mapType == MapType.LEFTUP)
+        if(state.mapType == MapType.LEFTUP)
             return 1;
 
-        if(p.mapType == MapType.UP)
+        if(state.mapType == MapType.UP)
         {
             // UP reverses the previous diagonal's code: RIGHTUP then UP gives 1.
-            if(pre == MapType.RIGHTUP) return 1;
+            if(previousType == MapType.RIGHTUP) return 1;
             
-            if(pre == MapType.LEFTUP) return 2;
+            if(previousType == MapType.LEFTUP) return 2;
         }
         return 0;
     }

@@ -22,7 +22,7 @@ public class ObjectMoveEfx : MonoBehaviour
         trail = GetComponent<TrailRenderer>();
     }
 
-    public void Run(ObjectMoveType type, Vector3 from, Vector3 to, float rotate, int clipIndex, Vector3 dir, Action onComp = null)
+    public void Run(ObjectMoveType type, Vector3 from, Vector3 to, float rotate, int clipIndex, Vector3 dir, Action onComplete = null)
     {
         if (float.IsNaN(to.x) || float.IsNaN(to.y))
         {
@@ -40,19 +40,19 @@ public class ObjectMoveEfx : MonoBehaviour
         transform.SetScale(1);
         transform.localPosition = from;
 
-        onCompleted = onComp;
+        onCompleted = onComplete;
         StopAllCoroutines();
 
-        StartCoroutine(MovePlayer(from, to, rotate, clipIndex, dir));
+        StartCoroutine(MoveEffect(from, to, rotate, clipIndex, dir));
     }
 
-    IEnumerator MovePlayer(Vector3 from, Vector3 to, float rotate, int clipIndex, Vector3 dir)
+    IEnumerator MoveEffect(Vector3 from, Vector3 to, float rotate, int clipIndex, Vector3 dir)
     {
         var animClip = zoomClips[Mathf.Clamp(clipIndex, 0, zoomClips.Length - 1)];
         anim.SetTrigger(animClip.name);
 
         float t = 0;
-        float a = 0;
+        float progress = 0;
         while (t < animClip.length)
         {
             if (!animClip.name.Contains("Idle"))
@@ -61,9 +61,9 @@ public class ObjectMoveEfx : MonoBehaviour
                 circle.SetAlpha(1);
 
                 t += Time.deltaTime;
-                a = t / animClip.length;
-                transform.localPosition = CalculateCubicBezierPoint(a, from, from + dir, to);
-                transform.SetRotation2D(Mathf.Lerp(0, rotate, a), Space.World);
+                progress = t / animClip.length;
+                transform.localPosition = CalculateQuadraticBezierPoint(progress, from, from + dir, to);
+                transform.SetRotation2D(Mathf.Lerp(0, rotate, progress), Space.World);
                 trail.startWidth = 0.25f * transform.GetScaleX();
             }
             else
@@ -84,13 +84,13 @@ public class ObjectMoveEfx : MonoBehaviour
         while (t < timeFadeOut)
         {
             t += Time.deltaTime;
-            a = t / timeFadeOut;
+            progress = t / timeFadeOut;
 
             if (currType == ObjectMoveType.STAR)
-                star.SetAlpha(Mathf.Lerp(1, 0, a));
+                star.SetAlpha(Mathf.Lerp(1, 0, progress));
 
             if (currType == ObjectMoveType.CIRCLE)
-                circle.SetAlpha(Mathf.Lerp(1, 0, a));
+                circle.SetAlpha(Mathf.Lerp(1, 0, progress));
 
             yield return null;
         }
@@ -99,7 +99,7 @@ public class ObjectMoveEfx : MonoBehaviour
         gameObject.Recycle();
     }
 
-    Vector3 CalculateCubicBezierPoint(float t, Vector3 p0, Vector3 p1, Vector3 p2)
+    Vector3 CalculateQuadraticBezierPoint(float t, Vector3 p0, Vector3 p1, Vector3 p2)
     {
         float u = 1 - t;
         float tt = t * t;

@@ -104,8 +104,8 @@ public class RhythmHelper : MonoBehaviour
             if (rhythmSurpassed && this.audioSource != null && this.audioSource.time > 1)
             {
 
-                if ((object)OnRhythm != null) { OnRhythm.Invoke(); }
-                if ((object)OnRhythmHandle != null) { OnRhythmHandle(lastValue); }
+                if (OnRhythm != null) { OnRhythm.Invoke(); }
+                if (OnRhythmHandle != null) { OnRhythmHandle(lastValue); }
             }
         }
 

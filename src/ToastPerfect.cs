@@ -53,12 +53,12 @@ public class ToastPerfect : MonoBehaviour {
         if (string.IsNullOrEmpty(value)) return;
 
         var hasPrevious = false;
-		var isActive = false;
+		var isAnimatingIn = false;
 		for (int i = 0; i < allToast.Count; i++) {
 			var _toast = allToast [i];
 			if (_toast.state != UIAnimation.State.IsHide) {
-				if (!isActive) {
-					isActive = _toast.state == UIAnimation.State.IsAnimation;
+				if (!isAnimatingIn) {
+					isAnimatingIn = _toast.state == UIAnimation.State.IsAnimation;
 					_toast.message.text = value;
 				}
 
@@ -72,7 +72,7 @@ public class ToastPerfect : MonoBehaviour {
 			}
 		}
 
-		if (!isActive) {
+		if (!isAnimatingIn) {
 			var _toastPerfect = prefab.Spawn();
             _toastPerfect.Show(value, autoHide, hasPrevious);
 			if (!allToast.Contains(_toastPerfect)) {
@@ -133,9 +133,9 @@ public class ToastPerfect : MonoBehaviour {
 			message.gameObject.transform.DOScale (1.1f, 0.15f).SetEase (Ease.OutCubic);
 			message.gameObject.transform.DOScale (1f, 0.25f).SetDelay(0.25f).SetEase (Ease.InCubic);
 		} else {
-			rectTransform.anchoredPosition = (Vector2)from;
+			rectTransform.anchoredPosition = from;
 
-			rectTransform.DOAnchorPos((Vector2)to, timeToIn, false).OnComplete(delegate {
+			rectTransform.DOAnchorPos(to, timeToIn, false).OnComplete(delegate {
 				HideAnimation ();
 			});
 			

@@ -59,11 +59,11 @@ public class UIMesBox : MonoBehaviour
         instance.title.text = "<size=" + instance.titleSize + ">" + _title.ToUpper() + "</size>";
         instance.messages.text = _mes;
         instance.note.text = _note;
-        instance.OnRightButtonClick(buttonRightContent, buttonRightAction);
-        instance.OnLeftButtonClick(buttonLeftContent, buttonLeftAction);
-        instance.OnClose(closeAction, showCloseButton);
+        instance.SetRightButton(buttonRightContent, buttonRightAction);
+        instance.SetLeftButton(buttonLeftContent, buttonLeftAction);
+        instance.SetCloseButton(closeAction, showCloseButton);
         // Unlock may have left the ad button on, so Show always turns it off.
-        instance.watchAdsToUnlockButton.gameObject.SetActive(value: false);
+        instance.watchAdsToUnlockButton.gameObject.SetActive(false);
         anim.Show();
     }
 
@@ -85,19 +85,19 @@ public class UIMesBox : MonoBehaviour
         {
             instance.title.text = "<size=" + instance.titleSize + ">" + "Unlock!?".ToUpper() + "</size>";
             // The half-size tag uses titleSize * 0.5f, so a titleSize of 40 gives size=20.
-            instance.messages.text = "You must get " + mustGetStarsToUnlock + " stars of\n\n<size=" + (float)instance.titleSize * 0.5f + ">\"" + trackTitle.Trim().ToUpper() + "\"</size>\n\nto unlock it";
+            instance.messages.text = "You must get " + mustGetStarsToUnlock + " stars of\n\n<size=" + instance.titleSize * 0.5f + ">\"" + trackTitle.Trim().ToUpper() + "\"</size>\n\nto unlock it";
         }
         else
         {
             instance.title.text = "Unlock!?".ToUpper();
-            instance.messages.text = "Do you want to unlock\n\n<size=" + (float)instance.titleSize * 0.5f + ">\"" + trackTitle.Trim().ToUpper() + "\"</size>";
+            instance.messages.text = "Do you want to unlock\n\n<size=" + instance.titleSize * 0.5f + ">\"" + trackTitle.Trim().ToUpper() + "\"</size>";
         }
         instance.note.text = "Watch a video to unlock temporarily";
         // Both text buttons are hidden, which leaves only the close and ad buttons on screen.
-        instance.OnRightButtonClick("", null, false);
-        instance.OnLeftButtonClick("", null, false);
-        instance.OnClose(null);
-        instance.watchAdsToUnlockButton.gameObject.SetActive(value: true);
+        instance.SetRightButton("", null, false);
+        instance.SetLeftButton("", null, false);
+        instance.SetCloseButton(null);
+        instance.watchAdsToUnlockButton.gameObject.SetActive(true);
         anim.Show();
     }
 
@@ -115,11 +115,11 @@ public class UIMesBox : MonoBehaviour
         messages.text = message;
     }
 
-    private void OnRightButtonClick(string content, TweenCallback action, bool active = true)
+    private void SetRightButton(string content, TweenCallback action, bool active = true)
     {
-        if ((bool)rightButton)
+        if (rightButton)
         {
-            if ((bool)rightButtonContent)
+            if (rightButtonContent)
             {
                 rightButtonContent.text = content;
             }
@@ -136,9 +136,9 @@ public class UIMesBox : MonoBehaviour
         }
     }
 
-    private void OnClose(TweenCallback action, bool active = true)
+    private void SetCloseButton(TweenCallback action, bool active = true)
     {
-        if ((bool)closeButton)
+        if (closeButton)
         {
             closeButton.gameObject.SetActive(active);
             closeButton.onClick.RemoveAllListeners();
@@ -149,11 +149,11 @@ public class UIMesBox : MonoBehaviour
         }
     }
 
-    private void OnLeftButtonClick(string content, TweenCallback action, bool active = true)
+    private void SetLeftButton(string content, TweenCallback action, bool active = true)
     {
-        if ((bool)leftButton)
+        if (leftButton)
         {
-            if ((bool)leftButtonContent)
+            if (leftButtonContent)
             {
                 leftButtonContent.text = content;
             }

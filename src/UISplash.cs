@@ -30,7 +30,7 @@ public class UISplash : MonoBehaviour
 	private void Awake()
 	{
 		TimeUtils.LogTime(true, "AwakeSplashScreen");
-		if ((bool)(UnityEngine.Object)loadingStatus)
+		if (loadingStatus)
 		{
 			loadingStatus.text = "";
 		}
@@ -39,20 +39,20 @@ public class UISplash : MonoBehaviour
 
 	private IEnumerator LoadGameSceneAsync()
 	{
-		AsyncOperation async = SceneManager.LoadSceneAsync(sceneIndex, loadMode);
+		AsyncOperation loadOperation = SceneManager.LoadSceneAsync(sceneIndex, loadMode);
 		// With activation allowed, progress can pass 0.9 and isDone can become true.
-		async.allowSceneActivation = true;
+		loadOperation.allowSceneActivation = true;
 		// loadingScale cancels out, so perc = 100 * progress. A progress of 0.5 gives 50.
-		float perc = (100f * (loadingScale * async.progress / loadingScale));
-		while (async.progress < loadingScale)
+		float perc = (100f * (loadingScale * loadOperation.progress / loadingScale));
+		while (loadOperation.progress < loadingScale)
 		{
-			perc = Mathf.FloorToInt(100f * (loadingScale * async.progress / loadingScale));
-			if ((bool)(UnityEngine.Object)loadingBar)
+			perc = Mathf.FloorToInt(100f * (loadingScale * loadOperation.progress / loadingScale));
+			if (loadingBar)
 			{
 				// The bar gets 0–100 values, so its max is expected to be 100.
 				loadingBar.value = perc;
 			}
-			if ((bool)(UnityEngine.Object)loadingStatus)
+			if (loadingStatus)
 			{
 				// The status shows dots that reset to one after passing ten characters.
 				loadingStatus.text += ".";
@@ -61,7 +61,7 @@ public class UISplash : MonoBehaviour
 					loadingStatus.text = ".";
 				}
 			}
-			if ((bool)(UnityEngine.Object)imageMask)
+			if (imageMask)
 			{
 				imageMask.fillAmount = perc / 100f;
 			}
@@ -69,16 +69,16 @@ public class UISplash : MonoBehaviour
 		}
 		// From here on perc is a 0–1 fraction, not a percent.
 		perc = loadingScale;
-		while (!async.isDone)
+		while (!loadOperation.isDone)
 		{
 			// Each frame moves perc toward 1 by 1 - loadingScale. With 0.75 it goes 0.75, 0.8125,
 			// 0.859 and so on.
 			perc = Mathf.Lerp(perc, 1f, 1f - loadingScale);
-			if ((bool)(UnityEngine.Object)loadingBar)
+			if (loadingBar)
 			{
 				loadingBar.value = 100f * perc;
 			}
-			if ((bool)(UnityEngine.Object)loadingStatus)
+			if (loadingStatus)
 			{
 				loadingStatus.text += ".";
 				if (loadingStatus.text.Length > 10)
@@ -86,15 +86,14 @@ public class UISplash : MonoBehaviour
 					loadingStatus.text = ".";
 				}
 			}
-			if ((bool)(UnityEngine.Object)imageMask)
+			if (imageMask)
 			{
 				imageMask.fillAmount = perc;
 			}
 			yield return 0;
 		}
-		if ((bool)(UnityEngine.Object)loadingBar)
+		if (loadingBar)
 		{
-			_ = loadingBar.value;
 			// Tops up the bar by one per frame after the load completes.
 			while (loadingBar.value < 100f)
 			{
@@ -102,16 +101,15 @@ public class UISplash : MonoBehaviour
 				yield return 0;
 			}
 		}
-		if ((bool)(UnityEngine.Object)imageMask)
+		if (imageMask)
 		{
-			_ = imageMask.fillAmount;
 			while (imageMask.fillAmount < 1f)
 			{
 				imageMask.fillAmount += 0.01f;
 				yield return 0;
 			}
 		}
-		if ((bool)(UnityEngine.Object)loadingStatus)
+		if (loadingStatus)
 		{
 			loadingStatus.text = "";
 		}

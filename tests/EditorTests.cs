@@ -164,7 +164,7 @@ public class EditorTests
                 Assert.Contains(id + ".mid is created", Game.Screen.Split('\n').First(l => l.StartsWith("StageEdit/Info")));
                 string midi = Path.Combine(Application.persistentDataPath, id + ".mid");
                 List<NoteData> notes = null;
-                MidiHelper.GetNotesDefault(n => notes = n, -1, File.ReadAllBytes(midi));
+                MidiHelper.GetNotesDefault(n => notes = n, (int)MidiHelper.MidiType.Default, File.ReadAllBytes(midi));
                 Assert.All(notes.Zip(clicks, (n, c) => n.atTime - c), d => Assert.InRange(d, -0.03f, 0.03f));
                 Host.Click("Save");
                 Host.Wait(1);
@@ -188,7 +188,7 @@ public class EditorTests
             Host.Click("CreateMidi");
             Host.Wait(3);
             List<NoteData> four = null;
-            MidiHelper.GetNotesDefault(n => four = n, -1, File.ReadAllBytes(Path.Combine(Application.persistentDataPath, "four.mid")));
+            MidiHelper.GetNotesDefault(n => four = n, (int)MidiHelper.MidiType.Default, File.ReadAllBytes(Path.Combine(Application.persistentDataPath, "four.mid")));
             Assert.Equal(4, four.Count);
         });
     }
