@@ -218,8 +218,6 @@ public class MidiUtils
 
         float missedGapSteps = 2.5f;
 
-        var tns = new List<double>() { stepNotesList.FirstOrDefault() };
-
         var noteChains = GetNoteChains(stepNotesList, msPerNote);
         List<double> accurate = new List<double>();
         for (int i = 0; i < noteChains.Count; i++)

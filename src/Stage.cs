@@ -23,23 +23,7 @@ public class Stage
 
     public Stage Clone()
     {
-        return new Stage()
-        {
-            numb = this.numb,
-            id = this.id,
-            index = this.index,
-            perfect = this.perfect,
-            process = this.process,
-            rank = this.rank,
-            totalPlay = this.totalPlay,
-            totalPlayPass = this.totalPlayPass,
-            totalPlayEnd = this.totalPlayEnd,
-            totalTime = this.totalTime,
-            unlock = this.unlock,
-            unlockCost = this.unlockCost,
-            unlockType = this.unlockType,
-            unlockTemp = this.unlockTemp,
-            bestScore = this.bestScore
-        };
+        // Every field is a value or a string, so a shallow copy is whole.
+        return (Stage)MemberwiseClone();
     }
 }

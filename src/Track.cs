@@ -20,26 +20,8 @@ public class Track : TrackBase
 
     public Track Clone()
     {
-        return new Track()
-        {
-            id = this.id,
-            index = this.index,
-            name = this.name,
-            artist = this.artist,
-            status = this.status,
-            source = this.source,
-            note = this.note,
-            sourceUrl = this.sourceUrl,
-            level = this.level,
-            urlAudio = this.urlAudio,
-            urlMidi = this.urlMidi,
-            midiType = this.midiType,
-            isPublished = this.isPublished,
-            speed = this.speed,
-            smoothCam = this.smoothCam,
-            zoomCam = this.zoomCam,
-            updateTime = this.updateTime
-        };
+        // Every field is a value or a string but zoomCam, an array the copy shares.
+        return (Track)MemberwiseClone();
     }
 }
 

@@ -346,13 +346,9 @@ public class UIStageEdit : MonoBehaviour
     {
         get
         {
-            if (audioFile == null)
+            if (audioFile == null && string.IsNullOrEmpty(track.urlAudio))
             {
-                if (!string.IsNullOrEmpty(track.urlAudio))
-                {
-                    audioFile = FileUtils.Convert(track.urlAudio);
-                }
-                else { return false; }
+                return false;
             }
 
             if (string.IsNullOrEmpty(mp3Url.text))
